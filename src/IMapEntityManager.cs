@@ -1,0 +1,13 @@
+using System;
+
+namespace RalsaNo
+{
+    /// <summary>
+    /// Raised as entities join or leave the map.
+    /// </summary>
+    public interface IMapEntityManager
+    {
+        event Action<MapEntity> onEntityAdded;
+        event Action<MapEntity> onEntityRemoved;
+    }
+}

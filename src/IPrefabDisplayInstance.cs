@@ -1,0 +1,10 @@
+namespace RalsaNo
+{
+    public interface IPrefabDisplayInstance:IDisplayInstance
+    {
+        /// <summary>
+        /// Name of the prefab to instantiate.
+        /// </summary>
+        string PrefabName { get; }
+    }
+}

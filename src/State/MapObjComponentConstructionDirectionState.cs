@@ -1,0 +1,34 @@
+using System;
+using Infrastructure;
+using UnityEngine;
+
+namespace RalsaNo.State
+{
+    /// <summary>
+    /// Saved grid position that construction moves to next.
+    /// </summary>
+    [Serializable]
+    public class MapObjComponentConstructionDirectionState : MapObjectComponentState
+    {
+        public GridPosition nextGrid;
+
+        public MapObjComponentConstructionDirectionState(GridPosition nextGrid) : base(default)
+        {
+            this.nextGrid = nextGrid;
+        }
+
+        public override GameComponent CreateComponent(GameEntity obj)
+        {
+            // Passes for an owner that is either a MapObject or a
+            // MapObjectComponentUnderConstruction, and the cast below then requires it to be a
+            // MapObject.
+            if (obj is not MapObject && obj is not MapObjectComponentUnderConstruction)
+            {
+                Debug.LogException(new LoggedException($"Creating MapObjectComponent without a map object but a {obj.GetType().Name}"));
+                return null;
+            }
+
+            return new MapObjectComponentConstructionDirection(this, (MapObject)obj);
+        }
+    }
+}

@@ -1,0 +1,46 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using Infrastructure;
+using UnityEngine;
+
+namespace RalsaNo
+{
+	/// <summary>
+	/// Plays one clip and reports back through onDone when it finishes, for example so the caller
+	/// can reuse or release the source.
+	/// </summary>
+	public class TemporaryAudioPlayer : MonoBehaviour
+	{
+		[SerializeField]
+		public AudioSource audioSource;
+		Action<AudioSource> onDone;
+
+		public void Initialize(AudioClip clip, Action<AudioSource> onDone)
+		{
+			this.onDone = onDone;
+			audioSource.PlayOneShot(clip);
+			StartCoroutine(NotifyWhenDone());
+		}
+
+		public void Initialize(AudioClip clip, Vector3 position, Action<AudioSource> onDone)
+		{
+			this.onDone = onDone;
+			transform.position = position;
+			audioSource.PlayOneShot(clip);
+			StartCoroutine(NotifyWhenDone());
+		}
+
+		private IEnumerator NotifyWhenDone()
+		{
+			// Waits the length of audioSource.clip, not the one-shot clip, then polls each frame
+			// until the source is silent.
+			yield return new WaitForSeconds(audioSource.clip.length);
+			while (audioSource.isPlaying)
+			{
+				yield return null;
+			}
+			this.onDone(audioSource);
+		}
+	}
+}
