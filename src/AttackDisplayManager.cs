@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using GameSimulation;
 using Infrastructure;
 using Vector3 = UnityEngine.Vector3;
 

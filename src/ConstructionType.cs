@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Infrastructure;
-using static MapObjectComponentUpkeep;
+using static RalsaNo.MapObjectComponentUpkeep;
 
 namespace RalsaNo
 {

@@ -1,7 +1,6 @@
 using System.Linq;
 using Infrastructure;
 using GameAnalyticsSDK;
-using I2.Loc;
 using UnityEngine;
 using UnityEngine.Events;
 using RalsaNo.State;

@@ -1,5 +1,4 @@
 using Infrastructure;
-using Infrastructure.ABTests;
 using System.Collections.Generic;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 using System;
 using Infrastructure;
-using UI.GameplayPanels;
 
 namespace RalsaNo {
     public class ExpeditionMinigameManager {

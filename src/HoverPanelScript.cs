@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using Infrastructure;
-using Infrastructure.BuildingHighlights;
-using Infrastructure.ColorFillHighlights;
 
 namespace RalsaNo
 {

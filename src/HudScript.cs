@@ -1,3 +1,4 @@
+using Infrastructure;
 using TMPro;
 using UnityEngine;
 

@@ -5,7 +5,7 @@ namespace RalsaNo
     /// <summary>
     /// Exposes the concrete entity behind the interface.
     /// </summary>
-    public interface IMapEntity: IGameEntity
+    public interface IMapEntity: IGameEntity, IHasWorldPosition, IHasGridPosition, IHasDistanceCalc
     {
         MapEntity ThisMapEntity { get; }
     }

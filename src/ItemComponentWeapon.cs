@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Infrastructure;
 using UnityEngine;
-using static Infrastructure.GameConfig;
+using static RalsaNo.GameConfig;
 using static Infrastructure.TextUtils;
 using static Infrastructure.Utils;
 using Debug = UnityEngine.Debug;

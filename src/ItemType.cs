@@ -1,3 +1,4 @@
+using Infrastructure;
 using System.Collections.Generic;
 using UnityEngine;
 using System.Linq;
@@ -5,7 +6,7 @@ using System;
 
 namespace RalsaNo
 {
-	[Infrastructure.Serializable(1)]
+	[System.Serializable]
 	public class ItemType : Infrastructure.TypeBase, Infrastructure.IHasIcon, Infrastructure.IHasLevelIcon, IGamepediaEntry, Infrastructure.IIdentifiable
 	{
 		private ItemComponentBuildingModule _buildingModule;

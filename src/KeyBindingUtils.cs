@@ -1,3 +1,4 @@
+using Infrastructure;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;

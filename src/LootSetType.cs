@@ -2,7 +2,7 @@ using Infrastructure;
 
 namespace RalsaNo
 {
-	[Serializable(1)]
+	[System.Serializable]
 	public class LootSetType : TypeBase
 	{
 		protected override string TypeConfigKey { get { return "loot-sets"; } }

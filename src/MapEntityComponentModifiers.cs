@@ -17,7 +17,7 @@ namespace RalsaNo
             config = new ComponentConfigData(ComponentConfig);
         }
 
-        public class ComponentConfigData : ComponentConfigDataBase
+        public class ComponentConfigData : Infrastructure.ComponentConfigDataBase
         {
             public ModifierSet modifiers { get; protected set; }
 

@@ -4,7 +4,7 @@ using UnityEngine;
 
 namespace RalsaNo
 {
-	[Serializable(1)]
+	[System.Serializable]
 	public abstract class MapEntityType : TypeBase
 	{
 		public string PrefabName { get; protected set; }

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Infrastructure;
-using Logic;
 using UnityEngine.UI;
 using System.Linq;
 using TMPro;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Infrastructure;
-using Logic;
 using UnityEngine;
 
 namespace RalsaNo

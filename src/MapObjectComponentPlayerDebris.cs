@@ -3,7 +3,6 @@ using Infrastructure;
 using RalsaNo.State;
 using UnityEngine.UI;
 using System.Linq;
-using RalsaNo.Backend;
 using TMPro;
 
 namespace RalsaNo

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Infrastructure;
-using Logic;
 using RalsaNo.State;
 using UnityEngine;
 

@@ -6,7 +6,7 @@ using RalsaNo.State;
 
 namespace RalsaNo
 {
-	[Serializable(1)]
+	[System.Serializable]
 	public class MapObjectType : MapEntityType
 	{
 		protected ConstructionType _construction;

@@ -3,7 +3,7 @@ using UnityEngine;
 
 namespace RalsaNo
 {
-	[Serializable(1)]
+	[System.Serializable]
 	public class MapSpawnType : TypeBase
 	{
 		protected override string TypeConfigKey => "map-spawns";

@@ -1,8 +1,5 @@
-using Application.Data.ActionButton;
-using EasyButtons;
 using Infrastructure;
 using Priority_Queue;
-using ServerCommunication;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;

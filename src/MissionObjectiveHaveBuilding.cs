@@ -99,7 +99,7 @@ namespace RalsaNo
 
 		protected void ObjectAdded(MapObject obj)
 		{
-			ManagerMapObjectsInMap objectsManager = MapInstance.CurrentMap?.ObjectsManager;
+			ObjectsManager objectsManager = MapInstance.CurrentMap?.ObjectsManager;
 			// Objects added while the map objects are moving are ignored.
 			if (objectsManager == null || objectsManager.IsMoving)
 			{

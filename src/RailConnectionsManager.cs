@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Infrastructure;
 using GameAnalyticsSDK;
-using GameAnalyticsSDK.Setup;
 using UnityEngine;
 using UnityEngine.Assertions;
 using UnityEngine.UI;

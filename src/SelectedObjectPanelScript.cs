@@ -1,5 +1,3 @@
-using Application.Data.ObjectType;
-using Application.Libs.Utilities.Operator;
 using System.Collections.Generic;
 using System.Linq;
 using Infrastructure;

@@ -1,5 +1,4 @@
 using System;
-using ServerCommunication;
 using UnityEngine;
 using UnityEngine.EventSystems;
 

@@ -1,4 +1,3 @@
-using Application.Libs.Utilities.Operator;
 using Infrastructure;
 using System;
 using System.Collections;

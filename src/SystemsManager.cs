@@ -326,7 +326,7 @@ namespace RalsaNo
 		/// it, and the player, build manager and inventory need the city map. If the saved state
 		/// holds no city map, createMap must create one before the camera and player are set up.
 		/// </summary>
-		public void InitializeSystems(GameState gameState, Action createMap)
+		public void InitializeSystems(GameState gameState, Action createMap = null)
 		{
 			if(initialized)
 			{

@@ -1,3 +1,4 @@
+using Infrastructure;
 using System;
 using System.Threading;
 using UnityEngine;

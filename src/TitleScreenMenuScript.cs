@@ -7,9 +7,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using State;
-using Town;
-using Story;
 using RalsaNo.State;
 using RalsaNo;
 

@@ -1,5 +1,4 @@
 using Infrastructure;
-using State;
 using System.Linq;
 using TMPro;
 using UnityEngine;

@@ -1,3 +1,4 @@
+using Infrastructure;
 using RalsaNo.State;
 
 namespace RalsaNo

@@ -2,11 +2,9 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Infrastructure;
-using SimpleJSON;
 using Object = UnityEngine.Object;
 using static Infrastructure.Utils;
 using static Infrastructure.ExtensionUtils;
-using static MyExtensions;
 
 namespace RalsaNo
 {

@@ -5,15 +5,6 @@ using UnityEngine;
 
 namespace RalsaNo
 {
-    public interface IWarningData : IIconTextSlabData
-    {
-        bool IsWarningActive();
-        MissionType MissionToLaunch { get; }
-        bool ShowSplash { get; }
-        string WarningSound { get; }
-        bool IsNotification { get; }
-    }
-
     /// <summary>
     /// Shared state for HUD warning slabs; the setters raise onUpdated only when the value really
     /// changes.

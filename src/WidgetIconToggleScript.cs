@@ -1,5 +1,4 @@
 using System;
-using Common;
 using Infrastructure;
 using UnityEngine;
 using UnityEngine.EventSystems;

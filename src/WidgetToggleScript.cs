@@ -1,4 +1,3 @@
-using Common;
 using Infrastructure;
 using TMPro;
 using UnityEngine;

@@ -1,6 +1,6 @@
 using Infrastructure;
 using RalsaNo;
-using RalsaNo.GameConfig;
+using static RalsaNo.GameConfig;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Infrastructure
+{
+	public interface IHasIcon
+	{
+		Sprite Icon { get; }
+	}
+}

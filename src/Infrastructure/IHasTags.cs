@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace Infrastructure
+{
+	public interface IHasTags
+	{
+		HashSet<string> Tags { get; }
+
+		bool HasTag(string tag);
+	}
+}

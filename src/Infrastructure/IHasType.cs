@@ -1,0 +1,10 @@
+namespace Infrastructure
+{
+	/// <summary>
+	/// A live object made from a config type.
+	/// </summary>
+	public interface IHasType
+	{
+		TypeBase TypeBase { get; }
+	}
+}

@@ -1,0 +1,22 @@
+using System;
+
+namespace Infrastructure
+{
+	/// <summary>
+	/// Two values kept together; serializable, so save states can hold it.
+	/// </summary>
+	[Serializable]
+	public class Pair<T1, T2>
+	{
+		public T1 first;
+		public T2 second;
+
+		public Pair(T1 first, T2 second)
+		{
+			this.first = first;
+			this.second = second;
+		}
+
+		public override string ToString() => "(" + first + ", " + second + ")";
+	}
+}

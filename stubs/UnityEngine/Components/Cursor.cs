@@ -1,0 +1,17 @@
+// Stand-in for the engine's Cursor: keeps visibility, lock state and the cursor image set; shows nothing.
+namespace UnityEngine
+{
+	public static class Cursor
+	{
+		public static bool visible { get; set; } = true;
+		public static CursorLockMode lockState { get; set; }
+		internal static Texture2D texture;
+		internal static Vector2 hotspot;
+
+		public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode)
+		{
+			Cursor.texture = texture;
+			Cursor.hotspot = hotspot;
+		}
+	}
+}

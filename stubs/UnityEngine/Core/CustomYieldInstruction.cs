@@ -1,0 +1,18 @@
+// Stands in for UnityEngine.CustomYieldInstruction: a yield value that waits while keepWaiting is true; nothing left out.
+using System.Collections;
+
+namespace UnityEngine
+{
+	public abstract class CustomYieldInstruction : IEnumerator
+	{
+		public abstract bool keepWaiting { get; }
+
+		public object Current => null;
+
+		public bool MoveNext() => keepWaiting;
+
+		public virtual void Reset()
+		{
+		}
+	}
+}

@@ -1,0 +1,35 @@
+// Stands in for UnityEngine.Debug: writes log lines to the console; leaves out drawing, context highlighting and the log handler.
+using System;
+
+namespace UnityEngine
+{
+	public static class Debug
+	{
+		public static void Log(object message) => Write("", message);
+
+		public static void Log(object message, Object context) => Write("", message);
+
+		public static void LogWarning(object message) => Write("Warning: ", message);
+
+		public static void LogWarning(object message, Object context) => Write("Warning: ", message);
+
+		public static void LogError(object message) => Write("Error: ", message);
+
+		public static void LogError(object message, Object context) => Write("Error: ", message);
+
+		public static void LogException(Exception exception) => Write("Exception: ", exception);
+
+		public static void LogException(Exception exception, Object context) => Write("Exception: ", exception);
+
+		public static void LogFormat(string format, params object[] args) => Write("", string.Format(format, args));
+
+		public static void LogWarningFormat(string format, params object[] args) => Write("Warning: ", string.Format(format, args));
+
+		public static void LogErrorFormat(string format, params object[] args) => Write("Error: ", string.Format(format, args));
+
+		static void Write(string level, object message)
+		{
+			Console.WriteLine(level + (message ?? "Null"));
+		}
+	}
+}

@@ -1,0 +1,51 @@
+// Stands in for UnityEngine.Resources: text assets read from Resources/ beside the program, else a blank placeholder of the asked type; leaves out real asset bundles.
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+
+namespace UnityEngine
+{
+	public static class Resources
+	{
+		public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
+
+		/// <summary>Loads Resources/path(.txt|.json|.bytes) for a TextAsset when present; otherwise gives a new blank object of the type named after the path's last part (for a component, on a new GameObject kept out of the scene like a prefab).</summary>
+		public static Object Load(string path, Type systemTypeInstance)
+		{
+			var name = path.Substring(path.LastIndexOf('/') + 1);
+			if (systemTypeInstance == typeof(GameObject) || typeof(Component).IsAssignableFrom(systemTypeInstance))
+			{
+				var go = EngineLoop.MakeAsset(new GameObject(name));
+				return systemTypeInstance == typeof(GameObject) ? go : go.AddComponent(systemTypeInstance);
+			}
+			Object result = null;
+			if (systemTypeInstance.IsAssignableFrom(typeof(TextAsset)))
+			{
+				foreach (var ext in new[] { ".txt", ".json", ".bytes", "" })
+				{
+					var file = Path.Combine(Application.dataPath, "Resources", path + ext);
+					if (File.Exists(file))
+					{
+						result = new TextAsset(File.ReadAllText(file));
+						break;
+					}
+				}
+			}
+			result ??= Placeholder(systemTypeInstance == typeof(Object) ? typeof(TextAsset) : systemTypeInstance);
+			result.name = name;
+			return result;
+		}
+
+		/// <summary>A new object from the type's simplest constructor, with 1 for whole-number arguments (a 1x1 texture) and defaults for the rest.</summary>
+		static Object Placeholder(Type type)
+		{
+			var ctor = type.GetConstructors(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).OrderBy(c => c.GetParameters().Length).First();
+			var args = ctor.GetParameters().Select(p => p.ParameterType == typeof(int) ? 1 : p.ParameterType.IsValueType ? Activator.CreateInstance(p.ParameterType) : null).ToArray();
+			return (Object)ctor.Invoke(args);
+		}
+
+		/// <summary>Nothing is cached, so this completes at once.</summary>
+		public static AsyncOperation UnloadUnusedAssets() => new AsyncOperation(true);
+	}
+}

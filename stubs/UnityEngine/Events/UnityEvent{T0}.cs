@@ -1,0 +1,24 @@
+// Stands in for UnityEngine.Events.UnityEvent<T0>: keeps runtime listeners and runs them on Invoke; leaves out persistent (inspector) listeners.
+using System.Collections.Generic;
+
+namespace UnityEngine.Events
+{
+	public class UnityEvent<T0>
+	{
+		readonly List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
+
+		public void AddListener(UnityAction<T0> call) => listeners.Add(call);
+
+		public void RemoveListener(UnityAction<T0> call) => listeners.Remove(call);
+
+		public void RemoveAllListeners() => listeners.Clear();
+
+		public void Invoke(T0 arg0)
+		{
+			foreach (var call in listeners.ToArray())
+			{
+				call(arg0);
+			}
+		}
+	}
+}

@@ -1,0 +1,7 @@
+// Stands in for UnityEngine.Rendering.PostProcessing.Bloom, an effect of a profile with only the enabled switch; renders nothing.
+namespace UnityEngine.Rendering.PostProcessing
+{
+	public sealed class Bloom : PostProcessEffectSettings
+	{
+	}
+}

@@ -1,0 +1,12 @@
+// Stands in for UnityEngine.UI.RawImage: keeps its texture and UV rect; draws nothing.
+namespace UnityEngine.UI
+{
+	public class RawImage : Graphic
+	{
+		public Texture texture { get; set; }
+
+		public Rect uvRect { get; set; } = new Rect(0f, 0f, 1f, 1f);
+
+		public Texture mainTexture => texture;
+	}
+}
