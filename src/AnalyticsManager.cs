@@ -145,7 +145,7 @@ namespace RalsaNo
 		/// Only accumulates; nothing is sent until the next OnGameUpdate. Building 2 then 3 walls
 		/// in one update sends a single event with 5.
 		/// </summary>
-		public static void LogBuildingBuilt(ConstructionType construction, int amount)
+		public static void LogBuildingBuilt(ConstructionType construction, int amount = 1)
 		{
 			if (!CheckInit()) return;
 			buildAmounts[construction] = buildAmounts.GetOrDefault(construction, 0) + amount;

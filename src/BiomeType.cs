@@ -153,7 +153,7 @@ namespace RalsaNo
         {
             // Landing is allowed when the required modifier, applied to a base of 0, yields a
             // positive value.
-            return RequiredModifierToLand == null || StatModifiersManager.Instance.ApplyModifiers(0, modifiers: RequiredModifierToLand) > 0;
+            return RequiredModifierToLand == null || StatModifiersManager.Instance.ApplyModifiers(0, null, RequiredModifierToLand) > 0;
         }
     }
 }

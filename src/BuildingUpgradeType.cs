@@ -111,7 +111,7 @@ namespace RalsaNo
                 return Costs;
             // The cost multiplier is floored at 0.3, so discounts never go below 30 percent of the
             // base cost.
-            var multiplier = Mathf.Max(0.3f, StatModifiersManager.Instance.ApplyModifiers(1, modifiers: "upgrade-costs", specifiers: objType.ModifierSpecifiers));
+            var multiplier = Mathf.Max(0.3f, StatModifiersManager.Instance.ApplyModifiers(1, null, "upgrade-costs", specifiers: objType.ModifierSpecifiers));
             // Near 1 the unmodified Costs instance itself is returned, so callers must not change
             // it.
             if (Utils.FloatEqual(multiplier, 1, 0.0001f))
@@ -125,7 +125,7 @@ namespace RalsaNo
         IEnumerable<DisplayBuilderWidgetData> GetComplexHover()=>
             GetComplexHover(null, true);
         
-        public IEnumerable<DisplayBuilderWidgetData> GetComplexHover(MapObject obj, bool showAvailableAt)
+        public IEnumerable<DisplayBuilderWidgetData> GetComplexHover(MapObject obj, bool showAvailableAt = false)
         {
             var builder = new List<DisplayBuilderWidgetData>();
             

@@ -18,7 +18,7 @@ namespace RalsaNo
 		[SerializeField] private TextMeshProUGUI sizeTitle;
 
 
-		public void Initialize(CitySizeConfig obj, UnityActions actions, object[] properties)
+		public void Initialize(CitySizeConfig obj, UnityActions actions = null, object[] properties = null)
 		{
 			this.Initialize(actions, obj);
 			sizeTitle.text = obj.Name;

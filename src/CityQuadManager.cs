@@ -141,7 +141,7 @@ namespace RalsaNo {
 			return centerWorld + new WorldPosition(quadX * state.quadSize.x, quadY * state.quadSize.y);
 		}
 
-		public void AddCityQuadrant(MapInstance map, GridPosition quad, bool expanded, bool purchased) {
+		public void AddCityQuadrant(MapInstance map, GridPosition quad, bool expanded = false, bool purchased = false) {
 			// Adding an already owned quad does nothing, so its counters and achievements are not
 			// counted twice.
 			if (state.ownedQuads[quad.x + centerQuadIndex.x, quad.y + centerQuadIndex.y]) {
@@ -161,7 +161,7 @@ namespace RalsaNo {
 					IEnumerable<MapObjectComponentDestroyOnBuild> components = mapObject.Type.TypeComponents.GetComponentsOfType<MapObjectComponentDestroyOnBuild>();
 					if (!components.IsEmpty()) {
 						objToDestroy.Add(mapObject);
-					} else if (mapObject.Type.TypeComponents.GetComponentOfType<MapObjTypeComponentBlockAround>()?.HasTag("block-obj") ?? false) {
+					} else if ((mapObject.Type.TypeComponents.GetComponentOfType<MapObjTypeComponentBlockAround>() as IHasTags)?.HasTag("block-obj") ?? false) {
 						rebuildBlockAround.Add(mapObject);
 					}
 				}

@@ -324,7 +324,7 @@ namespace RalsaNo {
 		}
 
 		void ForceElections() {
-			SystemsManager.Instance.PanelManager.OpenCouncilWindow(onlyAliveMember: false, hasSkipButton: true);
+			SystemsManager.Instance.PanelManager.OpenCouncilWindow();
 		}
 
 		public class IconNameSet {

@@ -23,7 +23,7 @@ namespace RalsaNo
 		private Image factionIcon;
 		[SerializeField]
 		private TextMeshProUGUI bonusesText;
-		public void Initialize(CouncilmanInstance obj, UnityActions actions, object[] properties)
+		public void Initialize(CouncilmanInstance obj, UnityActions actions = null, object[] properties = null)
 		{
 			this.Initialize(actions, obj);
 			this.Refresh();

@@ -214,7 +214,7 @@ namespace RalsaNo
                 this.producedSlabData = GameUtils.CreateIconTextSlabDataFromItem(craft.ItemType, this.GetCountText(craft.ItemType, craft.Amount));
                 this.producedItemSlab.Initialize(this.producedSlabData);
                 
-                var builder = craft.ItemType.GetComplexHover(false);
+                var builder = craft.ItemType.GetComplexHover(false, true);
                 // Drops the first entry of the item hover, which the info title already covers
                 // with the recipe name.
                 builder.RemoveAt(0);

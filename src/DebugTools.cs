@@ -225,7 +225,7 @@ namespace RalsaNo{
 		{
 			var mapManager = SystemsManager.Instance.MapManager;
             // Full raid at the current threat level with a multiplier of 1.
-            mapManager.CityMap.EnemyRaidSystem.SpawnEnemyRaid(mapManager.CityMap.EnemyRaidSystem.CurrentThreatLevel, 1f, oneColumn: false);
+            mapManager.CityMap.EnemyRaidSystem.SpawnEnemyRaid(mapManager.CityMap.EnemyRaidSystem.CurrentThreatLevel, 1f);
         }
 
         public void SpawnRaidWarning()

@@ -11,7 +11,7 @@ namespace RalsaNo
 		/// CostsContainer itself when it is created. Empty costs are skipped unless addIfEmpty is
 		/// set.
 		/// </summary>
-		public static void AddCostsAndCreateCostsContainer(this List<DisplayBuilderWidgetData> hoverData, Inventory costs, IReadOnlyInventory haveInventory, bool addIfEmpty = false, string costsPrefabName = "HoverWidgetItemListPrefab")
+		public static void AddCostsAndCreateCostsContainer(this List<DisplayBuilderWidgetData> hoverData, Inventory costs, IReadOnlyInventory haveInventory = null, bool addIfEmpty = false, string costsPrefabName = "HoverWidgetItemListPrefab")
 		{
 			if (addIfEmpty || !costs.IsEmpty)
 			{
@@ -40,7 +40,7 @@ namespace RalsaNo
 			hoverData.Add(new DisplayBuilderWidgetData() { widgetPrefabName = hasText ? "HoverWidgetIconTextSlabListPrefab" : "HoverWidgetIconOnlySlabListPrefab", initData = items });
 		}
 
-		public static void AddIconTextSlab(this List<DisplayBuilderWidgetData> hoverData, IIconTextSlabData data, UnityActions actions, object[] extras = null)
+		public static void AddIconTextSlab(this List<DisplayBuilderWidgetData> hoverData, IIconTextSlabData data, UnityActions actions = null, object[] extras = null)
         {
 			hoverData.Add(new DisplayBuilderWidgetData() { widgetPrefabName = "DisplayBuilderIconTextSlabPrefab", initData = new DisplayBuilderWidgetIconTextSlab.CreateContainerInitData() { data = data, actions=actions, extras = extras } });
 		}
@@ -54,7 +54,7 @@ namespace RalsaNo
 		/// input is shown as costs and output as production; either may be empty, and the widget
 		/// hides that side.
 		/// </summary>
-		public static void AddProductionArea(this List<DisplayBuilderWidgetData> hoverData, AccurateInventory input, AccurateInventory output)
+		public static void AddProductionArea(this List<DisplayBuilderWidgetData> hoverData, AccurateInventory input, AccurateInventory output = null)
 		{
 			hoverData.Add(new DisplayBuilderWidgetData { widgetPrefabName = "DisplayBuilderWidgetProductionArea", initData = new DisplayBuilderWidgetProductionArea.InitData { productionValues = output, costValues = input } });
 		}

@@ -54,7 +54,7 @@ namespace RalsaNo
 		/// Each entry spawns until its amount is reached or positionGetter returns null, which ends
 		/// only that entry. Units land at a random point inside the returned cell.
 		/// </summary>
-		public static void SpawnSet(EnemySpawnSetInstance enemies, MapInstance map, Func<UnitType,GridPosition> positionGetter, Action<Unit, GridPosition> spawnCallback)
+		public static void SpawnSet(EnemySpawnSetInstance enemies, MapInstance map, Func<UnitType,GridPosition> positionGetter, Action<Unit, GridPosition> spawnCallback = null)
 		{
 			if (DebugSettings.Instance.noEnemySpawn)
 			{

@@ -174,7 +174,7 @@ namespace RalsaNo
 
         public static void NonExpeditionRewardSelected(ItemInstance item)
         {
-            GameUtils.GivePlayerItemsWithAutoUse(item.ItemType, item.Amount, showPickup: true);
+            GameUtils.GivePlayerItemsWithAutoUse(item.ItemType, item.Amount, showNotification: true);
             SystemsManager.Instance.CraftingManager.SetAcquiredItem(item.ItemType);
         }
 
@@ -351,7 +351,7 @@ namespace RalsaNo
                 // The modifier may make the option count fractional; it is rounded to the nearest
                 // whole number.
                 if (StatModifiersManager.Instance != null)
-                    optionsCount = Mathf.RoundToInt(StatModifiersManager.Instance.ApplyModifiers(optionsCount, statName:"expedition-options"));
+                    optionsCount = Mathf.RoundToInt(StatModifiersManager.Instance.ApplyModifiers(optionsCount, null, "expedition-options"));
                 int lowLevelOptions = GameConfig.Config.GetValue<int>("config.expeditions.low-level-options");
                 var state = new State();
                 state.options = new HashSet<ExpeditionOption.State>();
@@ -403,9 +403,9 @@ namespace RalsaNo
         /// <summary>
         /// Speed modifiers above 1 shorten the time; 300 with a modifier of 1.5 gives 200.
         /// </summary>
-        public int ModifiedPreparationTime { get { return Mathf.RoundToInt(PreparationTime / StatModifiersManager.Instance.ApplyModifiers(1, statName: "expedition-speed")); } }
+        public int ModifiedPreparationTime { get { return Mathf.RoundToInt(PreparationTime / StatModifiersManager.Instance.ApplyModifiers(1, null, "expedition-speed")); } }
         public int ExpeditionTime { get { return state.expeditionTime; } set { state.expeditionTime = value; } }
-        public int ModifiedExpeditionTime { get { return Mathf.RoundToInt(ExpeditionTime / StatModifiersManager.Instance.ApplyModifiers(1, statName: "expedition-speed")); } }
+        public int ModifiedExpeditionTime { get { return Mathf.RoundToInt(ExpeditionTime / StatModifiersManager.Instance.ApplyModifiers(1, null, "expedition-speed")); } }
         public AccurateInventory PreparationOngoingCosts { get; protected set; }
         public int Workers { get { return state.workerCosts; } set { state.workerCosts = value; } }
         public List<ExpeditionRewardLevelData> Rewards { get; private set; }
@@ -450,7 +450,7 @@ namespace RalsaNo
         {
             // Works on a copy so the stored upfront costs never carry the modifier.
             var result = upfrontCosts.MakeCopy();
-            float costMod = StatModifiersManager.Instance.ApplyModifiers(1, statName: "expedition-costs");
+            float costMod = StatModifiersManager.Instance.ApplyModifiers(1, null, "expedition-costs");
             return result.Multiply(costMod);
         }
 

@@ -52,7 +52,7 @@ namespace RalsaNo
 		/// <summary>
 		/// Creates a blank game object with a mesh filter, mesh renderer and material.
 		/// </summary>
-		public static GameObject CreateObjectFromMesh(Mesh mesh, string name, Material mat, Vector3 pos, int orderInLayer, Transform parent = null)
+		public static GameObject CreateObjectFromMesh(Mesh mesh, string name, Material mat, Vector3 pos, int orderInLayer = 0, Transform parent = null)
 		{
 			var obj = new GameObject(name);
 
@@ -154,7 +154,7 @@ namespace RalsaNo
 			return GetSharedItemCount(TypesManager.GetByKeyWithNull<ItemType>(item));
 		}
 
-		public static bool RemoveSharedCosts(IReadOnlyInventory costs, bool allowPartial)
+		public static bool RemoveSharedCosts(IReadOnlyInventory costs, bool allowPartial = false)
 		{
 			if (!allowPartial && !HasSharedCosts(costs))
 				return false;
@@ -164,7 +164,7 @@ namespace RalsaNo
 			return true;
 		}
 
-		public static bool RemoveSharedCosts(ItemType item, int amount, bool allowPartial)
+		public static bool RemoveSharedCosts(ItemType item, int amount, bool allowPartial = false)
 		{
 			if (!allowPartial && !HasSharedCosts(item, amount))
 				return false;
@@ -334,7 +334,7 @@ namespace RalsaNo
 			return ParseInventory(ConfigUtils.ParseDictionary<int>(config, dictName));
 		}
 
-		public static Inventory ParseInventory(Dictionary<string, int> dict)
+		public static Inventory ParseInventory(this Dictionary<string, int> dict)
 		{
 			// Very simple function which parses a dictionary of <ProductKey, Amount> and returns an inventory object
 			var typesManager = TypesManager.Instance;
@@ -523,7 +523,7 @@ namespace RalsaNo
 			return inv;
 		}
 
-		public static void ShowErrorMessageWithSound(string msg, string sound = "error")
+		public static void ShowErrorMessageWithSound(string msg = null, string sound = "error")
 		{
 			if (!string.IsNullOrEmpty(msg))
 				SystemsManager.Instance.MessageSystem.ShowMessage(msg, Color.red);
@@ -726,7 +726,7 @@ namespace RalsaNo
 		// Vanilla extensions
 		//
 
-		public static IconTextSlabData CreateIconTextSlabDataFromItem(ItemType item, string text)
+		public static IconTextSlabData CreateIconTextSlabDataFromItem(ItemType item, string text = null)
 		{
 			var slab = new IconTextSlabData(item.Icon, item.Key, text, item.Hover);
 			slab.SetLevelIcon(item.LevelIcon);

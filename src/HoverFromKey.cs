@@ -49,7 +49,7 @@ namespace RalsaNo
         /// SetTexts() runs after the assignment, so a non-empty keyTitle or keyBody still overrides
         /// the title or body given here.
         /// </summary>
-        public void SetTexts(string title, string body)
+        public void SetTexts(string title, string body = null)
         {
             textTitle = title;
             textBody = body;

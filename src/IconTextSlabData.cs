@@ -28,7 +28,7 @@ namespace RalsaNo
 
         }
 
-        public IconTextSlabData(Sprite icon, string key, string countText,string hover)
+        public IconTextSlabData(Sprite icon, string key, string countText = null,string hover = null)
         {
             Icon = icon;
             Key = key;

@@ -28,6 +28,6 @@ namespace RalsaNo
 
 		public abstract void ActivateLiftoffMode();
 
-		public abstract void DeactivateLiftoffMode(bool immediate);
+		public abstract void DeactivateLiftoffMode(bool immediate = false);
 	}
 }

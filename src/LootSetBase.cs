@@ -5,7 +5,7 @@ namespace RalsaNo
 {
     public abstract class LootSetBase
     {
-        public abstract Inventory GenerateLoot(ILootSetGenParams genParams);
+        public abstract Inventory GenerateLoot(ILootSetGenParams genParams = null);
 
         /// <summary>
         /// The concrete loot set class is named in config and is given that config as its only

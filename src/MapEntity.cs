@@ -6,7 +6,7 @@ using RalsaNo.State;
 
 namespace RalsaNo
 {
-	public abstract class MapEntity : GameEntity, IMapEntity
+	public abstract class MapEntity : GameEntity, IMapEntity, IDisplayedEntity, IPositionChangeDispatcher
 	{
 		protected new RalsaNo.State.MapEntityState State => (RalsaNo.State.MapEntityState)state;
 		protected MapInstance map;
@@ -121,7 +121,7 @@ namespace RalsaNo
 			return new GridPosition[]{GridPosition};
 		}
 
-		public virtual IEnumerable<AttackEffectBase> GetAttackStatusEffects(MapEntityComponentAttackable target, HashSet<string> specifiers)
+		public virtual IEnumerable<AttackEffectBase> GetAttackStatusEffects(MapEntityComponentAttackable target, HashSet<string> specifiers = null)
 		{
 			var statusEffectTypes = SystemsManager.Instance.StatusEffectsSystem.GetActiveEffectsForEntity(this);
 			if(statusEffectTypes == null)

@@ -107,7 +107,7 @@ namespace RalsaNo {
 			State.entriesPerSet = new Dictionary<string, List<int>> ();
 			foreach (var option in configData.storeSetOptionAmountsPerDifficulty.Keys) {
 				var setEntries = State.entriesPerSet [option] = new List<int> ();
-				var setConfig = global::GameConfig.Config.GetChild ($"ruins-store.store-sets.{option}");
+				var setConfig = GameConfig.Config.GetChild ($"ruins-store.store-sets.{option}");
 				var chancePerCategory = new Dictionary<string, float> ();
 				var itemChancesPerCategoryPerPrefType = new Dictionary<string, Dictionary<string, Dictionary<CraftingType, float>>> ();
 				int craftsToAdd = configData.storeSetOptionAmountsPerDifficulty[option].GetValue(mapDifficulty).GetRandomInt();
@@ -267,7 +267,7 @@ namespace RalsaNo {
 
 			public ComponentConfigData(ConfigEntity config) {
 				this.storeType = config.GetValue<string>("store-type");
-				var typeConfig = global::GameConfig.Config.GetChild ($"ruins-store.store-types.{storeType}");
+				var typeConfig = GameConfig.Config.GetChild ($"ruins-store.store-types.{storeType}");
 				this.storeSetOptionAmountsPerDifficulty = new Dictionary<string, RangeDefintions<RangeValue>> ();
 				this.storeSetChargesPerDifficulty = new Dictionary<string, RangeDefintions<RangeValue>> ();
 				foreach (var setConfig in typeConfig.GetChild("store-sets").GetChildEntities()) {

@@ -129,7 +129,7 @@ namespace RalsaNo
 
         public IEnumerable<IConveyorMoveNode> GetNodesInPosition(GridPosition pos)
         {
-            return posToNodes.GetOrDefault(pos) ?? Array.Empty<IConveyorMoveNode>();
+            return (IEnumerable<IConveyorMoveNode>)posToNodes.GetOrDefault(pos) ?? Array.Empty<IConveyorMoveNode>();
         }
 
         public void ChangeRailDirection(GridPosition src, GridPosition dest)
@@ -260,7 +260,7 @@ namespace RalsaNo
         {
             var nodesInSrcPos = posToNodes.GetOrDefault(srcPos);
             
-            foreach (IConveyorMoveNode srcNode in nodesInSrcPos ?? Array.Empty<IConveyorMoveNode>())
+            foreach (IConveyorMoveNode srcNode in (IEnumerable<IConveyorMoveNode>)nodesInSrcPos ?? Array.Empty<IConveyorMoveNode>())
             {
                 // if we remove a splitter, we need to remove its current connection as well. 
                 if (srcNode is MapObjectComponentTransport)

@@ -18,7 +18,7 @@ namespace RalsaNo
             public float enemyStrength;
             public int extraMapDifficulty;
 
-            public State(int waveNum, float timeInRaid, float enemyStrength, int extraMapDifficulty)
+            public State(int waveNum, float timeInRaid, float enemyStrength = 1f, int extraMapDifficulty = 0)
             {
                 this.waveNum = waveNum;
                 this.timeInRaid = timeInRaid;

@@ -55,7 +55,7 @@ namespace RalsaNo
         /// Add and fully initialize a new scene instance for a line.
         /// </summary>
         public static ProductionLineScript AddLine(Transform parent, ItemType item, float balance, Func<ItemType, int> getAmount,
-                                                   Func<ItemType, float> getProgress, UnityActions actions)
+                                                   Func<ItemType, float> getProgress, UnityActions actions = null)
         {
             // Stays uninitialized until Initialize or InitializeAssigned is called on the result.
             ProductionLineScript result = AddLine(parent);

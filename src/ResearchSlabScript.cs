@@ -16,7 +16,7 @@ namespace RalsaNo
 			Refresh();
 		}
 
-		public void Initialize(ResearchType obj, UnityActions actions, object[] properties)
+		public void Initialize(ResearchType obj, UnityActions actions = null, object[] properties = null)
 		{
 			Initialize(actions, obj);
 			// Refresh returns early until this item is set, so the base Initialize call above

@@ -137,7 +137,7 @@ namespace RalsaNo
                 saveFile);
         }
 
-        public void AutoSave(bool ignoreLastSaveTime, Action callback)
+        public void AutoSave(bool ignoreLastSaveTime, Action callback = null)
         {
             if (DebugSettings.Instance.disableAutosave)
             {

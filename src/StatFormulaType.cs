@@ -9,6 +9,7 @@ namespace RalsaNo
 	{
 		Multiplier,
 		Additive,
-		Exponential
+		Exponential,
+		Multiplicative = Multiplier
 	}
 }

@@ -26,7 +26,7 @@ namespace RalsaNo
 			}
 		}
 
-		public virtual void Initialize(Infrastructure.ITextSlabContent obj, UnityActions actions, object[] properties)
+		public virtual void Initialize(Infrastructure.ITextSlabContent obj = null, UnityActions actions = null, object[] properties = null)
 		{
 			this.Initialize(actions, obj);
 		}

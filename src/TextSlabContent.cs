@@ -27,7 +27,7 @@ namespace RalsaNo
 		{
 		}
 
-		public TextSlabContent(string text, string hover, string key)
+		public TextSlabContent(string text, string hover = null, string key = null)
 		{
 			this.TextSlabText = text;
 			this.TextSlabHover = hover;

@@ -114,7 +114,7 @@ namespace RalsaNo {
                         turretsPerGrid.GetOrAddNew(x).Add(turret);
                     }
                     // Turrets on the enemy side scan player units, and the rest scan enemy units.
-                    var oppositeOwner = ai.first.MapEntity.IsEnemy ? UnitPositionManager.UnitOwner.player : UnitPositionManager.UnitOwner.enemy;
+                    var oppositeOwner = ai.first.MapEntity.IsEnemy ? UnitPositionManager.UnitOwner.Player : UnitPositionManager.UnitOwner.Enemy;
                     foreach (var x in GetAiTiles(turret)) {
                         // Enemies already standing in range would never fire onGridChanged for
                         // this new turret, so they are pushed through TargetGridChanged once here.

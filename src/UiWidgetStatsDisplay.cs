@@ -19,7 +19,7 @@ namespace RalsaNo
         private Func<string> getStats;
 
 
-        public static UiWidgetStatsDisplay Create(string title, string hover, Func<string> getStats, bool updating)
+        public static UiWidgetStatsDisplay Create(string title, string hover, Func<string> getStats, bool updating = false)
         {
             var obj = UnityEngine.Object.Instantiate(ResourceLoader<UiWidgetStatsDisplay>.GetResource("Prefabs/UiWidgets", "SelectedWidgetStats"));
             obj.Initialize(title, hover, getStats, updating);

@@ -10,6 +10,8 @@ namespace Infrastructure
 	{
 		protected GameEntity entity;
 
+		public GameComponent ThisComponent => this;
+
 		public GameComponent(GameComponentState state, GameEntity entity) : base(state)
 		{
 			this.entity = entity;

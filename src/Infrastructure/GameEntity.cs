@@ -12,16 +12,25 @@ namespace Infrastructure
 	{
 		protected GameEntityState state;
 		protected Dictionary<uint, GameComponent> components = new Dictionary<uint, GameComponent>();
+		private uint statelessId;
+		private uint lastStatelessId = uint.MaxValue;
 
 		public event Action<GameComponent> onChildComponentAdded;
 		public event Action<GameComponent> onChildComponentRemoved;
 
-		public uint EntityId => state.id;
+		/// <summary>
+		/// The id in the state; a component without state gets one (from the top down) when added.
+		/// </summary>
+		public uint EntityId => state != null ? state.id : statelessId;
+		public GameEntity ThisEntity => this;
 
+		/// <summary>
+		/// A null state (a component made in code) has no saved components.
+		/// </summary>
 		public GameEntity(GameEntityState state)
 		{
 			this.state = state;
-			foreach (var componentState in state.components.ToArray())
+			foreach (var componentState in state?.components.ToArray() ?? new GameComponentState[0])
 			{
 				CacheComponent(componentState);
 			}
@@ -62,6 +71,16 @@ namespace Infrastructure
 		}
 
 		/// <summary>
+		/// Adds a component that has no state, so it is not saved; handlers hear of it as of any other.
+		/// </summary>
+		public void AddStatelessComponent(GameComponent component)
+		{
+			((GameEntity)component).statelessId = lastStatelessId--;
+			components[component.EntityId] = component;
+			onChildComponentAdded?.Invoke(component);
+		}
+
+		/// <summary>
 		/// Drops the component and its state; handlers hear of it before the component cleans up.
 		/// </summary>
 		public void RemoveComponent(GameComponent component)
@@ -70,7 +89,10 @@ namespace Infrastructure
 			{
 				return;
 			}
-			state.RemoveComponentState((GameComponentState)component.state);
+			if (component.state is GameComponentState componentState)
+			{
+				state.RemoveComponentState(componentState);
+			}
 			onChildComponentRemoved?.Invoke(component);
 			component.ComponentRemoved();
 		}

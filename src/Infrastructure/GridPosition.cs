@@ -78,6 +78,7 @@ namespace Infrastructure
 
 		public static GridPosition operator +(GridPosition a, GridPosition b) => new GridPosition(a.x + b.x, a.y + b.y);
 		public static GridPosition operator -(GridPosition a, GridPosition b) => new GridPosition(a.x - b.x, a.y - b.y);
+		public static GridPosition operator *(GridPosition a, int m) => new GridPosition(a.x * m, a.y * m);
 		public static GridPosition operator /(GridPosition a, int d) => new GridPosition(a.x / d, a.y / d);
 
 		public static bool operator ==(GridPosition a, GridPosition b)

@@ -1,9 +1,10 @@
 namespace Infrastructure
 {
 	/// <summary>
-	/// Marks the interfaces of components, so they can be looked up on an entity.
+	/// The interfaces of components extend this, so the component behind one can be had.
 	/// </summary>
 	public interface IGameComponent
 	{
+		GameComponent ThisComponent { get; }
 	}
 }

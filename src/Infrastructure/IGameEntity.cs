@@ -3,5 +3,7 @@ namespace Infrastructure
 	public interface IGameEntity
 	{
 		uint EntityId { get; }
+
+		GameEntity ThisEntity { get; }
 	}
 }

@@ -132,8 +132,32 @@ namespace Infrastructure
 			return found;
 		}
 
+		/// <summary>
+		/// Tiles from start to the nearest valid tile that isTarget accepts, both included, through
+		/// valid tiles within the search distance; null when none is reached.
+		/// </summary>
+		public List<GridPosition> GetBFSRoute(GridPosition start, Func<GridPosition, bool> isTarget)
+		{
+			var parents = new GridPosition[size.x, size.y];
+			List<GridPosition> route = null;
+			Search(new[] { start }, (pos, dist) =>
+			{
+				if (!isTarget(pos))
+				{
+					return false;
+				}
+				route = new List<GridPosition>();
+				for (var p = pos; p != null; p = parents[p.x, p.y])
+				{
+					route.Insert(0, p);
+				}
+				return true;
+			}, parents);
+			return route;
+		}
+
 		/// <summary>Visits tiles in order of step count; visit returns true to stop.</summary>
-		protected void Search(IEnumerable<GridPosition> sources, Func<GridPosition, int, bool> visit)
+		protected void Search(IEnumerable<GridPosition> sources, Func<GridPosition, int, bool> visit, GridPosition[,] parents = null)
 		{
 			var distances = new int[size.x, size.y];
 			var queue = new Queue<GridPosition>();
@@ -168,6 +192,10 @@ namespace Infrastructure
 					}
 					distances[nx, ny] = dist + 2;
 					queue.Enqueue(new GridPosition(nx, ny));
+					if (parents != null)
+					{
+						parents[nx, ny] = pos;
+					}
 				}
 			}
 		}

@@ -32,6 +32,10 @@ namespace Infrastructure
 		public string Description { get; protected set; }
 		public HashSet<string> Tags { get; protected set; }
 		public TypeEntity TypeComponents { get; private set; }
+		/// <summary>
+		/// Set by "no-analytics": the type sends no analytics events.
+		/// </summary>
+		public bool NoAnaltics { get; protected set; }
 
 		/// <summary>
 		/// Built on first read (or set while loading) and kept.
@@ -39,6 +43,7 @@ namespace Infrastructure
 		public string FullDescription => _fullDesc ?? (_fullDesc = GenerateFullDescription());
 		public string Hover => GenerateHoverText();
 		public virtual string TextSlabHover => Hover;
+		public virtual string TextSlabText => Name;
 
 		/// <summary>
 		/// The config key of the class, e.g. "items".
@@ -89,6 +94,7 @@ namespace Infrastructure
 			Name = TextUtils.HasName(textKey) ? TextUtils.GetName(textKey) : Key;
 			Description = TextUtils.HasDesc(textKey) ? TextUtils.GetDesc(textKey) : "";
 			Tags = configEntity.ParseSet("tags");
+			NoAnaltics = configEntity.GetValueOrDefault("no-analytics", false);
 			foreach (var componentConfig in GetComponentConfigs("typecomponents"))
 			{
 				TypeComponents.AddComponent(new TypeComponentState(componentConfig));
@@ -108,6 +114,16 @@ namespace Infrastructure
 		public bool HasTag(string tag)
 		{
 			return Tags != null && Tags.Contains(tag);
+		}
+
+		public bool HasAnyTag(IEnumerable<string> tags)
+		{
+			return Tags != null && Tags.Overlaps(tags);
+		}
+
+		public static implicit operator string(TypeBase type)
+		{
+			return type?.Key;
 		}
 
 		public virtual string GetDescriptionText()

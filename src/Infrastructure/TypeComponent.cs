@@ -7,7 +7,10 @@ namespace Infrastructure
 	/// </summary>
 	public class TypeComponent : GameComponent
 	{
+		protected ConfigEntity componentConfig;
+
 		public TypeEntity TypeEntity => (TypeEntity)entity;
+		public TypeBase TypeBase => TypeEntity.Type;
 
 		/// <summary>
 		/// Shown in the type's descriptions; empty for none.
@@ -16,6 +19,7 @@ namespace Infrastructure
 
 		public TypeComponent(GameComponentState state, TypeEntity entity, ConfigEntity componentConfig) : base(state, entity)
 		{
+			this.componentConfig = componentConfig;
 		}
 
 		/// <summary>

@@ -295,7 +295,7 @@ namespace RalsaNo.State
     [Serializable]
     public class MapEntityState:Infrastructure.GameEntityState
     {
-        public MapEntityState(uint id, Infrastructure.WorldPosition worldPosition, List<Infrastructure.GameComponentState> components) : base(id, components)
+        public MapEntityState(uint id, Infrastructure.WorldPosition worldPosition, List<Infrastructure.GameComponentState> components = null) : base(id, components)
         {
             this.worldPosition = worldPosition;
         }

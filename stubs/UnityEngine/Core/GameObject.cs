@@ -13,6 +13,10 @@ namespace UnityEngine
 		internal Transform transformComp;
 		string tagName = "Untagged";
 
+		public GameObject() : this("New Game Object")
+		{
+		}
+
 		public GameObject(string name) : this(name, Type.EmptyTypes)
 		{
 		}
