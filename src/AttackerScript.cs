@@ -41,7 +41,7 @@ namespace RalsaNo
 			attackFacingTransform.forward = (invertFacing ? -1 : 1) * (target - attackFacingTransform.position);
 		}
 
-		public virtual void PerformAttack(Action createProjectileCallback, float attackAnimSpeed)
+		public virtual void PerformAttack(Action createProjectileCallback, float attackAnimSpeed = 1f)
 		{
 			this.createProjectileCallback = createProjectileCallback;
 			TriggerAttackAnimation(attackAnimSpeed);

@@ -34,7 +34,7 @@ namespace RalsaNo
 
 		private int imgIndex;
 
-		public void Initialize(MapGenParams obj, UnityActions actions, object[] properties)
+		public void Initialize(MapGenParams obj, UnityActions actions, params object[] properties)
 		{
 			this.Initialize(actions, obj);
 			// properties[0] must be an int; it picks the biome sprite and wraps by modulo, so any

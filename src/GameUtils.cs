@@ -134,7 +134,7 @@ namespace RalsaNo
 
 		public static IReadOnlyInventory GlobalInventory => SystemsManager.Instance.GlobalStorageSystem.GlobalInventory;
 
-		public static bool HasSharedCosts(IReadOnlyInventory costs)
+		public static bool HasSharedCosts(this IReadOnlyInventory costs)
 		{
 			return HasCosts(SharedInventory, costs);
 		}
@@ -877,7 +877,7 @@ namespace RalsaNo
 			return extra + text;
 		}
 
-		public static string GetSpecifierText(string specifier, bool includeSpecifics = true)
+		public static string GetSpecifierText(this string specifier, bool includeSpecifics = true)
 		{
 			// Direct key, this can be used to override defaults
 			string keyBase = "modifiers.specifier." + specifier;

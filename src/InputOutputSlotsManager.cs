@@ -171,7 +171,7 @@ namespace RalsaNo
             CacheSlot(slotState);
         }
 
-        public void AddSlot(MapObject obj, GridPosition pos, ItemType itemType, bool isOutput, int minRequired)
+        public void AddSlot(MapObject obj, GridPosition pos, ItemType itemType = null, bool isOutput = false, int minRequired = 0)
         {
             if (slotsPerObj.ContainsKey(obj))
             {

@@ -115,7 +115,7 @@ namespace RalsaNo
             return ((GameEntity)obj).GetComponentById<T>(reference.componentId);
         }
 
-        public void RegisterComponentHandler<T>(Action<T> addFunc, Action<T> removeFunc)
+        public void RegisterComponentHandler<T>(Action<T> addFunc, Action<T> removeFunc = null)
         {
             componentHandlerManager.RegisterComponentHandler<T>(addFunc, removeFunc);
         }

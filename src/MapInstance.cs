@@ -446,9 +446,9 @@ namespace RalsaNo
             switch (reference.entityType)
             {
                 case MapEntityClassEnum.MapObject:
-                    return (T)ObjectsManager.GetObjectById(reference.objectId);
+                    return (T)(MapEntity)ObjectsManager.GetObjectById(reference.objectId);
                 case MapEntityClassEnum.Unit:
-                    return (T)UnitsManager.GetObjectById(reference.objectId);
+                    return (T)(MapEntity)UnitsManager.GetObjectById(reference.objectId);
                 default:
                     return null;
             }

@@ -76,7 +76,7 @@ namespace RalsaNo
 								// The flag is set before applying the modifier so a later call
 								// cannot stack it.
 								this.addedDepletedModifier = true;
-								ModifiersManager.Instance.SetModifiers (MapObject, MyConfig.depletedModifier, permanent: true, showMessage: true);
+								ModifiersManager.Instance.SetModifiers (MapObject, MyConfig.depletedModifier);
 								break;
 							}
 						}

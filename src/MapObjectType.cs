@@ -116,7 +116,7 @@ namespace RalsaNo
 			this.UpgradeComp = TypeComponents.GetComponentOfType<MapObjTypeComponentUpgradable>();
 		}
 
-		public virtual MapObjectState CreateObjectState(WorldPosition position, int rotation, IEnumerable<GameComponentState> additionalComponents = null)
+		public virtual MapObjectState CreateObjectState(WorldPosition position, int rotation = 0, IEnumerable<GameComponentState> additionalComponents = null)
 		{
 			// Extra component states are appended after the type's own instance states.
 			List<GameComponentState> componentsStates = additionalComponents == null ? GetInstanceComponentStates() : GetInstanceComponentStates().Concat(additionalComponents).ToList();

@@ -5,7 +5,7 @@ using Infrastructure;
 
 namespace RalsaNo 
 {
-	public class MissionType : TypeBase
+	public class MissionType : TypeBase, ITextSlabContent
 	{
 		public class DialogInfo
 		{

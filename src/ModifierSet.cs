@@ -36,7 +36,7 @@ namespace RalsaNo
             return retVal;
         }
 
-        public static ModifierSet CreateStatModifier(string stat, float value, string specifier, string identifier, bool isGlobal)
+        public static ModifierSet CreateStatModifier(string stat, float value, string specifier, string identifier, bool isGlobal = false)
         {
             var instance = StatModifierInstance.CreateManual(stat, value, specifier, identifier, isGlobal);
             return new ModifierSet(instance.MakeArray());

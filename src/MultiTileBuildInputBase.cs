@@ -151,7 +151,7 @@ namespace RalsaNo
         {
             // Assumes exactly one preview exists, as when no drag is running; it throws if
             // previewDisplayInstances is empty.
-            previewDisplayInstances.Keys.First().SetPosition(pos);
+            previewDisplayInstances.Keys.First().SetPosition(pos, rotation);
         }
 
         protected virtual void UpdateDragPreview(WorldPosition lastPosition, WorldPosition currentPosition)

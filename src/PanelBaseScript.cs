@@ -8,7 +8,7 @@ namespace RalsaNo
 	/// Base of the game's panels and windows: opening, hiding, closing and refreshing what they
 	/// show. Closing tells OpenWindowsManager and the PanelManager, then runs onClose.
 	/// </summary>
-	public abstract class PanelBaseScript : MonoBehaviour
+	public abstract class PanelBaseScript : MonoBehaviour, ITwoWindowsContent
 	{
 		private const float OpenAnimationSeconds = 0.15f;
 
@@ -50,6 +50,17 @@ namespace RalsaNo
 			{
 				OpenAnimationComplete();
 			}
+		}
+
+		/// <summary>
+		/// Opens again without the open animation, so a rebuilt panel shows its new contents.
+		/// </summary>
+		public void Reopen()
+		{
+			bool animate = showOpenAnimation;
+			showOpenAnimation = false;
+			Open();
+			showOpenAnimation = animate;
 		}
 
 		/// <summary>

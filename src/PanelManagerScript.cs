@@ -187,7 +187,7 @@ namespace RalsaNo
         }
 
 
-        public static TutorialWindowScript OpenMessageWindow(string title, string text, Texture tx)
+        public static TutorialWindowScript OpenMessageWindow(string title, string text, Texture tx = null)
         {
             return CreateAndOpenTempWindow<TutorialWindowScript>("Prefabs/UI/Panels/TutorialWindowPrefab", (TutorialWindowScript window) =>
             {
@@ -655,7 +655,7 @@ namespace RalsaNo
         }
 
 
-        public ContextHintsWindowScript ShowContextHintsWindow(string text, int priority)
+        public ContextHintsWindowScript ShowContextHintsWindow(string text, int priority = 0)
         {
             contextHintsWindow.Initialize(text, priority);
             if (!contextHintsWindow.IsOpen)
@@ -968,7 +968,7 @@ namespace RalsaNo
         /// Follows the same hide-and-reopen pattern as OpenProductionSelect. The one-shot onClose
         /// handler brings back whatever panel was open before.
         /// </summary>
-        public ExpeditionSelectWindowScript OpenExpeditionSelect(Action<ExpeditionOption> onSelect, ExpeditionOption showOnly)
+        public ExpeditionSelectWindowScript OpenExpeditionSelect(Action<ExpeditionOption> onSelect, ExpeditionOption showOnly = null)
         {
             var panel = expeditionSelectWindow;
             expeditionSelectWindow.Initialize(onSelect, showOnly);

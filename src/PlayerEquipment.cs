@@ -87,7 +87,7 @@ namespace RalsaNo
 
             // Switching in the constructor would run before CacheEquipment has built the weapon
             // arrays, so only the key binding is set up here.
-            InputManager.Instance.RegisterKeyPressed(KeyId.SwitchWeapons, SwitchWeaponsButton, tryReactivate: false);
+            InputManager.Instance.RegisterKeyPressed(KeyId.SwitchWeapons, SwitchWeaponsButton);
         }
 
         /// <summary>
@@ -448,7 +448,7 @@ namespace RalsaNo
             foreach (var effectComp in effectComps)
             {
                 if (effectComp.Modifiers != null)
-                    ModifiersManager.Instance.SetModifiers(playerCharacter.PlayerUnit, effectComp.GetModifiersWithAddedPrefix(prefix), isPermanent: true, isVisible: true);
+                    ModifiersManager.Instance.SetModifiers(playerCharacter.PlayerUnit, effectComp.GetModifiersWithAddedPrefix(prefix));
 
                 foreach (var seName in effectComp.StatusEffects)
                 {
@@ -483,7 +483,7 @@ namespace RalsaNo
             foreach (var effectComp in effectComps)
             {
                 if (effectComp.Modifiers != null)
-                    ModifiersManager.Instance.RemoveModifiers(playerCharacter.PlayerUnit, effectComp.GetModifiersWithAddedPrefix(prefix), isPermanent: true, isVisible: true);
+                    ModifiersManager.Instance.RemoveModifiers(playerCharacter.PlayerUnit, effectComp.GetModifiersWithAddedPrefix(prefix));
 
                 foreach (var seName in effectComp.StatusEffects)
                 {

@@ -138,7 +138,7 @@ namespace RalsaNo
         }
 
         public event Action<MapObject, MapObjectComponentProduction> onProductionChanged;
-        public void DispatchProductionChanged(MapObject obj, MapObjectComponentProduction prod)
+        public void DispatchProductionChanged(MapObject obj, MapObjectComponentProduction prod = null)
         {
             onProductionChanged?.Invoke(obj, prod);
         }

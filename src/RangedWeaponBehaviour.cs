@@ -28,7 +28,7 @@ namespace RalsaNo
 			// A new marker is made on every charge start and destroyed in ChargingEnded, so only
 			// one marker exists per charge.
 			accuracyMarker = RangedAccuracyMarkerScript.CreateObject(this.WeaponScript.projectileSpawnPos,
-				this.PlayerCharacterScript.Instance.attackFacingTransform.forward, maxOffsetAngle);
+				PlayerCharacterScript.Instance.attackFacingTransform.forward, maxOffsetAngle);
 		}
 
 		protected override void ChargingEnded()

@@ -75,7 +75,7 @@ namespace RalsaNo
             dropDown.SetSelected(index);
         }
 
-        public void SetSelectedOption(string selectedOption, string hover)
+        public void SetSelectedOption(string selectedOption, string hover = null)
         {
             dropDown.SetSelectedText(selectedOption, hover);
         }

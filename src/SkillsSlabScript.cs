@@ -70,7 +70,7 @@ namespace RalsaNo
 
 		protected void SetPointsDisplay(int count)
 		{
-			bars.Value = (float)count;
+			bars.Value = count;
 			pointsText.text = count.ToString();
 		}
 

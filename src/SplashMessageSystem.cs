@@ -70,7 +70,7 @@ namespace RalsaNo
             }
         }
 
-        public void ShowUnlockSplash(string title, string text, ModifierSet modifiers)
+        public void ShowUnlockSplash(string title, string text, ModifierSet modifiers = null)
         {
             queuedSplashes.Add(CreateSplashEvent(UnlockSplashEvent(title, text, modifiers), PriorityUnlock));
         }

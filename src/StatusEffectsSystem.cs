@@ -202,7 +202,7 @@ namespace RalsaNo
 			activeEffects.GetOrAddNew(entry.StatusEffect).Add(entry.Entity);
 			effectsPerEntity.GetOrAddNew(entry.Entity).Add(entry.StatusEffect);
 
-			modifiersManager.SetModifiers(entry.Entity, entry.StatusEffect.Modifiers, silent: true);
+			modifiersManager.SetModifiers(entry.Entity, entry.StatusEffect.Modifiers);
 			var prefab = entry.StatusEffect.EffectPrefab;
 			// A leftover prefab for the same entry is destroyed and replaced so only one instance
 			// stays attached.
@@ -274,7 +274,7 @@ namespace RalsaNo
 					AudioManager.Instance.StopAudioSource(ongoingSoundName);
 				}
 			}
-			modifiersManager.RemoveModifiers(entity, entry.StatusEffect.Modifiers, silent: true);
+			modifiersManager.RemoveModifiers(entity, entry.StatusEffect.Modifiers);
 
 			if(entryEffects.ContainsKey(entry))
 			{
@@ -312,7 +312,7 @@ namespace RalsaNo
 				// Prefixing with the entity id keeps this entity's copy distinct, and the same
 				// prefix lets StatComponentRemoved remove exactly what was added.
 				var modifierSet = ModifierSet.CopyWithAddedPrefix(comp.Modifiers, comp.MapEntity.EntityId.ToString());
-				modifiersManager.SetModifiers(comp.MapEntity, modifierSet, silent: true);
+				modifiersManager.SetModifiers(comp.MapEntity, modifierSet);
 			}
 
 			if (comp.StatusEffects != null)
@@ -331,7 +331,7 @@ namespace RalsaNo
 			if (comp.Modifiers != null)
 			{
 				var modifierSet = ModifierSet.CopyWithAddedPrefix(comp.Modifiers, comp.MapEntity.EntityId.ToString());
-				modifiersManager.RemoveModifiers(comp.MapEntity, modifierSet, silent: true);
+				modifiersManager.RemoveModifiers(comp.MapEntity, modifierSet);
 			}
 
 			if (comp.StatusEffects != null)

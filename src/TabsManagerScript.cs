@@ -29,7 +29,7 @@ namespace RalsaNo
         /// Rebuilds every tab from scratch. Tab indices are the positions in tabDatas, and a
         /// negative startTab leaves no tab marked.
         /// </summary>
-        public void Initialize(TabData[] tabDatas, int startTab)
+        public void Initialize(TabData[] tabDatas, int startTab = 0)
         {
             // Clears the old children first so that a second call does not stack tabs on top of
             // the earlier set.
@@ -57,7 +57,7 @@ namespace RalsaNo
             // The button's count before Add becomes this tab's index, so the first tab gets "0",
             // the second "1", and so on.
             var textSlabContent = new TextSlabContent(text, null, tabButtons.Count.ToString());
-            tabButton.Initialize(textSlabContent, actions: GetTabActions(tabButtons.Count, action), platformInput: null);
+            tabButton.Initialize(textSlabContent, actions: GetTabActions(tabButtons.Count, action));
             tabButtons.Add(tabButton);
         }
 

@@ -383,7 +383,7 @@ namespace RalsaNo
 				var delay = GameConfig.Config.GetValue<float>("audio.settings.main-theme-delay");
                 yield return new WaitForSeconds(delay);
                 var musicDone = false;
-				AudioManager.Instance.MusicManager.PlayOnce("main-theme", ended => musicDone = true, restart: false);
+				AudioManager.Instance.MusicManager.PlayOnce("main-theme", ended => musicDone = true);
 
                 // Waits for the end callback of PlayOnce rather than for a fixed clip length.
                 while (!musicDone)

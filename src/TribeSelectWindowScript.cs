@@ -45,7 +45,7 @@ namespace RalsaNo
 			Initialize(TextUtils.GetText("windows.tribeselect.title"));
 			this.action = action;
 
-			startButton.Initialize(new TextSlabContent(TextUtils.GetText("general.next"), "", "next"), new UnityActions { onClick = ButtonClicked }, platformInput: null);
+			startButton.Initialize(new TextSlabContent(TextUtils.GetText("general.next"), "", "next"), new UnityActions { onClick = ButtonClicked });
 			nextButton.Initialize(new HudButtonData { onClick = NextTribe });
 			prevButton.Initialize(new HudButtonData { onClick = PrevTribe });
 

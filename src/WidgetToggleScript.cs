@@ -19,7 +19,7 @@ namespace RalsaNo
 		protected UnityAction<bool> onValueChanged;
 		protected HoverFromKey hoverComponent;
 
-		public void Initialize(string labelText, bool startValue, UnityAction<bool> onValueChanged)
+		public void Initialize(string labelText, bool startValue = false, UnityAction<bool> onValueChanged = null)
 		{
 			label.text = labelText;
 			// The start value is set before the listener, so it does not raise the callback.

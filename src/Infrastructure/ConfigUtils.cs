@@ -14,6 +14,8 @@ namespace Infrastructure
 	/// </summary>
 	public static class ConfigUtils
 	{
+		private static System.Reflection.MethodInfo typeLookup;
+
 		public static T ParseConfigValue<T>(this object value)
 		{
 			return (T)ParseConfigValue(value, typeof(T));
@@ -257,8 +259,8 @@ namespace Infrastructure
 			{
 				return null;
 			}
-			var lookup = typeof(TypesManager).GetMethods().First(x => x.Name == nameof(TypesManager.GetByKeyWithNull) && x.IsGenericMethodDefinition && x.GetParameters().Length == 1);
-			return lookup.MakeGenericMethod(type).Invoke(null, new object[] { key }) ?? throw new KeyNotFoundException("No " + type.Name + " with key " + key);
+			typeLookup ??= typeof(TypesManager).GetMethods().First(x => x.Name == nameof(TypesManager.GetByKeyWithNull) && x.IsGenericMethodDefinition && x.GetParameters().Length == 1);
+			return typeLookup.MakeGenericMethod(type).Invoke(null, new object[] { key }) ?? throw new KeyNotFoundException("No " + type.Name + " with key " + key);
 		}
 
 		private static float[] ParseNumbers(object value)

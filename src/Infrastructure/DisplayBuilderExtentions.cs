@@ -43,9 +43,9 @@ namespace Infrastructure
 			AddTextWidget(data, "HoverWidgetTextWithIconPrefab", text, icon, true);
 		}
 
-		public static void AddTitle(this List<DisplayBuilderWidgetData> data, string title)
+		public static void AddTitle(this List<DisplayBuilderWidgetData> data, string title, bool limitWidth = true)
 		{
-			AddTextWidget(data, "HoverWidgetTitlePrefab", title, null, true);
+			AddTextWidget(data, "HoverWidgetTitlePrefab", title, null, limitWidth);
 		}
 
 		public static void AddTitleCentered(this List<DisplayBuilderWidgetData> data, string title, bool limitWidth = true)

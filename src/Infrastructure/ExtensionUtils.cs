@@ -75,9 +75,9 @@ namespace Infrastructure
 		}
 
 		/// <summary>Removes item from the collection of key, and the key with its last item.</summary>
-		public static bool RemoveAndDeleteIfLast<K, C, T>(this IDictionary<K, C> dict, K key, T item) where C : ICollection<T>
+		public static bool RemoveAndDeleteIfLast<K, T>(this IDictionary<K, HashSet<T>> dict, K key, T item)
 		{
-			if (!dict.TryGetValue(key, out C items))
+			if (!dict.TryGetValue(key, out HashSet<T> items))
 			{
 				return false;
 			}

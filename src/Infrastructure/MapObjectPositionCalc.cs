@@ -40,6 +40,11 @@ namespace Infrastructure
 			return new GridPosition(Math.Clamp(other.x, botLeft.x, topRight.x), Math.Clamp(other.y, botLeft.y, topRight.y));
 		}
 
+		public GridPosition GetClosestPosition(int x, int y)
+		{
+			return GetClosestPosition(new GridPosition(x, y));
+		}
+
 		/// <summary>The point of the footprint's area closest to pos; pos itself when inside.</summary>
 		public WorldPosition GetClosestWorldPosition(WorldPosition pos)
 		{

@@ -12,29 +12,33 @@ namespace Infrastructure
 
 		public int Length => builder.Length;
 
-		public void AddText(string text)
+		public MyStringBuilder AddText(string text)
 		{
 			builder.Append(text);
+			return this;
 		}
 
-		public void AddTextNextLine(string text = "")
+		public MyStringBuilder AddTextNextLine(string text = "")
 		{
 			AddWithSeparator("\n", text);
+			return this;
 		}
 
-		public void AddTextNextParagraph(string text = "")
+		public MyStringBuilder AddTextNextParagraph(string text = "")
 		{
 			AddWithSeparator("\n\n", text);
+			return this;
 		}
 
 		/// <summary>Adds ", " before text unless the current line is empty.</summary>
-		public void AddTextAfterComma(string text)
+		public MyStringBuilder AddTextAfterComma(string text)
 		{
 			if (builder.Length > 0 && builder[builder.Length - 1] != '\n')
 			{
 				builder.Append(", ");
 			}
 			builder.Append(text);
+			return this;
 		}
 
 		private void AddWithSeparator(string separator, string text)

@@ -54,9 +54,19 @@ namespace Infrastructure
 		/// <summary>Creates an object of the class named className (short or full name), which must derive from baseType.</summary>
 		public static T InstantiateByClass<T>(string className, Type baseType, object[] args)
 		{
+			return InstantiateByClass<T>(className, baseType, args, null);
+		}
+
+		/// <summary>As above, but where no such class exists the fallback makes the object, without an error.</summary>
+		public static T InstantiateByClass<T>(string className, Type baseType, object[] args, Func<T> fallback)
+		{
 			Type type = Type.GetType(className) ?? baseType.Assembly.GetTypes().FirstOrDefault(t => t.Name == className || t.FullName == className);
 			if (type == null || !baseType.IsAssignableFrom(type))
 			{
+				if (fallback != null)
+				{
+					return fallback();
+				}
 				LogException("No class " + className + " deriving from " + baseType.Name);
 				return default;
 			}

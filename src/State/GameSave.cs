@@ -329,7 +329,7 @@ namespace RalsaNo.State
         public override bool ShouldSave => shouldSave;
         protected bool shouldSave = true;
 		
-        public MapObjectState(uint id, int typeId, Infrastructure.WorldPosition centerPosition, int rotation, List<Infrastructure.GameComponentState> components, bool shouldSave) : base(id, typeId, centerPosition, components)
+        public MapObjectState(uint id, int typeId, Infrastructure.WorldPosition centerPosition, int rotation, List<Infrastructure.GameComponentState> components, bool shouldSave = true) : base(id, typeId, centerPosition, components)
         {
             this.shouldSave = shouldSave;
             // Wraps negative rotations into the range 0 to 3, for example -1 becomes 3 and -5

@@ -929,7 +929,7 @@ namespace RalsaNo.State
         /// <summary>
         /// Only the group id is given. The base gets default instance data.
         /// </summary>
-        public UnitComponentRaidAiState(uint groupId) : base(default(InstanceComponentData))
+        public UnitComponentRaidAiState(uint groupId = 0) : base(default(InstanceComponentData))
         {
             this.groupId = groupId;
         }

@@ -1,4 +1,4 @@
-// Stands in for UnityEngine.Component: its GameObject, transform, tag and GetComponent forwarding.; leaves out messages sent by name.
+// Stands in for UnityEngine.Component: its GameObject, transform, tag and GetComponent forwarding; leaves out messages sent by name.
 using System;
 using System.Collections.Generic;
 

@@ -1,5 +1,4 @@
 // Stands in for UnityEngine.Object: names, ids, null-on-destroy, Instantiate, Destroy, DontDestroyOnLoad; leaves out hide flags and the other Find methods.
-using System;
 
 namespace UnityEngine
 {

@@ -1,4 +1,4 @@
-// Stands in for UnityEngine.Resources: text assets read from Resources/ beside the program, else a blank placeholder of the asked type; leaves out real asset bundles.
+// Stands in for UnityEngine.Resources: text assets read from Resources/ beside the program, else a blank placeholder of the asked type (a prefab's serialized references filled by SerializedReferences); leaves out real asset bundles.
 using System;
 using System.IO;
 using System.Linq;
@@ -14,10 +14,15 @@ namespace UnityEngine
 		public static Object Load(string path, Type systemTypeInstance)
 		{
 			var name = path.Substring(path.LastIndexOf('/') + 1);
+			if (systemTypeInstance == typeof(GameObject) && IsNumberedVariant(name))
+			{
+				return null;
+			}
 			if (systemTypeInstance == typeof(GameObject) || typeof(Component).IsAssignableFrom(systemTypeInstance))
 			{
-				var go = EngineLoop.MakeAsset(new GameObject(name));
-				return systemTypeInstance == typeof(GameObject) ? go : go.AddComponent(systemTypeInstance);
+				var ui = path.Contains("/UI/") || SerializedReferences.IsUi(systemTypeInstance);
+				var go = SerializedReferences.Build(name, ui, true, systemTypeInstance == typeof(GameObject) ? Type.EmptyTypes : new[] { systemTypeInstance });
+				return systemTypeInstance == typeof(GameObject) ? go : go.GetComponent(systemTypeInstance);
 			}
 			Object result = null;
 			if (systemTypeInstance.IsAssignableFrom(typeof(TextAsset)))
@@ -43,6 +48,13 @@ namespace UnityEngine
 			var ctor = type.GetConstructors(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).OrderBy(c => c.GetParameters().Length).First();
 			var args = ctor.GetParameters().Select(p => p.ParameterType == typeof(int) ? 1 : p.ParameterType.IsValueType ? Activator.CreateInstance(p.ParameterType) : null).ToArray();
 			return (Object)ctor.Invoke(args);
+		}
+
+		/// <summary>The stand-in holds one variant of each prefab: "Rock2", "Rock3", ... (a name ending in a number from 2 up) are not there.</summary>
+		static bool IsNumberedVariant(string name)
+		{
+			int digits = name.Length - name.TrimEnd('0', '1', '2', '3', '4', '5', '6', '7', '8', '9').Length;
+			return digits > 0 && digits < name.Length && int.TryParse(name.Substring(name.Length - digits), out int number) && number >= 2;
 		}
 
 		/// <summary>Nothing is cached, so this completes at once.</summary>

@@ -1,4 +1,4 @@
-// Stands in for UnityEngine.SceneManagement.SceneManager: loads by name that EngineLoop carries out after the frame; leaves out async loads, unloading and events.
+// Stands in for UnityEngine.SceneManagement.SceneManager: loads by name, carried out by EngineLoop at the start of the next frame; leaves out async loads, unloading and events.
 namespace UnityEngine.SceneManagement
 {
 	public static class SceneManager
@@ -7,7 +7,7 @@ namespace UnityEngine.SceneManagement
 
 		public static Scene GetActiveScene() => active;
 
-		/// <summary>Replaces the scene at the end of this frame (see EngineLoop.SceneLoader).</summary>
+		/// <summary>Replaces the scene at the start of the next frame (see EngineLoop.SceneLoader).</summary>
 		public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
 
 		public static void LoadScene(string sceneName, LoadSceneMode mode) => EngineLoop.QueueSceneLoad(sceneName, mode);

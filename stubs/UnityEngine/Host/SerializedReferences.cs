@@ -1,0 +1,131 @@
+// Stand-in only (no engine counterpart): fills the serialized fields that a scene or prefab would have set, since no scenes or prefabs ship here: each unset reference of a scene's own objects links to a component of the asked type already in the scene, else (and always in a prefab) gets a blank child object holding it; leaves out every designer-set value.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine
+{
+	public static class SerializedReferences
+	{
+		const int MaxDepth = 5;
+		const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+
+		/// <summary>Makes a game object holding the components, with their references filled before they wake: how the player builds a scene's objects and Resources a prefab.</summary>
+		public static GameObject Build(string name, bool ui, bool asset, params Type[] components)
+		{
+			var go = new GameObject(name);
+			go.SetActive(false);
+			if (asset)
+			{
+				EngineLoop.MakeAsset(go);
+			}
+			if (ui)
+			{
+				go.AddComponent<RectTransform>();
+			}
+			foreach (var type in components)
+			{
+				go.AddComponent(type);
+			}
+			foreach (var component in go.GetComponents<Component>())
+			{
+				Fill(component, new HashSet<Type>(), asset ? 1 : 0);
+			}
+			go.SetActive(true);
+			return go;
+		}
+
+		/// <summary>True for an object in the running scenes, not in a loaded prefab.</summary>
+		public static bool InScene(GameObject go) => !go.transform.root.gameObject.isAsset;
+
+		/// <summary>True for a component type that lives on a user interface, so its object gets a RectTransform.</summary>
+		public static bool IsUi(Type type) => typeof(UIBehaviour).IsAssignableFrom(type);
+
+		static void Fill(Component component, HashSet<Type> ancestors, int depth)
+		{
+			ancestors.Add(component.GetType());
+			FillFields(component, component.gameObject, ancestors, depth);
+			ancestors.Remove(component.GetType());
+		}
+
+		static void FillFields(object target, GameObject host, HashSet<Type> ancestors, int depth)
+		{
+			for (var type = target.GetType(); type is not null && type.Assembly != typeof(Object).Assembly; type = type.BaseType)
+			{
+				foreach (var field in type.GetFields(Fields))
+				{
+					if ((field.IsPublic || field.IsDefined(typeof(SerializeFieldAttribute))) && !field.IsNotSerialized && !field.IsInitOnly && !field.IsLiteral)
+					{
+						var value = field.GetValue(target);
+						if (value is null || value is Object unityObject && unityObject == null)
+						{
+							value = Make(field.FieldType, field.Name, host, ancestors, depth);
+							if (value is not null)
+							{
+								field.SetValue(target, value);
+							}
+						}
+					}
+				}
+			}
+		}
+
+		static object Make(Type type, string name, GameObject host, HashSet<Type> ancestors, int depth)
+		{
+			if (type == typeof(string))
+			{
+				return "";
+			}
+			if (type.IsArray)
+			{
+				return Array.CreateInstance(type.GetElementType(), 0);
+			}
+			if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+			{
+				return Activator.CreateInstance(type);
+			}
+			if (depth == 0 && typeof(Component).IsAssignableFrom(type))
+			{
+				foreach (var go in EngineLoop.AllObjects())
+				{
+					if (InScene(go) && go.GetComponent(type) is Component inScene)
+					{
+						return inScene;
+					}
+				}
+			}
+			if (depth >= MaxDepth || type.IsAbstract || ancestors.Contains(type))
+			{
+				return null;
+			}
+			if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
+			{
+				var child = new GameObject(name);
+				child.SetActive(false);
+				if (host.transform is RectTransform || IsUi(type))
+				{
+					child.AddComponent<RectTransform>();
+				}
+				child.transform.SetParent(host.transform, false);
+				object made = child;
+				if (type != typeof(GameObject))
+				{
+					var component = child.AddComponent(type);
+					Fill(component, ancestors, depth + 1);
+					made = component;
+				}
+				child.SetActive(true);
+				return made;
+			}
+			if (type.IsClass && type.IsDefined(typeof(SerializableAttribute)) && !typeof(Delegate).IsAssignableFrom(type) && !typeof(IEnumerable).IsAssignableFrom(type) && type.GetConstructor(Type.EmptyTypes) is not null)
+			{
+				var data = Activator.CreateInstance(type);
+				FillFields(data, host, ancestors, depth + 1);
+				return data;
+			}
+			return null;
+		}
+	}
+}
