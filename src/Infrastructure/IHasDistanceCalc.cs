@@ -6,6 +6,5 @@ namespace Infrastructure
 	public interface IHasDistanceCalc
 	{
 		WorldPosition GetClosestWorldPoint(WorldPosition pos);
-		float GetDistanceSquared(WorldPosition pos);
 	}
 }

@@ -45,11 +45,6 @@ namespace Infrastructure
 			}
 		}
 
-		public State GetState()
-		{
-			return state;
-		}
-
 		public int GetTileIsland(int x, int y)
 		{
 			return state.tileIslands[x, y];

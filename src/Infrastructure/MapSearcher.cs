@@ -11,14 +11,9 @@ namespace Infrastructure
 	public class MapSearcher
 	{
 		public const int Up = 0;
-		public const int Right = 1;
-		public const int Down = 2;
 		public const int Left = 3;
-		/// <summary>Indexes within diagonalNeighbors alone.</summary>
-		public const int SoloUpRight = 0;
-		public const int SoloDownRight = 1;
+		/// <summary>Index of the down-left diagonal within diagonalNeighbors alone.</summary>
 		public const int SoloDownLeft = 2;
-		public const int SoloUpLeft = 3;
 
 		public static readonly GridPosition[] directNeighbors = { GridPosition.Up, GridPosition.Right, GridPosition.Down, GridPosition.Left };
 		public static readonly GridPosition[] diagonalNeighbors = { new GridPosition(1, 1), new GridPosition(1, -1), new GridPosition(-1, -1), new GridPosition(-1, 1) };

@@ -102,11 +102,14 @@ namespace Infrastructure
 		/// </summary>
 		public IEnumerable<T> GetAllEntities<T>() where T : TypeBase
 		{
-			if (!allOfClass.TryGetValue(typeof(T), out var all))
+			lock (allOfClass)
 			{
-				all = allOfClass[typeof(T)] = entitiesPerClass.Where(x => typeof(T).IsAssignableFrom(x.Key)).SelectMany(x => x.Value).Cast<T>().ToList();
+				if (!allOfClass.TryGetValue(typeof(T), out var all))
+				{
+					all = allOfClass[typeof(T)] = entitiesPerClass.Where(x => typeof(T).IsAssignableFrom(x.Key)).SelectMany(x => x.Value).Cast<T>().ToList();
+				}
+				return (List<T>)all;
 			}
-			return (List<T>)all;
 		}
 
 		/// <summary>
@@ -141,12 +144,17 @@ namespace Infrastructure
 			{
 				return null;
 			}
-			if (!entitiesByKey.TryGetValue(type, out var byKey))
+			Dictionary<string, TypeBase> byKey;
+			// The lookups are filled on first use and may be asked from map generation threads.
+			lock (entitiesByKey)
 			{
-				byKey = entitiesByKey[type] = new Dictionary<string, TypeBase>();
-				foreach (var entity in entitiesPerClass.Where(x => type.IsAssignableFrom(x.Key)).SelectMany(x => x.Value))
+				if (!entitiesByKey.TryGetValue(type, out byKey))
 				{
-					byKey.TryAdd(entity.Key, entity);
+					byKey = entitiesByKey[type] = new Dictionary<string, TypeBase>();
+					foreach (var entity in entitiesPerClass.Where(x => type.IsAssignableFrom(x.Key)).SelectMany(x => x.Value))
+					{
+						byKey.TryAdd(entity.Key, entity);
+					}
 				}
 			}
 			return byKey.TryGetValue(key, out var found) ? found.EnsureLoaded() : null;

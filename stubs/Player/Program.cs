@@ -1,4 +1,4 @@
-// Stand-in for the engine's player: builds each scene's objects, loads LaunchScene, runs the frame loop and gives the game the input named on the command line; draws nothing.
+// Stand-in for the engine's player: builds each scene's objects, loads LaunchScene (or the scene named by --first-scene, as the editor plays one scene), runs the frame loop and gives the game the input named on the command line; draws nothing.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -28,9 +28,10 @@ namespace Player
 		public static int Main(string[] args)
 		{
 			EngineLoop.SceneLoader = BuildScene;
-			SceneManager.LoadScene("LaunchScene");
+			int first = args.Length > 1 && args[0] == "--first-scene" ? 2 : 0;
+			SceneManager.LoadScene(first > 0 ? args[1] : "LaunchScene");
 			Frames(1);
-			for (int i = 0; i < args.Length && !EngineLoop.QuitRequested; i++)
+			for (int i = first; i < args.Length && !EngineLoop.QuitRequested; i++)
 			{
 				switch (args[i])
 				{
