@@ -85,7 +85,7 @@ namespace Infrastructure
 		}
 
 		/// <summary>
-		/// Texts come from "&lt;name&gt;.name" and ".desc", where name is the config'"'"'s "name" or
+		/// Texts come from "&lt;name&gt;.name" and ".desc", where name is the config's "name" or
 		/// "&lt;TypeConfigKey&gt;.&lt;key&gt;"; Name stays the key when there is no text.
 		/// </summary>
 		public virtual void LoadFromConfig()

@@ -22,7 +22,7 @@ namespace Player
 			["LaunchScene"] = new[] { new[] { typeof(Camera) }, new[] { typeof(EventSystem) }, new[] { typeof(LaunchSceneScript), typeof(GoogleAnalyticsV4) } },
 			["TitleScene"] = new[] { new[] { typeof(Camera) }, new[] { typeof(EventSystem) }, new[] { typeof(TitleScreenMenuScript) } },
 			["StoryScene"] = new[] { new[] { typeof(Camera) }, new[] { typeof(EventSystem) }, new[] { typeof(StoryScreenScript) } },
-			["GameScene"] = new[] { new[] { typeof(Camera), typeof(CameraScript) }, new[] { typeof(EventSystem) }, new[] { typeof(SystemsManager), typeof(GameStarterScript) } },
+			["GameScene"] = new[] { new[] { typeof(Camera), typeof(CameraScript) }, new[] { typeof(EventSystem) }, new[] { typeof(Camera), typeof(MinimapCameraScript) }, new[] { typeof(SystemsManager), typeof(GameStarterScript) } },
 		};
 
 		public static int Main(string[] args)
@@ -99,7 +99,7 @@ namespace Player
 				var root = SerializedReferences.Build(types.Last().Name, types.Any(SerializedReferences.IsUi), false, types);
 				if (types.Contains(typeof(Camera)))
 				{
-					root.tag = "MainCamera";
+					root.tag = types.Contains(typeof(MinimapCameraScript)) ? "MinimapCam" : "MainCamera";
 				}
 			}
 		}
