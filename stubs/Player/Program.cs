@@ -28,9 +28,13 @@ namespace Player
 		public static int Main(string[] args)
 		{
 			EngineLoop.SceneLoader = BuildScene;
+			var game = typeof(LaunchSceneScript).Assembly;
+			EngineLoop.RunInitializers(game, RuntimeInitializeLoadType.AfterAssembliesLoaded);
+			EngineLoop.RunInitializers(game, RuntimeInitializeLoadType.BeforeSceneLoad);
 			int first = args.Length > 1 && args[0] == "--first-scene" ? 2 : 0;
 			SceneManager.LoadScene(first > 0 ? args[1] : "LaunchScene");
 			Frames(1);
+			EngineLoop.RunInitializers(game, RuntimeInitializeLoadType.AfterSceneLoad);
 			for (int i = first; i < args.Length && !EngineLoop.QuitRequested; i++)
 			{
 				switch (args[i])
