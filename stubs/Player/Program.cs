@@ -90,7 +90,7 @@ namespace Player
 			return 0;
 		}
 
-		static void BuildScene(string sceneName, LoadSceneMode mode)
+		public static void BuildScene(string sceneName, LoadSceneMode mode)
 		{
 			if (!scenes.TryGetValue(sceneName, out var roots))
 			{

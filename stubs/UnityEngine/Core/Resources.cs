@@ -14,7 +14,7 @@ namespace UnityEngine
 		public static Object Load(string path, Type systemTypeInstance)
 		{
 			var name = path.Substring(path.LastIndexOf('/') + 1);
-			if (systemTypeInstance == typeof(GameObject) && IsNumberedVariant(name))
+			if (systemTypeInstance == typeof(GameObject) ? IsNumberedVariant(name) : systemTypeInstance.IsAbstract)
 			{
 				return null;
 			}
@@ -50,7 +50,7 @@ namespace UnityEngine
 			return (Object)ctor.Invoke(args);
 		}
 
-		/// <summary>The stand-in holds one variant of each prefab: "Rock2", "Rock3", ... (a name ending in a number from 2 up) are not there.</summary>
+		/// <summary>No blank object can be made of an abstract type. The stand-in holds one variant of each prefab: "Rock2", "Rock3", ... (a name ending in a number from 2 up) are not there.</summary>
 		static bool IsNumberedVariant(string name)
 		{
 			int digits = name.Length - name.TrimEnd('0', '1', '2', '3', '4', '5', '6', '7', '8', '9').Length;
