@@ -16,14 +16,51 @@ namespace Player
 		const float FrameSeconds = 1f / 30f;
 		const int MaxWaitFrames = 3000;
 
-		/// <summary>The scripts that each scene holds, one root object each; their references are filled by SerializedReferences.</summary>
-		static readonly Dictionary<string, Type[][]> scenes = new Dictionary<string, Type[][]>
+		/// <summary>A root object of a scene: its scripts, its name (the last script's by default) and the designer's values set before it wakes.</summary>
+		public sealed class Root
 		{
-			["LaunchScene"] = new[] { new[] { typeof(Camera) }, new[] { typeof(EventSystem) }, new[] { typeof(LaunchSceneScript), typeof(GoogleAnalyticsV4) } },
-			["TitleScene"] = new[] { new[] { typeof(Camera) }, new[] { typeof(EventSystem) }, new[] { typeof(TitleScreenMenuScript) } },
-			["StoryScene"] = new[] { new[] { typeof(Camera) }, new[] { typeof(EventSystem) }, new[] { typeof(StoryScreenScript) } },
-			["GameScene"] = new[] { new[] { typeof(Camera), typeof(CameraScript) }, new[] { typeof(EventSystem) }, new[] { typeof(Camera), typeof(MinimapCameraScript) }, new[] { typeof(SystemsManager), typeof(GameStarterScript) } },
+			public Type[] Types;
+			public string Name;
+			public Action<GameObject> Setup;
+
+			public Root(params Type[] types)
+			{
+				Types = types;
+				Name = types.Last().Name;
+			}
+		}
+
+		/// <summary>The root objects that each scene holds; their references are filled by SerializedReferences.</summary>
+		static readonly Dictionary<string, Root[]> scenes = new Dictionary<string, Root[]>
+		{
+			["LaunchScene"] = new[] { new Root(typeof(Camera)), new Root(typeof(EventSystem)), new Root(typeof(LaunchSceneScript), typeof(GoogleAnalyticsV4)) },
+			["TitleScene"] = new[] { new Root(typeof(Camera)), new Root(typeof(EventSystem)), new Root(typeof(TitleScreenMenuScript)) },
+			["StoryScene"] = new[] { new Root(typeof(Camera)), new Root(typeof(EventSystem)), new Root(typeof(StoryScreenScript)) },
+			["GameScene"] = new[]
+			{
+				new Root(typeof(Camera), typeof(CameraScript)), new Root(typeof(EventSystem)), new Root(typeof(Camera), typeof(MinimapCameraScript)),
+				Ref("windowsParent", "windows-parent", typeof(RectTransform)), Ref("hoverParent", "hover-parent", typeof(RectTransform)), Ref("mgmgGrid", "mgmg-grid"),
+				Ref("musicPlayer", "music-player", typeof(AudioSource)), Ref("ambSrcEnv", "amb-src-env", typeof(AudioSource)),
+				new Root(typeof(SystemsManager), typeof(GameStarterScript)),
+			},
 		};
+
+		/// <summary>An object that the game finds by key (GameObjRefSetter); the windows parent holds the two-windows container as its first child.</summary>
+		static Root Ref(string name, string key, params Type[] types)
+		{
+			return new Root(types.Append(typeof(GameObjRefSetter)).ToArray())
+			{
+				Name = name,
+				Setup = go =>
+				{
+					typeof(GameObjRefSetter).GetField("key", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(go.GetComponent<GameObjRefSetter>(), key);
+					if (key == "windows-parent")
+					{
+						SerializedReferences.Build(nameof(TwoWindowsContainerScript), true, false, typeof(TwoWindowsContainerScript)).transform.SetParent(go.transform, false);
+					}
+				},
+			};
+		}
 
 		public static int Main(string[] args)
 		{
@@ -87,7 +124,14 @@ namespace Player
 				Application.Quit();
 			}
 			Debug.Log("Player stopped after frame " + Time.frameCount);
-			return 0;
+			return Exit(0);
+		}
+
+		/// <summary>Ends the process as the engine's player does, with the game's own threads still running.</summary>
+		static int Exit(int code)
+		{
+			Environment.Exit(code);
+			return code;
 		}
 
 		public static void BuildScene(string sceneName, LoadSceneMode mode)
@@ -98,9 +142,10 @@ namespace Player
 				return;
 			}
 			Debug.Log("Player: building scene " + sceneName);
-			foreach (var types in roots)
+			foreach (var spec in roots)
 			{
-				var root = SerializedReferences.Build(types.Last().Name, types.Any(SerializedReferences.IsUi), false, types);
+				var types = spec.Types;
+				var root = SerializedReferences.Build(spec.Name, types.Any(t => SerializedReferences.IsUi(t) || t == typeof(RectTransform)), false, spec.Setup, types.Where(t => t != typeof(RectTransform)).ToArray());
 				if (types.Contains(typeof(Camera)))
 				{
 					root.tag = types.Contains(typeof(MinimapCameraScript)) ? "MinimapCam" : "MainCamera";
@@ -150,7 +195,7 @@ namespace Player
 		static int Fail(string why)
 		{
 			Debug.LogError("Player: " + why);
-			return 1;
+			return Exit(1);
 		}
 	}
 }

@@ -6,7 +6,7 @@ namespace UnityEngine
 {
 	public static class Application
 	{
-		/// <summary>Asked before quitting; any handler returning false cancels the quit.</summary>
+		/// <summary>Asked before quitting; any handler returning false cancels the quit; one that throws is logged, as the engine logs a callback's exception.</summary>
 		public static event Func<bool> wantsToQuit;
 
 		public static int targetFrameRate { get; set; } = -1;
@@ -39,9 +39,16 @@ namespace UnityEngine
 			{
 				foreach (Func<bool> handler in wantsToQuit.GetInvocationList())
 				{
-					if (!handler())
+					try
 					{
-						return;
+						if (!handler())
+						{
+							return;
+						}
+					}
+					catch (Exception e)
+					{
+						Debug.LogException(e);
 					}
 				}
 			}

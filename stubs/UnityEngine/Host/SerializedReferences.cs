@@ -1,4 +1,4 @@
-// Stand-in only (no engine counterpart): fills the serialized fields that a scene or prefab would have set, since no scenes or prefabs ship here: each unset reference of a scene's own objects links to a component of the asked type already in the scene, else (and always in a prefab) gets a blank child object holding it; leaves out every designer-set value.
+// Stand-in only (no engine counterpart): fills the serialized fields that a scene or prefab would have set, since no scenes or prefabs ship here: each unset reference of a scene's own objects links to a component of the asked type already in the scene (on the object named after the field where there is one), else (and always in a prefab) gets a blank child object holding it; an asset reference (material, mixer, sprite...) gets a blank asset; leaves out every designer-set value.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -13,7 +13,10 @@ namespace UnityEngine
 		const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
 		/// <summary>Makes a game object holding the components, with their references filled before they wake: how the player builds a scene's objects and Resources a prefab.</summary>
-		public static GameObject Build(string name, bool ui, bool asset, params Type[] components)
+		public static GameObject Build(string name, bool ui, bool asset, params Type[] components) => Build(name, ui, asset, null, components);
+
+		/// <summary>As above; setup then sets the designer's values on the object before it wakes.</summary>
+		public static GameObject Build(string name, bool ui, bool asset, Action<GameObject> setup, params Type[] components)
 		{
 			var go = new GameObject(name);
 			go.SetActive(false);
@@ -33,6 +36,7 @@ namespace UnityEngine
 			{
 				Fill(component, new HashSet<Type>(), asset ? 1 : 0);
 			}
+			setup?.Invoke(go);
 			go.SetActive(true);
 			return go;
 		}
@@ -88,17 +92,31 @@ namespace UnityEngine
 			}
 			if (depth == 0 && typeof(Component).IsAssignableFrom(type))
 			{
+				Component found = null;
 				foreach (var go in EngineLoop.AllObjects())
 				{
-					if (InScene(go) && go.GetComponent(type) is Component inScene)
+					if (InScene(go) && go.GetComponent(type) is Component inScene && (found is null || go.name == name))
 					{
-						return inScene;
+						found = inScene;
 					}
+				}
+				if (found is not null)
+				{
+					return found;
 				}
 			}
 			if (depth >= MaxDepth || type.IsAbstract || ancestors.Contains(type))
 			{
 				return null;
+			}
+			if (typeof(Object).IsAssignableFrom(type) && type != typeof(GameObject) && !typeof(Component).IsAssignableFrom(type))
+			{
+				var asset = type.GetConstructor(Type.EmptyTypes) is null ? null : (Object)Activator.CreateInstance(type);
+				if (asset is not null)
+				{
+					asset.name = name;
+				}
+				return asset;
 			}
 			if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
 			{
