@@ -34,7 +34,7 @@ namespace RalsaNo.Tests
 		{
 			EngineLoop.Reset();
 			PlayerPrefs.DeleteAll();
-			GameConfig.ResetConfig();
+			GameConfig.ResetConfig(new[] { "Data" });
 		}
 	}
 }

@@ -43,7 +43,7 @@ namespace UnityEngine
 		}
 
 		/// <summary>A new object from the type's simplest constructor, with 1 for whole-number arguments (a 1x1 texture) and defaults for the rest.</summary>
-		static Object Placeholder(Type type)
+		internal static Object Placeholder(Type type)
 		{
 			var ctor = type.GetConstructors(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).OrderBy(c => c.GetParameters().Length).First();
 			var args = ctor.GetParameters().Select(p => p.ParameterType == typeof(int) ? 1 : p.ParameterType.IsValueType ? Activator.CreateInstance(p.ParameterType) : null).ToArray();

@@ -111,11 +111,12 @@ namespace UnityEngine
 			}
 			if (typeof(Object).IsAssignableFrom(type) && type != typeof(GameObject) && !typeof(Component).IsAssignableFrom(type))
 			{
-				var asset = type.GetConstructor(Type.EmptyTypes) is null ? null : (Object)Activator.CreateInstance(type);
-				if (asset is not null)
+				if (type.IsAbstract)
 				{
-					asset.name = name;
+					return null;
 				}
+				var asset = Resources.Placeholder(type);
+				asset.name = name;
 				return asset;
 			}
 			if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))

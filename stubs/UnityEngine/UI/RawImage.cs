@@ -7,6 +7,9 @@ namespace UnityEngine.UI
 
 		public Rect uvRect { get; set; } = new Rect(0f, 0f, 1f, 1f);
 
-		public Texture mainTexture => texture;
+		static Texture blank;
+
+		/// <summary>The texture, or the engine's blank one when none is set.</summary>
+		public Texture mainTexture => texture ?? (blank ??= new Texture2D(4, 4));
 	}
 }

@@ -1,0 +1,36 @@
+using System.IO;
+using RalsaNo;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace RalsaNo.Tests
+{
+	/// <summary>
+	/// Starts a new game in the game scene as the player builds it, with the seed set in a config
+	/// folder added after Data/.
+	/// </summary>
+	internal static class NewGame
+	{
+		public const float FrameSeconds = 1f / 30f;
+
+		public static MapInstance Start(GameTestEnvironment environment, int seed)
+		{
+			var seedFolder = Path.Combine(environment.DataPath, "Seed" + seed);
+			Directory.CreateDirectory(seedFolder);
+			File.WriteAllText(Path.Combine(seedFolder, "Config.json"), "{ config.seed: " + seed + " }");
+			GameConfig.ResetConfig(new[] { "Data", seedFolder });
+			EngineLoop.SceneLoader = Player.Program.BuildScene;
+			SceneManager.LoadScene("GameScene");
+			RunFrames(3);
+			return MapInstance.CurrentMap;
+		}
+
+		public static void RunFrames(int count)
+		{
+			for (int i = 0; i < count; i++)
+			{
+				EngineLoop.RunFrame(FrameSeconds);
+			}
+		}
+	}
+}
