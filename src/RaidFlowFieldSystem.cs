@@ -94,7 +94,7 @@ namespace RalsaNo
 			ExecuteFlowFieldOnce();
 			flowFieldGenerator.FetchLastCalc(out flowField, out flowFieldParents);
 
-			flowFieldThread = new Thread(ExecuteFlowFieldThread);
+			flowFieldThread = new Thread(() => { try { ExecuteFlowFieldThread(); } catch (ThreadInterruptedException) { } });
 			flowFieldThread.Name = "RaidFlowFieldThread" + (targetIsCityCore ? "Normal" : "Aggro");
 			flowFieldThread.Start();
 		}
@@ -120,7 +120,7 @@ namespace RalsaNo
 
 		public void Stop()
 		{
-			flowFieldThread?.Abort();
+			flowFieldThread?.Interrupt();
 			flowFieldThread = null;
 		}
 

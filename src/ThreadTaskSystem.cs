@@ -40,7 +40,7 @@ namespace RalsaNo
             {
                 if (threads[i] != null)
                 {
-                    threads[i].Abort();
+                    threads[i].Interrupt();
                     threads[i] = null;
                 }
             }

@@ -116,9 +116,9 @@ namespace Infrastructure
 		}
 
 		/// <summary>
-		/// The set at key with each member converted to T; a missing key throws when required.
+		/// The set at key with each member converted to T; a missing key gives an empty set unless required.
 		/// </summary>
-		public static HashSet<T> ParseSetType<T>(this ConfigEntity config, string key, bool required = true)
+		public static HashSet<T> ParseSetType<T>(this ConfigEntity config, string key, bool required = false)
 		{
 			return new HashSet<T>(GetSetMembers(config, key, required).Select(x => ParseConfigValue<T>(x is string s ? s.Trim() : x)));
 		}

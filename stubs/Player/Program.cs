@@ -38,9 +38,11 @@ namespace Player
 			["StoryScene"] = new[] { new Root(typeof(Camera)), new Root(typeof(EventSystem)), new Root(typeof(StoryScreenScript)) },
 			["GameScene"] = new[]
 			{
-				new Root(typeof(Camera), typeof(CameraScript)), new Root(typeof(EventSystem)), new Root(typeof(Camera), typeof(MinimapCameraScript)),
+				new Root(typeof(Camera), typeof(AudioListener), typeof(CameraScript)) { Setup = go => { go.transform.position = new Vector3(0f, 30f, -20f); go.transform.rotation = Quaternion.Euler(55f, 0f, 0f); } },
+				new Root(typeof(EventSystem)), new Root(typeof(Camera), typeof(MinimapCameraScript)),
 				Ref("windowsParent", "windows-parent", typeof(RectTransform)), Ref("hoverParent", "hover-parent", typeof(RectTransform)), Ref("mgmgGrid", "mgmg-grid"),
 				Ref("musicPlayer", "music-player", typeof(AudioSource)), Ref("ambSrcEnv", "amb-src-env", typeof(AudioSource)),
+				new Root(typeof(RectTransform), typeof(LoadingScreenScript)) { Name = "loadingPanel" },
 				new Root(typeof(SystemsManager), typeof(GameStarterScript)),
 			},
 		};
@@ -61,6 +63,14 @@ namespace Player
 				},
 			};
 		}
+
+		/// <summary>The scripts that the game's prefabs hold, by path under Resources.</summary>
+		static readonly Dictionary<string, Type[]> prefabs = new Dictionary<string, Type[]>
+		{
+			["Prefabs/Units/PlayerCharacter"] = new[] { typeof(PlayerCharacterScript) },
+			["Prefabs/Units/Raider"] = new[] { typeof(UnitScript), typeof(AttackerScript) },
+			["Prefabs/Buildings/Turret"] = new[] { typeof(TurretAttackerScript) },
+		};
 
 		public static int Main(string[] args)
 		{
@@ -142,6 +152,10 @@ namespace Player
 				return;
 			}
 			Debug.Log("Player: building scene " + sceneName);
+			foreach (var prefab in prefabs)
+			{
+				Resources.PrefabScripts[prefab.Key] = prefab.Value;
+			}
 			foreach (var spec in roots)
 			{
 				var types = spec.Types;

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using RalsaNo;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -13,12 +14,12 @@ namespace RalsaNo.Tests
 	{
 		public const float FrameSeconds = 1f / 30f;
 
-		public static MapInstance Start(GameTestEnvironment environment, int seed)
+		public static MapInstance Start(GameTestEnvironment environment, int seed, params string[] extraFolders)
 		{
 			var seedFolder = Path.Combine(environment.DataPath, "Seed" + seed);
 			Directory.CreateDirectory(seedFolder);
 			File.WriteAllText(Path.Combine(seedFolder, "Config.json"), "{ config.seed: " + seed + " }");
-			GameConfig.ResetConfig(new[] { "Data", seedFolder });
+			GameConfig.ResetConfig(new[] { "Data", seedFolder }.Concat(extraFolders).ToArray());
 			EngineLoop.SceneLoader = Player.Program.BuildScene;
 			SceneManager.LoadScene("GameScene");
 			RunFrames(3);

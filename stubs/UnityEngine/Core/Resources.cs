@@ -1,5 +1,6 @@
-// Stands in for UnityEngine.Resources: text assets read from Resources/ beside the program, else a blank placeholder of the asked type (a prefab's serialized references filled by SerializedReferences); leaves out real asset bundles.
+// Stands in for UnityEngine.Resources: text assets read from Resources/ beside the program, else a blank placeholder of the asked type (a prefab holding the scripts that the host names for it, its serialized references filled by SerializedReferences); leaves out real asset bundles.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -8,6 +9,9 @@ namespace UnityEngine
 {
 	public static class Resources
 	{
+		/// <summary>The scripts that a prefab holds, by its path under Resources; the player (host) fills this, as it builds the scenes.</summary>
+		public static readonly Dictionary<string, Type[]> PrefabScripts = new Dictionary<string, Type[]>();
+
 		public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
 
 		/// <summary>Loads Resources/path(.txt|.json|.bytes) for a TextAsset when present; otherwise gives a new blank object of the type named after the path's last part (for a component, on a new GameObject kept out of the scene like a prefab).</summary>
@@ -21,7 +25,8 @@ namespace UnityEngine
 			if (systemTypeInstance == typeof(GameObject) || typeof(Component).IsAssignableFrom(systemTypeInstance))
 			{
 				var ui = path.Contains("/UI/") || SerializedReferences.IsUi(systemTypeInstance);
-				var go = SerializedReferences.Build(name, ui, true, systemTypeInstance == typeof(GameObject) ? Type.EmptyTypes : new[] { systemTypeInstance });
+				var scripts = PrefabScripts.TryGetValue(path, out var held) ? held : Type.EmptyTypes;
+				var go = SerializedReferences.Build(name, ui, true, systemTypeInstance == typeof(GameObject) ? scripts : scripts.Append(systemTypeInstance).Distinct().ToArray());
 				return systemTypeInstance == typeof(GameObject) ? go : go.GetComponent(systemTypeInstance);
 			}
 			Object result = null;

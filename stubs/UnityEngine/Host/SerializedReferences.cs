@@ -1,7 +1,8 @@
-// Stand-in only (no engine counterpart): fills the serialized fields that a scene or prefab would have set, since no scenes or prefabs ship here: each unset reference of a scene's own objects links to a component of the asked type already in the scene (on the object named after the field where there is one), else (and always in a prefab) gets a blank child object holding it; an asset reference (material, mixer, sprite...) gets a blank asset; leaves out every designer-set value.
+// Stand-in only (no engine counterpart): fills the serialized fields that a scene or prefab would have set, since no scenes or prefabs ship here: each unset reference of a scene's own objects links to a component of the asked type already in the scene (on the object named after the field where there is one; an object reference, to the object of that name), else (and always in a prefab) gets a blank child object holding it; an abstract component reference gets its one nearest concrete subclass; an asset reference (material, mixer, sprite...) gets a blank asset; the empty slots of a sized array are filled alike; leaves out every designer-set value.
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using UnityEngine.EventSystems;
 
@@ -63,7 +64,17 @@ namespace UnityEngine
 					if ((field.IsPublic || field.IsDefined(typeof(SerializeFieldAttribute))) && !field.IsNotSerialized && !field.IsInitOnly && !field.IsLiteral)
 					{
 						var value = field.GetValue(target);
-						if (value is null || value is Object unityObject && unityObject == null)
+						if (value is Array array && array.Length > 0 && typeof(Object).IsAssignableFrom(field.FieldType.GetElementType()))
+						{
+							for (int i = 0; i < array.Length; i++)
+							{
+								if (array.GetValue(i) is not Object element || element == null)
+								{
+									array.SetValue(Make(field.FieldType.GetElementType(), field.Name + i, host, ancestors, depth), i);
+								}
+							}
+						}
+						else if (value is null || value is Object unityObject && unityObject == null)
 						{
 							value = Make(field.FieldType, field.Name, host, ancestors, depth);
 							if (value is not null)
@@ -90,6 +101,16 @@ namespace UnityEngine
 			{
 				return Activator.CreateInstance(type);
 			}
+			if (depth == 0 && type == typeof(GameObject))
+			{
+				foreach (var go in EngineLoop.AllObjects())
+				{
+					if (InScene(go) && go.name == name)
+					{
+						return go;
+					}
+				}
+			}
 			if (depth == 0 && typeof(Component).IsAssignableFrom(type))
 			{
 				Component found = null;
@@ -104,6 +125,10 @@ namespace UnityEngine
 				{
 					return found;
 				}
+			}
+			if (type.IsAbstract && typeof(Component).IsAssignableFrom(type))
+			{
+				type = Concrete(type);
 			}
 			if (depth >= MaxDepth || type.IsAbstract || ancestors.Contains(type))
 			{
@@ -145,6 +170,14 @@ namespace UnityEngine
 				return data;
 			}
 			return null;
+		}
+
+		/// <summary>The one concrete subclass nearest to an abstract component type (what a designer's prefab would be), or the type itself when there is none or several.</summary>
+		static Type Concrete(Type type)
+		{
+			static int Depth(Type t) => t.BaseType is null ? 0 : Depth(t.BaseType) + 1;
+			var nearest = type.Assembly.GetTypes().Where(t => !t.IsAbstract && t.IsSubclassOf(type)).GroupBy(Depth).OrderBy(g => g.Key).FirstOrDefault();
+			return nearest?.Count() == 1 ? nearest.First() : type;
 		}
 	}
 }

@@ -1,0 +1,34 @@
+using System;
+using System.Linq;
+using Infrastructure;
+using RalsaNo;
+using Xunit;
+
+namespace RalsaNo.Tests
+{
+	/// <summary>
+	/// Shared steps of the tests of the world beyond the city: a building placed beside the command
+	/// centre, and frames run until something happens.
+	/// </summary>
+	internal static class WorldSetup
+	{
+		public static MapObject Build(MapInstance map, string construction, int dx = 4)
+		{
+			PlayerCharacter.Instance.Inventory.AddItem("funds", 100);
+			var center = map.MapObjects.First(o => o.Type.Key == "commandcenter").CenterPosition;
+			var obj = SystemsManager.Instance.BuildManager.BuildObject(TypesManager.Instance.GetByKey<ConstructionType>(construction), map, new WorldPosition(center.x + dx, center.y), 0);
+			NewGame.RunFrames(5);
+			Assert.NotNull(obj);
+			return obj;
+		}
+
+		public static void RunUntil(Func<bool> condition, int maxSeconds)
+		{
+			for (int i = 0; i < maxSeconds * 30 && !condition(); i++)
+			{
+				NewGame.RunFrames(1);
+			}
+			Assert.True(condition());
+		}
+	}
+}
