@@ -138,9 +138,10 @@ namespace RalsaNo
 				if (kv.Value <= 0)
 					continue;
 				float progress = ProducedValues.unitProgress.values.GetOrDefault(kv.Key) + advance * kv.Value;
-				int done = Mathf.FloorToInt(progress);
+				// The same margin as above, so a cycle that used up its inputs also yields its output.
+				int done = Mathf.FloorToInt(progress + 0.0001f);
 				ProducedReady.AddItem(kv.Key, done);
-				SetProgress(ProducedValues, state.producedProgress, kv.Key, progress - done);
+				SetProgress(ProducedValues, state.producedProgress, kv.Key, Mathf.Max(0f, progress - done));
 			}
 
 			RefreshNeedConsume();

@@ -33,9 +33,15 @@ namespace Player
 		/// <summary>The root objects that each scene holds; their references are filled by SerializedReferences.</summary>
 		static readonly Dictionary<string, Root[]> scenes = new Dictionary<string, Root[]>
 		{
-			["LaunchScene"] = new[] { new Root(typeof(Camera)), new Root(typeof(EventSystem)), new Root(typeof(LaunchSceneScript), typeof(GoogleAnalyticsV4)) },
-			["TitleScene"] = new[] { new Root(typeof(Camera)), new Root(typeof(EventSystem)), new Root(typeof(TitleScreenMenuScript)) },
-			["StoryScene"] = new[] { new Root(typeof(Camera)), new Root(typeof(EventSystem)), new Root(typeof(StoryScreenScript)) },
+			["LaunchScene"] = new[] { new Root(typeof(Camera), typeof(AudioListener)), new Root(typeof(EventSystem)), new Root(typeof(LaunchSceneScript), typeof(GoogleAnalyticsV4)) },
+			["TitleScene"] = new[]
+			{
+				new Root(typeof(Camera), typeof(AudioListener)), new Root(typeof(EventSystem)),
+				Ref("windowsParent", "windows-parent", typeof(RectTransform)), Ref("hoverParent", "hover-parent", typeof(RectTransform)),
+				Ref("musicPlayer", "music-player", typeof(AudioSource)), Ref("ambSrcEnv", "amb-src-env", typeof(AudioSource)),
+				new Root(typeof(TitleScreenMenuScript)),
+			},
+			["StoryScene"] = new[] { new Root(typeof(Camera), typeof(AudioListener)), new Root(typeof(EventSystem)), new Root(typeof(StoryScreenScript)) },
 			["GameScene"] = new[]
 			{
 				new Root(typeof(Camera), typeof(AudioListener), typeof(CameraScript)) { Setup = go => { go.transform.position = new Vector3(0f, 30f, -20f); go.transform.rotation = Quaternion.Euler(55f, 0f, 0f); } },
@@ -69,7 +75,7 @@ namespace Player
 		{
 			["Prefabs/Units/PlayerCharacter"] = new[] { typeof(PlayerCharacterScript) },
 			["Prefabs/Units/Raider"] = new[] { typeof(UnitScript), typeof(AttackerScript) },
-			["Prefabs/Buildings/Turret"] = new[] { typeof(TurretAttackerScript) },
+			["Prefabs/MapObjects/Buildings/Turret"] = new[] { typeof(TurretAttackerScript) },
 		};
 
 		public static int Main(string[] args)

@@ -30,5 +30,26 @@ namespace RalsaNo.Tests
 			Assert.False(far.GetComponentOfType<MapObjectComponentNeedsPower>().IsConnectedToPower);
 			Assert.False(map.DisableSystem.IsObjectEnabled(far));
 		}
+
+		[Fact]
+		public void ABatteryRaisesHowMuchPowerTheCityKeeps()
+		{
+			using var environment = new GameTestEnvironment();
+			var map = NewGame.Start(environment, 1234);
+			PlayerCharacter.Instance.Inventory.AddItem("funds", 100);
+			var power = TypesManager.Instance.GetByKey<ItemType>("power");
+			var center = map.MapObjects.First(o => o.Type.Key == "commandcenter").CenterPosition;
+			int keptBefore = GameUtils.GiveItems(null, power, 40);
+			var battery = Build(map, "battery", new WorldPosition(center.x + 5, center.y));
+			NewGame.RunFrames(2);
+			int keptAfter = GameUtils.GiveItems(null, power, 40);
+
+			Assert.Equal(20, keptBefore);
+			Assert.Equal(30, keptAfter);
+			Assert.Equal(50, GameUtils.GetSharedItemCount(power));
+			map.ObjectsManager.RemoveObject(battery);
+			NewGame.RunFrames(2);
+			Assert.Equal(20, GameUtils.GetSharedItemCount(power));
+		}
 	}
 }

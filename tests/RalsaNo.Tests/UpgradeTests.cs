@@ -11,8 +11,11 @@ namespace RalsaNo.Tests
 		{
 			var shack = TypesManager.Instance.GetByKey<ConstructionType>("shack");
 			PlayerCharacter.Instance.Inventory.AddItem("funds", 20);
+			var build = SystemsManager.Instance.BuildManager;
 			var center = map.MapObjects.First(o => o.Type.Key == "commandcenter").CenterPosition;
-			var obj = SystemsManager.Instance.BuildManager.BuildObject(shack, map, new WorldPosition(center.x + 4, center.y), 0);
+			var place = Enumerable.Range(3, 20).SelectMany(d => new[] { new WorldPosition(center.x + d, center.y), new WorldPosition(center.x - d, center.y), new WorldPosition(center.x, center.y + d), new WorldPosition(center.x, center.y - d) })
+				.First(p => build.IsMatchBuildLimits(shack, map, p, 0, true, out _));
+			var obj = build.BuildObject(shack, map, place, 0);
 			NewGame.RunFrames(5);
 			return obj;
 		}

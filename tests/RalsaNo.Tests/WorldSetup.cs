@@ -22,6 +22,14 @@ namespace RalsaNo.Tests
 			return obj;
 		}
 
+		/// <summary>
+		/// Workers are a global item, which the city's housing would otherwise supply.
+		/// </summary>
+		public static void AddWorkers(int count)
+		{
+			SystemsManager.Instance.GlobalStorageSystem.AddItem(TypesManager.Instance.GetByKey<ItemType>("worker"), count);
+		}
+
 		public static void RunUntil(Func<bool> condition, int maxSeconds)
 		{
 			for (int i = 0; i < maxSeconds * 30 && !condition(); i++)

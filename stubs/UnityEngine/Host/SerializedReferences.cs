@@ -1,4 +1,4 @@
-// Stand-in only (no engine counterpart): fills the serialized fields that a scene or prefab would have set, since no scenes or prefabs ship here: each unset reference of a scene's own objects links to a component of the asked type already in the scene (on the object named after the field where there is one; an object reference, to the object of that name), else (and always in a prefab) gets a blank child object holding it; an abstract component reference gets its one nearest concrete subclass; an asset reference (material, mixer, sprite...) gets a blank asset; the empty slots of a sized array are filled alike; leaves out every designer-set value.
+// Stand-in only (no engine counterpart): fills the serialized fields that a scene or prefab would have set, since no scenes or prefabs ship here: each unset reference of a scene's own objects links to a component of the asked type on a root object already in the scene (on the root named after the field where there is one; an object reference, to the root of that name), else (and always in a prefab) gets a blank child object holding it; an abstract component reference gets its one nearest concrete subclass; an asset reference (material, mixer, sprite...) gets a blank asset; the empty slots of a sized array are filled alike; a reference to any script (MonoBehaviour) links to the script that holds it; leaves out every designer-set value.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -10,7 +10,7 @@ namespace UnityEngine
 {
 	public static class SerializedReferences
 	{
-		const int MaxDepth = 5;
+		const int MaxDepth = 8;
 		const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
 		/// <summary>Makes a game object holding the components, with their references filled before they wake: how the player builds a scene's objects and Resources a prefab.</summary>
@@ -48,6 +48,9 @@ namespace UnityEngine
 		/// <summary>True for a component type that lives on a user interface, so its object gets a RectTransform.</summary>
 		public static bool IsUi(Type type) => typeof(UIBehaviour).IsAssignableFrom(type);
 
+		/// <summary>Fills the references still unset on a copy, as its prefab would have them: the depth limit cut them off where the original was made.</summary>
+		internal static void FillUnset(Component component) => Fill(component, new HashSet<Type>(), 1);
+
 		static void Fill(Component component, HashSet<Type> ancestors, int depth)
 		{
 			ancestors.Add(component.GetType());
@@ -73,6 +76,10 @@ namespace UnityEngine
 									array.SetValue(Make(field.FieldType.GetElementType(), field.Name + i, host, ancestors, depth), i);
 								}
 							}
+						}
+						else if (field.FieldType == typeof(MonoBehaviour) && target is MonoBehaviour self && (value is null || value is Object unset && unset == null))
+						{
+							field.SetValue(target, self);
 						}
 						else if (value is null || value is Object unityObject && unityObject == null)
 						{
@@ -105,7 +112,7 @@ namespace UnityEngine
 			{
 				foreach (var go in EngineLoop.AllObjects())
 				{
-					if (InScene(go) && go.name == name)
+					if (go.transform.parent is null && InScene(go) && go.name == name)
 					{
 						return go;
 					}
@@ -116,7 +123,7 @@ namespace UnityEngine
 				Component found = null;
 				foreach (var go in EngineLoop.AllObjects())
 				{
-					if (InScene(go) && go.GetComponent(type) is Component inScene && (found is null || go.name == name))
+					if (go.transform.parent is null && InScene(go) && go.GetComponent(type) is Component inScene && (found is null || go.name == name))
 					{
 						found = inScene;
 					}

@@ -1,0 +1,28 @@
+using Infrastructure;
+using RalsaNo;
+using Xunit;
+
+namespace RalsaNo.Tests
+{
+	public class ArcheologyTests
+	{
+		[Fact]
+		public void ADigAtTheArcheologistYieldsItsModifiers()
+		{
+			using var environment = new GameTestEnvironment();
+			var map = NewGame.Start(environment, 1234);
+			WorldSetup.Build(map, "archeologist");
+			WorldSetup.AddWorkers(5);
+			var manager = SystemsManager.Instance.ArcheologyManager;
+			var project = TypesManager.Instance.GetByKey<ArcheologyType>("ancient-engine");
+
+			// The archeologist widget hands this method to the selection window as its callback.
+			manager.SetSelectedProject(project);
+			WorldSetup.RunUntil(() => manager.IsProjectComplete(project), project.TimetoBuild + 5);
+
+			Assert.Contains(project, manager.CompletedProjects);
+			Assert.Null(manager.SelectedProject);
+			Assert.Equal(1.5f, StatModifiersManager.Instance.ApplyModifiers(1, null, "expedition-speed"), 3);
+		}
+	}
+}

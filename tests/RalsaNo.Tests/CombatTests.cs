@@ -1,0 +1,61 @@
+using System.Linq;
+using Infrastructure;
+using RalsaNo;
+using Xunit;
+
+namespace RalsaNo.Tests
+{
+	public class CombatTests
+	{
+		[Fact]
+		public void ATurretShootsTheRaidersDeadAndTheRaidIsDefeated()
+		{
+			using var environment = new GameTestEnvironment();
+			var map = Defence.Start(environment);
+			// The stand-in engine draws no vision into the fog texture, so fog is turned off as the
+			// debug tools do; otherwise no raider is ever seen by a turret.
+			SystemsManager.Instance.debugTools.SetRemoveFogOfWar(true);
+			var turret = Defence.Build(map, "turret");
+			map.EnemyRaidSystem.SpawnEnemyRaid(0, 1f, Defence.SpawnTileNear(map, turret));
+			Assert.NotEmpty(Defence.Raiders(map));
+
+			Assert.True(Defence.RunUntil(() => Defence.Raiders(map).Length == 0, 600));
+
+			Assert.Equal(0, map.EnemyRaidSystem.CurrentActiveWaves);
+			Assert.Contains(turret, map.MapObjects);
+		}
+
+		[Fact]
+		public void RaidersDestroyABuildingWhichLeavesDebris()
+		{
+			using var environment = new GameTestEnvironment();
+			var map = Defence.Start(environment);
+			var shack = Defence.Build(map, "shack");
+			map.EnemyRaidSystem.SpawnEnemyRaid(0, 1f, Defence.SpawnTileNear(map, shack));
+
+			Assert.True(Defence.RunUntil(() => !map.MapObjects.Contains(shack), 900));
+			NewGame.RunFrames(1);
+
+			var debris = map.MapObjects.Single(o => o.Type.Key == "player-debris-2x2");
+			Assert.Equal(shack.CenterPosition, debris.CenterPosition);
+			Assert.Equal("shack", debris.GetComponentOfType<MapObjectComponentPlayerDebris>().Construction.Key);
+		}
+
+		[Fact]
+		public void AHitOnARaiderAlreadyKilledThisFrameDoesNothing()
+		{
+			using var environment = new GameTestEnvironment();
+			var map = Defence.Start(environment);
+			map.EnemyRaidSystem.SpawnEnemyRaid(0);
+			var raider = Defence.Raiders(map).First();
+			var attackable = raider.Attackable;
+
+			Assert.True(attackable.TakeDamage(raider.HealthComponent.MaxHealth, null));
+			Assert.False(attackable.TakeDamage(raider.HealthComponent.MaxHealth, null));
+			NewGame.RunFrames(1);
+
+			Assert.DoesNotContain(raider, map.UnitsManager.Units);
+			Assert.Equal(1, map.EnemyRaidSystem.CurrentActiveWaves);
+		}
+	}
+}

@@ -1,0 +1,38 @@
+using System.Linq;
+using RalsaNo;
+using Xunit;
+
+namespace RalsaNo.Tests
+{
+	public class TravelTests
+	{
+		private static string Terrain(MapInstance map)
+		{
+			return string.Concat(Enumerable.Range(0, map.Size.x).SelectMany(x => Enumerable.Range(0, map.Size.y).Select(y => map.GetTerrainIntile(x, y).Key[0])));
+		}
+
+		[Fact]
+		public void TravellingToADestinationTakesTheCityToANewMap()
+		{
+			using var environment = new GameTestEnvironment();
+			var map = NewGame.Start(environment, 1234);
+			var building = WorldSetup.Build(map, "archeologist");
+			var terrain = Terrain(map);
+			var expeditions = map.ExpeditionManager;
+			var mapManager = SystemsManager.Instance.MapManager;
+
+			// The destination window's slabs call this with the option picked.
+			var destination = DestinationSelectWindowScript.GetRandomDestOptions(out _).First(o => o.mapDifficulty <= mapManager.WorldDifficulty);
+			DestinationSelectWindowScript.LoadNewMap(destination, true);
+			NewGame.RunFrames(3);
+
+			Assert.Equal(1, mapManager.MapNumber);
+			Assert.Same(map, MapInstance.CurrentMap);
+			Assert.Contains(building, map.MapObjects);
+			Assert.Contains(map.MapObjects, o => o.Type.Key == "commandcenter");
+			Assert.NotEqual(terrain, Terrain(map));
+			Assert.NotSame(expeditions, map.ExpeditionManager);
+			Assert.NotEmpty(map.ExpeditionManager.Options);
+		}
+	}
+}
