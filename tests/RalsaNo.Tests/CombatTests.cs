@@ -57,5 +57,20 @@ namespace RalsaNo.Tests
 			Assert.DoesNotContain(raider, map.UnitsManager.Units);
 			Assert.Equal(1, map.EnemyRaidSystem.CurrentActiveWaves);
 		}
+
+		[Fact]
+		public void ATurretBuiltBesideRaidersAlreadyAttackingShootsThem()
+		{
+			using var environment = new GameTestEnvironment();
+			var map = Defence.Start(environment);
+			SystemsManager.Instance.debugTools.SetRemoveFogOfWar(true);
+			map.EnemyRaidSystem.SpawnEnemyRaid(0);
+			var raiders = Defence.Raiders(map);
+			Assert.True(Defence.RunUntil(() => raiders.All(r => r.GetComponentOfType<MapEntityComponentAttackTask>() != null), 1500));
+
+			Defence.Build(map, "turret", raiders[0].CenterPosition);
+
+			Assert.True(Defence.RunUntil(() => Defence.Raiders(map).Length == 0, 600));
+		}
 	}
 }

@@ -7,7 +7,7 @@ namespace RalsaNo.Tests
 	public class CraftingTests
 	{
 		[Fact]
-		public void CraftingTurnsItsCostsIntoTheItem()
+		public void CraftingTurnsItsCostsIntoTheItemWhileTheyLast()
 		{
 			using var environment = new GameTestEnvironment();
 			NewGame.Start(environment, 1234);

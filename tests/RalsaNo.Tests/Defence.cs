@@ -30,16 +30,17 @@ namespace RalsaNo.Tests
 		}
 
 		/// <summary>
-		/// Builds a construction as the player does, paying its costs, at the first free place
-		/// beside the command center.
+		/// Builds a construction as the player does, paying its costs, at the free place beside the
+		/// command center nearest to near (or the first one).
 		/// </summary>
-		public static MapObject Build(MapInstance map, string construction)
+		public static MapObject Build(MapInstance map, string construction, WorldPosition near = null)
 		{
 			var type = TypesManager.Instance.GetByKey<ConstructionType>(construction);
 			PlayerCharacter.Instance.Inventory.AddItem("funds", 100);
 			var center = CommandCenter(map).CenterPosition;
 			var place = Enumerable.Range(3, 6).SelectMany(d => new[] { new WorldPosition(center.x + d, center.y), new WorldPosition(center.x - d, center.y), new WorldPosition(center.x, center.y + d), new WorldPosition(center.x, center.y - d) })
-				.First(p => SystemsManager.Instance.BuildManager.IsMatchBuildLimits(type, map, p, 0, false, out _));
+				.Where(p => SystemsManager.Instance.BuildManager.IsMatchBuildLimits(type, map, p, 0, false, out _))
+				.OrderBy(p => near == null ? 0 : MapUtils.GetDistanceSquared(p, near)).First();
 			var obj = SystemsManager.Instance.BuildManager.BuildObject(type, map, place, 0);
 			Assert.NotNull(obj);
 			return obj;

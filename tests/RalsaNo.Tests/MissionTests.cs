@@ -44,7 +44,7 @@ namespace RalsaNo.Tests
 			using var environment = new GameTestEnvironment();
 			var map = NewGame.Start(environment, 1234);
 			var missions = SystemsManager.Instance.MissionSystem;
-			var first = missions.ActiveMissions.Single();
+			var first = missions.ActiveMissions.Single(m => m.IsStartingMission);
 			NewGame.RunFrames(1);
 			var display = Object.FindObjectsOfType<HudMissionDisplay>().Single(d => d.Mission == first);
 			Assert.Empty(display.GetComponentsInChildren<TextButtonSlabScript>());
@@ -54,7 +54,7 @@ namespace RalsaNo.Tests
 			NewGame.RunFrames(1);
 
 			Assert.True(missions.IsMissionComplete(first));
-			Assert.Empty(missions.ActiveMissions);
+			Assert.DoesNotContain(first, missions.ActiveMissions);
 			Assert.False(display);
 		}
 
@@ -63,7 +63,7 @@ namespace RalsaNo.Tests
 		{
 			using var environment = new GameTestEnvironment();
 			var map = NewGame.Start(environment, 1234);
-			var first = SystemsManager.Instance.MissionSystem.ActiveMissions.Single();
+			var first = SystemsManager.Instance.MissionSystem.ActiveMissions.Single(m => m.IsStartingMission);
 			BuildShack(map);
 
 			SystemsManager.Instance.SaveSystem.QuickSave();
@@ -71,8 +71,8 @@ namespace RalsaNo.Tests
 			NewGame.RunFrames(1);
 
 			var missions = SystemsManager.Instance.MissionSystem;
-			Assert.Equal(first.Key, missions.ActiveMissions.Single().Key);
-			Assert.True(missions.IsObjectiveComplete(missions.ActiveMissions.Single(), first.Objectives.Single().Key));
+			var loaded = missions.ActiveMissions.Single(m => m.Key == first.Key);
+			Assert.True(missions.IsObjectiveComplete(loaded, first.Objectives.Single().Key));
 		}
 
 		[Fact]

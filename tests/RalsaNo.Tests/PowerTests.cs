@@ -32,6 +32,24 @@ namespace RalsaNo.Tests
 		}
 
 		[Fact]
+		public void RemovingThePylonCutsTheWorkshopOffAndDisablesIt()
+		{
+			using var environment = new GameTestEnvironment();
+			var map = NewGame.Start(environment, 1234);
+			PlayerCharacter.Instance.Inventory.AddItem("funds", 100);
+			var center = map.MapObjects.First(o => o.Type.Key == "commandcenter").CenterPosition;
+			var plant = Build(map, "powerplant", new WorldPosition(center.x + 5, center.y));
+			var pylon = Build(map, "pylon", new WorldPosition(plant.CenterPosition.x + 3, plant.CenterPosition.y));
+			var workshop = Build(map, "workshop", new WorldPosition(plant.CenterPosition.x + 7, plant.CenterPosition.y));
+			NewGame.RunFrames(3);
+			map.ObjectsManager.RemoveObject(pylon);
+			NewGame.RunFrames(3);
+
+			Assert.False(workshop.GetComponentOfType<MapObjectComponentNeedsPower>().IsConnectedToPower);
+			Assert.False(map.DisableSystem.IsObjectEnabled(workshop));
+		}
+
+		[Fact]
 		public void ABatteryRaisesHowMuchPowerTheCityKeeps()
 		{
 			using var environment = new GameTestEnvironment();

@@ -48,5 +48,25 @@ namespace RalsaNo.Tests
 			Assert.True(manager.IsResearchComplete(research));
 			Assert.Equal(3, GameUtils.GetSharedItemCount("research-points"));
 		}
+
+		[Fact]
+		public void QueuingAQueuedResearchAgainTakesItOutOfTheQueue()
+		{
+			using var environment = new GameTestEnvironment();
+			NewGame.Start(environment, 1234);
+			var research = TypesManager.Instance.GetByKey<ResearchType>("workshop");
+			var manager = SystemsManager.Instance.ResearchManager;
+			PlayerCharacter.Instance.Inventory.AddItem("research-points", 30);
+
+			manager.AddToQueue(research);
+			Assert.Equal(1, manager.GetPlaceInQueue(research));
+			manager.AddToQueue(research);
+			NewGame.RunFrames(3);
+
+			Assert.Null(manager.CurrentResearch);
+			Assert.Equal(-1, manager.GetPlaceInQueue(research));
+			Assert.False(manager.IsResearchComplete(research));
+			Assert.Equal(30, GameUtils.GetSharedItemCount("research-points"));
+		}
 	}
 }

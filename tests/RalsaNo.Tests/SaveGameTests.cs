@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
+using Infrastructure;
 using RalsaNo;
 using UnityEngine;
 using UnityEngine.UI;
@@ -34,6 +35,7 @@ namespace RalsaNo.Tests
 			var objects = Objects(map);
 			var storage = Storage();
 			var time = SystemsManager.Instance.TimeManager.GameTime;
+			var player = PlayerCharacter.Instance.Position;
 
 			SystemsManager.Instance.SaveSystem.QuickSave();
 			Assert.True(SystemsManager.Instance.SaveSystem.HasQuickSave);
@@ -42,6 +44,7 @@ namespace RalsaNo.Tests
 			Assert.NotSame(map, MapInstance.CurrentMap);
 			Assert.Equal(objects, Objects(MapInstance.CurrentMap));
 			Assert.Equal(storage, Storage());
+			Assert.True(MapUtils.GetDistanceSquared(player, PlayerCharacter.Instance.Position) < 0.01f);
 			Assert.InRange(SystemsManager.Instance.TimeManager.GameTime, time, time + NewGame.FrameSeconds * 1.5f);
 		}
 

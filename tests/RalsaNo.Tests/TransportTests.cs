@@ -81,6 +81,22 @@ namespace RalsaNo.Tests
 		}
 
 		[Fact]
+		public void AHarvesterLeavesAHeapBeyondItsReachAloneAndStandsDepleted()
+		{
+			using var environment = new GameTestEnvironment();
+			var map = Start(environment);
+			var harvester = Build(map, "scrapper", 5);
+			var heapType = TypesManager.Instance.GetByKey<MapObjectType>("scrapheap");
+			var heap = map.ObjectsManager.AddObject(heapType.CreateObjectState(new WorldPosition(harvester.CenterPosition.x, harvester.CenterPosition.y + 6), 0));
+			NewGame.RunFrames(30 * 15);
+
+			var component = harvester.GetComponentOfType<MapObjectComponentResourceHarvester>();
+			Assert.Equal(3, heap.GetComponentOfType<MapObjectComponentResource>().Remaining);
+			Assert.True(component.CheckIfDepleted());
+			Assert.True(component.OutputInventory.IsEmpty());
+		}
+
+		[Fact]
 		public void TransportersCarryAHarvestersScrapToAnImporterThatAllowsIt()
 		{
 			using var environment = new GameTestEnvironment();

@@ -1,5 +1,7 @@
 using System.Linq;
 using RalsaNo;
+using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace RalsaNo.Tests
@@ -33,6 +35,23 @@ namespace RalsaNo.Tests
 			Assert.NotEqual(terrain, Terrain(map));
 			Assert.NotSame(expeditions, map.ExpeditionManager);
 			Assert.NotEmpty(map.ExpeditionManager.Options);
+		}
+
+		[Fact]
+		public void AHarderDestinationWaitsForConfirmationAndRaisesTheWorldDifficulty()
+		{
+			using var environment = new GameTestEnvironment();
+			NewGame.Start(environment, 1234);
+			var mapManager = SystemsManager.Instance.MapManager;
+			var destination = DestinationSelectWindowScript.GetRandomDestOptions(out _).First(o => o.mapDifficulty > mapManager.WorldDifficulty);
+
+			DestinationSelectWindowScript.LoadNewMap(destination, true);
+			NewGame.RunFrames(1);
+			Assert.Equal(0, mapManager.MapNumber);
+
+			WorldSetup.Click(Object.FindObjectsOfType<YesNoWindowScript>().SelectMany(w => w.GetComponentsInChildren<Button>()).First(b => b.name == "yesButton"));
+			Assert.Equal(1, mapManager.MapNumber);
+			Assert.Equal(destination.mapDifficulty, mapManager.WorldDifficulty);
 		}
 	}
 }

@@ -1,31 +1,19 @@
 using System.Linq;
 using Infrastructure;
 using RalsaNo;
+using UnityEngine;
 using Xunit;
 
 namespace RalsaNo.Tests
 {
 	public class UpgradeTests
 	{
-		private static MapObject BuildShack(MapInstance map)
-		{
-			var shack = TypesManager.Instance.GetByKey<ConstructionType>("shack");
-			PlayerCharacter.Instance.Inventory.AddItem("funds", 20);
-			var build = SystemsManager.Instance.BuildManager;
-			var center = map.MapObjects.First(o => o.Type.Key == "commandcenter").CenterPosition;
-			var place = Enumerable.Range(3, 20).SelectMany(d => new[] { new WorldPosition(center.x + d, center.y), new WorldPosition(center.x - d, center.y), new WorldPosition(center.x, center.y + d), new WorldPosition(center.x, center.y - d) })
-				.First(p => build.IsMatchBuildLimits(shack, map, p, 0, true, out _));
-			var obj = build.BuildObject(shack, map, place, 0);
-			NewGame.RunFrames(5);
-			return obj;
-		}
-
 		[Fact]
 		public void ABuildingUpgradeIsPaidAndOwned()
 		{
 			using var environment = new GameTestEnvironment();
 			var map = NewGame.Start(environment, 1234);
-			var shack = BuildShack(map);
+			var shack = Progress.BuildShack(map);
 			var upgrade = TypesManager.Instance.GetByKey<BuildingUpgradeType>("shack-insulation");
 			PlayerCharacter.Instance.Inventory.AddItem("upgradeparts", 2);
 
@@ -34,6 +22,57 @@ namespace RalsaNo.Tests
 			Assert.True(map.UpgradesManager.IsUpgradeOwned(upgrade, shack));
 			Assert.Equal(new[] { upgrade }, map.UpgradesManager.GetOwnedUpgrades(shack));
 			Assert.Equal(1, GameUtils.GetSharedItemCount("upgradeparts"));
+		}
+
+		[Fact]
+		public void AnUpgradeWithoutItsCostsIsNotBought()
+		{
+			using var environment = new GameTestEnvironment();
+			var map = NewGame.Start(environment, 1234);
+			var shack = Progress.BuildShack(map);
+			var upgrade = TypesManager.Instance.GetByKey<BuildingUpgradeType>("shack-insulation");
+
+			Assert.False(map.UpgradesManager.PurchaseUpgrade(upgrade, shack));
+
+			Assert.False(map.UpgradesManager.IsUpgradeOwned(upgrade, shack));
+			Assert.Empty(map.UpgradesManager.GetOwnedUpgrades(shack));
+		}
+
+		[Fact]
+		public void AModulePickedInTheItemWindowIsInstalledInTheBuilding()
+		{
+			using var environment = new GameTestEnvironment();
+			var map = NewGame.Start(environment, 1234);
+			var shack = Progress.BuildShack(map);
+			var stove = TypesManager.Instance.GetByKey<ItemType>("shack-stove");
+			PlayerCharacter.Instance.Inventory.AddItem("shack-stove", 1);
+
+			map.BuildingModulesManager.LaunchModuleSelect(shack, 0, false);
+			NewGame.RunFrames(1);
+			var slab = Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).First(go => go.name.EndsWith("(shack-stove)") && go.activeInHierarchy);
+			Progress.Click(slab);
+
+			Assert.True(map.BuildingModulesManager.IsModuleOwned(stove.BuildingModule, shack));
+			Assert.Equal(0, GameUtils.GetPlayerItemAmount(stove));
+		}
+
+		[Fact]
+		public void AnUpgradePointSpentInTheSkillsWindowRaisesTheStat()
+		{
+			using var environment = new GameTestEnvironment();
+			NewGame.Start(environment, 1234);
+			var skills = PlayerCharacter.Instance.SkillsManager;
+			var engineering = TypesManager.Instance.GetByKey<PlayerStatType>("engineering");
+			skills.GiveUpgradePoint(true);
+			int points = skills.UpgradePoints;
+
+			SystemsManager.Instance.PanelManager.ToggleSkillsWindow();
+			NewGame.RunFrames(1);
+			var button = Object.FindObjectsOfType<SkillsSlabScript>().Single().GetComponentsInChildren<Transform>().First(t => t.name == "statButton");
+			Progress.Click(button.gameObject);
+
+			Assert.Equal(1, skills.GetStat(engineering));
+			Assert.Equal(points - 1, skills.UpgradePoints);
 		}
 	}
 }

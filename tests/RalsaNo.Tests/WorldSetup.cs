@@ -2,21 +2,23 @@ using System;
 using System.Linq;
 using Infrastructure;
 using RalsaNo;
+using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 namespace RalsaNo.Tests
 {
 	/// <summary>
 	/// Shared steps of the tests of the world beyond the city: a building placed beside the command
-	/// centre, and frames run until something happens.
+	/// centre, workers, a player's click, and frames run until something happens.
 	/// </summary>
 	internal static class WorldSetup
 	{
-		public static MapObject Build(MapInstance map, string construction, int dx = 4)
+		public static MapObject Build(MapInstance map, string construction)
 		{
 			PlayerCharacter.Instance.Inventory.AddItem("funds", 100);
 			var center = map.MapObjects.First(o => o.Type.Key == "commandcenter").CenterPosition;
-			var obj = SystemsManager.Instance.BuildManager.BuildObject(TypesManager.Instance.GetByKey<ConstructionType>(construction), map, new WorldPosition(center.x + dx, center.y), 0);
+			var obj = SystemsManager.Instance.BuildManager.BuildObject(TypesManager.Instance.GetByKey<ConstructionType>(construction), map, new WorldPosition(center.x + 4, center.y), 0);
 			NewGame.RunFrames(5);
 			Assert.NotNull(obj);
 			return obj;
@@ -28,6 +30,12 @@ namespace RalsaNo.Tests
 		public static void AddWorkers(int count)
 		{
 			SystemsManager.Instance.GlobalStorageSystem.AddItem(TypesManager.Instance.GetByKey<ItemType>("worker"), count);
+		}
+
+		public static void Click(Component target)
+		{
+			((IPointerClickHandler)target).OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+			NewGame.RunFrames(1);
 		}
 
 		public static void RunUntil(Func<bool> condition, int maxSeconds)

@@ -1,4 +1,4 @@
-// Stand-in only: the copying behind Object.Instantiate (object tree, components, their fields with references into the tree remapped, references still unset filled as a prefab's).
+// Stand-in only: the copying behind Object.Instantiate (object tree, components, their fields with references into the tree remapped).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -44,10 +44,6 @@ namespace UnityEngine
 			{
 				t.position = position ?? source.transformComp.position;
 				t.rotation = rotation ?? source.transformComp.rotation;
-			}
-			foreach (var (_, to) in pairs)
-			{
-				SerializedReferences.FillUnset(to);
 			}
 			EngineLoop.Refresh(root);
 			return (Object)map[original];

@@ -1,4 +1,4 @@
-// Stand-in only (no engine counterpart): fills the serialized fields that a scene or prefab would have set, since no scenes or prefabs ship here: each unset reference of a scene's own objects links to a component of the asked type on a root object already in the scene (on the root named after the field where there is one; an object reference, to the root of that name), else (and always in a prefab) gets a blank child object holding it; an abstract component reference gets its one nearest concrete subclass; an asset reference (material, mixer, sprite...) gets a blank asset; the empty slots of a sized array are filled alike; a reference to any script (MonoBehaviour) links to the script that holds it; leaves out every designer-set value.
+// Stand-in only (no engine counterpart): fills the serialized fields that a scene or prefab would have set, since no scenes or prefabs ship here: each unset reference of a scene's own objects links to a component of the asked type on a root object already in the scene (on the root named after the field where there is one; an object reference, to the root of that name), else (and always in a prefab) gets a blank child object holding it, or a blank prefab outside the scene where the field's name ends in Prefab; an abstract component reference gets its one nearest concrete subclass; an asset reference (material, mixer, sprite...) gets a blank asset; the empty slots of a sized array are filled alike; a reference to any script (MonoBehaviour) links to the script that holds it; leaves out every designer-set value.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -47,9 +47,6 @@ namespace UnityEngine
 
 		/// <summary>True for a component type that lives on a user interface, so its object gets a RectTransform.</summary>
 		public static bool IsUi(Type type) => typeof(UIBehaviour).IsAssignableFrom(type);
-
-		/// <summary>Fills the references still unset on a copy, as its prefab would have them: the depth limit cut them off where the original was made.</summary>
-		internal static void FillUnset(Component component) => Fill(component, new HashSet<Type>(), 1);
 
 		static void Fill(Component component, HashSet<Type> ancestors, int depth)
 		{
@@ -159,7 +156,15 @@ namespace UnityEngine
 				{
 					child.AddComponent<RectTransform>();
 				}
-				child.transform.SetParent(host.transform, false);
+				if (name.EndsWith("Prefab", StringComparison.OrdinalIgnoreCase))
+				{
+					// A prefab reference points at an asset, not at an object of the scene.
+					EngineLoop.MakeAsset(child);
+				}
+				else
+				{
+					child.transform.SetParent(host.transform, false);
+				}
 				object made = child;
 				if (type != typeof(GameObject))
 				{
