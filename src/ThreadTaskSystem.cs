@@ -23,6 +23,7 @@ namespace RalsaNo
         string threadGroupName;
 
         static int runningThreads = 0;
+        volatile bool stopping;
 
         public ThreadTaskSystem(int threadCount, int maxTime, string threadName, Func<TaskItem, DataType, ResultType> taskAction)
         {
@@ -36,6 +37,7 @@ namespace RalsaNo
         public void Stop()
         {
             Debug.Log("Aborting thread group: " + threadGroupName);
+            stopping = true;
             for (int i = 0; i < threadCount; i++)
             {
                 if (threads[i] != null)
@@ -130,12 +132,12 @@ namespace RalsaNo
                         Debug.LogException(ex);
                     }
                 }
-                catch (ThreadInterruptedException e)
+                catch (ThreadInterruptedException e) when (!stopping)
                 {
                     Debug.Log("Thread interrupted: " + threadName);
                     Debug.LogException(e);
                 }
-                catch (ThreadAbortException)
+                catch (Exception e) when (e is ThreadAbortException || e is ThreadInterruptedException)
                 {
                     Debug.Log("Thread aborted: " + threadName);
                     newThreadCount = Interlocked.Decrement(ref runningThreads);

@@ -33,6 +33,12 @@ namespace Infrastructure
 			public bool limitWidth;
 		}
 
+		public class MediaData
+		{
+			public string image;
+			public string video;
+		}
+
 		public static void AddText(this List<DisplayBuilderWidgetData> data, string text, bool limitWidth = true)
 		{
 			AddTextWidget(data, "HoverWidgetTextPrefab", text, null, limitWidth);
@@ -91,7 +97,7 @@ namespace Infrastructure
 		/// </summary>
 		public static void AddFullSizeVideo(this List<DisplayBuilderWidgetData> data, string videoName)
 		{
-			data.Add(new DisplayBuilderWidgetData { widgetPrefabName = "HoverWidgetFullSizeVideoPrefab", initData = videoName });
+			data.Add(new DisplayBuilderWidgetData { widgetPrefabName = "HoverWidgetFullSizeVideoPrefab", initData = new MediaData { video = videoName } });
 		}
 
 		/// <summary>
@@ -99,7 +105,7 @@ namespace Infrastructure
 		/// </summary>
 		public static void AddFullSizeImageTexture(this List<DisplayBuilderWidgetData> data, string textureName)
 		{
-			data.Add(new DisplayBuilderWidgetData { widgetPrefabName = "HoverWidgetFullSizeImagePrefab", initData = textureName });
+			data.Add(new DisplayBuilderWidgetData { widgetPrefabName = "HoverWidgetFullSizeImagePrefab", initData = new MediaData { image = textureName } });
 		}
 
 		private static void AddTextWidget(List<DisplayBuilderWidgetData> data, string prefabName, string text, Sprite icon, bool limitWidth)

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using Infrastructure;
 using RalsaNo;
 using TMPro;
 using UnityEngine;
@@ -76,6 +77,25 @@ namespace Player
 			["Prefabs/Units/PlayerCharacter"] = new[] { typeof(PlayerCharacterScript) },
 			["Prefabs/Units/Raider"] = new[] { typeof(UnitScript), typeof(AttackerScript) },
 			["Prefabs/MapObjects/Buildings/Turret"] = new[] { typeof(TurretAttackerScript) },
+			["Prefabs/UI/HoverWidgets/HoverWidgetTextPrefab"] = new[] { typeof(DisplayBuilderWidgetText) },
+			["Prefabs/UI/HoverWidgets/HoverWidgetTextWithIconPrefab"] = new[] { typeof(DisplayBuilderWidgetText) },
+			["Prefabs/UI/HoverWidgets/HoverWidgetTitlePrefab"] = new[] { typeof(DisplayBuilderWidgetText) },
+			["Prefabs/UI/HoverWidgets/HoverWidgetTitleCenteredPrefab"] = new[] { typeof(DisplayBuilderWidgetText) },
+			["Prefabs/UI/HoverWidgets/HoverWidgetTitleWithIconPrefab"] = new[] { typeof(DisplayBuilderWidgetText) },
+			["Prefabs/UI/HoverWidgets/HoverWidgetSubtitlePrefab"] = new[] { typeof(DisplayBuilderWidgetText) },
+			["Prefabs/UI/HoverWidgets/HoverWidgetIconAndDescPrefab"] = new[] { typeof(DisplayBuilderWidgetText) },
+			["Prefabs/UI/HoverWidgets/HoverWidgetUpdatingTextPrefab"] = new[] { typeof(DisplayBuilderWidgetText) },
+			["Prefabs/UI/HoverWidgets/HoverWidgetSeparatorPrefab"] = new[] { typeof(DisplayBuilderWidgetSeparator) },
+			["Prefabs/UI/HoverWidgets/HoverWidgetButtonPrefab"] = new[] { typeof(DisplayBuilderWidgetButton) },
+			["Prefabs/UI/HoverWidgets/HoverWidgetFullSizeImagePrefab"] = new[] { typeof(DisplayBuilderWidgetMedia) },
+			["Prefabs/UI/HoverWidgets/HoverWidgetFullSizeVideoPrefab"] = new[] { typeof(DisplayBuilderWidgetMedia) },
+			["Prefabs/UI/HoverWidgets/HoverWidgetItemListPrefab"] = new[] { typeof(DisplayBuilderWidgetItemList) },
+			["Prefabs/UI/HoverWidgets/HoverWidgeLargetItemListPrefab"] = new[] { typeof(DisplayBuilderWidgetItemList) },
+			["Prefabs/UI/HoverWidgets/HoverWidgetIconTextSlabListPrefab"] = new[] { typeof(DisplayBuilderWidgetItemList) },
+			["Prefabs/UI/HoverWidgets/HoverWidgetIconOnlySlabListPrefab"] = new[] { typeof(DisplayBuilderWidgetItemList) },
+			["Prefabs/UI/HoverWidgets/DisplayBuilderIconTextSlabPrefab"] = new[] { typeof(DisplayBuilderWidgetIconTextSlab) },
+			["Prefabs/UI/HoverWidgets/DisplayBuilderWidgetProductionArea"] = new[] { typeof(DisplayBuilderWidgetProductionArea) },
+			["Prefabs/UI/HoverWidgets/DisplayBuilderProductionLinesPrefab"] = new[] { typeof(DisplayBuilderWidgetProductionLines) },
 		};
 
 		public static int Main(string[] args)

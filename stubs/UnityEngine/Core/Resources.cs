@@ -18,7 +18,7 @@ namespace UnityEngine
 		public static Object Load(string path, Type systemTypeInstance)
 		{
 			var name = path.Substring(path.LastIndexOf('/') + 1);
-			if (systemTypeInstance == typeof(GameObject) ? IsNumberedVariant(name) : systemTypeInstance.IsAbstract)
+			if (systemTypeInstance == typeof(GameObject) ? IsNumberedVariant(name) : systemTypeInstance.IsAbstract && !PrefabScripts.ContainsKey(path))
 			{
 				return null;
 			}
@@ -26,7 +26,7 @@ namespace UnityEngine
 			{
 				var ui = path.Contains("/UI/") || SerializedReferences.IsUi(systemTypeInstance);
 				var scripts = PrefabScripts.TryGetValue(path, out var held) ? held : Type.EmptyTypes;
-				var go = SerializedReferences.Build(name, ui, true, systemTypeInstance == typeof(GameObject) ? scripts : scripts.Append(systemTypeInstance).Distinct().ToArray());
+				var go = SerializedReferences.Build(name, ui, true, systemTypeInstance == typeof(GameObject) ? scripts : scripts.Append(systemTypeInstance).Where(type => !type.IsAbstract).Distinct().ToArray());
 				return systemTypeInstance == typeof(GameObject) ? go : go.GetComponent(systemTypeInstance);
 			}
 			Object result = null;
@@ -55,7 +55,7 @@ namespace UnityEngine
 			return (Object)ctor.Invoke(args);
 		}
 
-		/// <summary>No blank object can be made of an abstract type. The stand-in holds one variant of each prefab: "Rock2", "Rock3", ... (a name ending in a number from 2 up) are not there.</summary>
+		/// <summary>No blank object can be made of an abstract type unless the host names the prefab's scripts. The stand-in holds one variant of each prefab: "Rock2", "Rock3", ... (a name ending in a number from 2 up) are not there.</summary>
 		static bool IsNumberedVariant(string name)
 		{
 			int digits = name.Length - name.TrimEnd('0', '1', '2', '3', '4', '5', '6', '7', '8', '9').Length;
