@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Infrastructure;
@@ -42,6 +43,18 @@ namespace RalsaNo.Tests
 			Assert.Equal("Deaktiviert", TextUtils.GetText("general.disabled"));
 			Assert.Equal("fallback", "no.such.text".GetTextOrDefault("fallback"));
 			Assert.Equal(7, GameConfig.Config.GetValueOrDefault("config.no-such-value", 7));
+		}
+
+		[Fact]
+		public void ARangeReadFromConfigDrawsWholeNumbersFromBothEnds()
+		{
+			using var environment = new GameTestEnvironment();
+			var range = GameConfig.Config.GetValue<RangeValue>("config.economy.max-harvester-cart-interval");
+			Utils.SetRandomSeed(7);
+
+			var drawn = Enumerable.Range(0, 200).Select(_ => range.GetRandomInt()).ToHashSet();
+
+			Assert.Equal(new HashSet<int> { 1, 2, 3, 4, 5 }, drawn);
 		}
 	}
 }
