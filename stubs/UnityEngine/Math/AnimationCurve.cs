@@ -8,6 +8,11 @@ namespace UnityEngine
 	{
 		public Keyframe[] keys;
 
+		/// <summary>An empty curve, as the engine's serializer makes for a field no asset sets.</summary>
+		public AnimationCurve() : this(new Keyframe[0])
+		{
+		}
+
 		public AnimationCurve(params Keyframe[] keys)
 		{
 			this.keys = keys ?? new Keyframe[0];
