@@ -45,8 +45,9 @@ namespace UnityEngine
 		/// <summary>True for an object in the running scenes, not in a loaded prefab.</summary>
 		public static bool InScene(GameObject go) => !go.transform.root.gameObject.isAsset;
 
-		/// <summary>True for a component type that lives on a user interface, so its object gets a RectTransform.</summary>
-		public static bool IsUi(Type type) => typeof(UIBehaviour).IsAssignableFrom(type);
+		/// <summary>True for a component type that lives on a user interface, so its object gets a RectTransform: a UI control, or a script that refers to UI controls.</summary>
+		public static bool IsUi(Type type) => typeof(UIBehaviour).IsAssignableFrom(type)
+			|| type.Assembly != typeof(Object).Assembly && type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Any(f => typeof(UIBehaviour).IsAssignableFrom(f.FieldType) || f.FieldType == typeof(RectTransform));
 
 		static void Fill(Component component, HashSet<Type> ancestors, int depth)
 		{
