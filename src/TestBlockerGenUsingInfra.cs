@@ -230,9 +230,9 @@ namespace RalsaNo
 
             foreach(KeyValuePair<WorldPosition, BlockerGenerator.GeneratedResult> genBlocker in generated)
             {
-                // obj is 1 for small, 2 for medium and 3 for large, matching allPrefabs order. Any
-                // other value is outside the array.
-                InstantiateObject(genBlocker.Key, allPrefabs[genBlocker.Value.obj - 1], genBlocker.Value.rotation);
+                // obj is 1 for small, 2 for medium and 3 for large, matching allPrefabs order; the
+                // small blockers on border tiles come as 0 and are drawn as small ones.
+                InstantiateObject(genBlocker.Key, allPrefabs[Math.Max(genBlocker.Value.obj, 1) - 1], genBlocker.Value.rotation);
             }
 
         }

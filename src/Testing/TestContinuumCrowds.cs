@@ -380,15 +380,14 @@ namespace Testing {
 
         private void LoadMap() {
             var text = System.IO.File.ReadAllText("ContinuumMapSave.map");
-            // Line x is read as column x, so the leading empty line from SaveMap moves every
-            // column by one.
+            // Column x is on line x + 1, after the leading empty line from SaveMap.
             var lines = text.Split('\n');
             // Both locks are held so neither the flow-field copy nor the move step sees a
             // half-loaded map.
             lock (ffLock) {
                 lock (unitsLock) {
                     for (int x = 0; x < size.x; x++) {
-                        var cells = lines[x].Trim().Split(',');
+                        var cells = lines[x + 1].Trim().Split(',');
                         for (int y = 0; y < size.y; y++) {
                             walls[x, y] = cells[y * 2].Trim() == "1" ? wallHealth : 0;
                             blocked[x, y] = cells[y * 2 + 1].Trim() == "1" ? true : false;

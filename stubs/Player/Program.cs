@@ -12,7 +12,7 @@ using UnityEngine.SceneManagement;
 
 namespace Player
 {
-	public static class Program
+	public static partial class Program
 	{
 		const float FrameSeconds = 1f / 30f;
 		const int MaxWaitFrames = 3000;
@@ -172,7 +172,7 @@ namespace Player
 
 		public static void BuildScene(string sceneName, LoadSceneMode mode)
 		{
-			if (!scenes.TryGetValue(sceneName, out var roots))
+			if (!scenes.TryGetValue(sceneName, out var roots) && !testScenes.TryGetValue(sceneName, out roots))
 			{
 				Debug.LogError("The player has no scene named " + sceneName);
 				return;
