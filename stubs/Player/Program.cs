@@ -9,6 +9,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 
 namespace Player
 {
@@ -40,7 +41,7 @@ namespace Player
 				new Root(typeof(Camera), typeof(AudioListener)), new Root(typeof(EventSystem)),
 				Ref("windowsParent", "windows-parent", typeof(RectTransform)), Ref("hoverParent", "hover-parent", typeof(RectTransform)),
 				Ref("musicPlayer", "music-player", typeof(AudioSource)), Ref("ambSrcEnv", "amb-src-env", typeof(AudioSource)),
-				new Root(typeof(TitleScreenMenuScript)),
+				new Root(typeof(TitleScreenMenuScript)) { Setup = go => Hide(go.GetComponent<TitleScreenMenuScript>(), "newBuildMessageWindow", "eaRewardWindow", "roadmapWindow", "langModsWindow", "credits") },
 			},
 			["StoryScene"] = new[] { new Root(typeof(Camera), typeof(AudioListener)), new Root(typeof(EventSystem)), new Root(typeof(StoryScreenScript)) },
 			["GameScene"] = new[]
@@ -50,7 +51,17 @@ namespace Player
 				Ref("windowsParent", "windows-parent", typeof(RectTransform)), Ref("hoverParent", "hover-parent", typeof(RectTransform)), Ref("mgmgGrid", "mgmg-grid"),
 				Ref("musicPlayer", "music-player", typeof(AudioSource)), Ref("ambSrcEnv", "amb-src-env", typeof(AudioSource)),
 				new Root(typeof(RectTransform), typeof(LoadingScreenScript)) { Name = "loadingPanel" },
-				new Root(typeof(SystemsManager), typeof(GameStarterScript)),
+				new Root(typeof(SystemsManager), typeof(GameStarterScript))
+				{
+					Setup = go =>
+					{
+						// The end buttons sit inside their panels, which the game shows when it ends.
+						var systems = go.GetComponent<SystemsManager>();
+						systems.gameoverButton.transform.SetParent(systems.gameoverPanel.transform, false);
+						systems.winButton.transform.SetParent(systems.winPanel.transform, false);
+						Hide(systems, "gameoverPanel", "winPanel", "winTextPanel", "scorePanel", "savingMessagePanel");
+					},
+				},
 			},
 		};
 
@@ -70,6 +81,49 @@ namespace Player
 				},
 			};
 		}
+
+		/// <summary>Hides the objects that the script's fields name, as the designer left them for the script to show.</summary>
+		static void Hide(Component script, params string[] fields)
+		{
+			foreach (var field in fields)
+			{
+				var value = Field(script, field).GetValue(script);
+				(value as GameObject ?? ((Component)value).gameObject).SetActive(false);
+			}
+		}
+
+		static System.Reflection.FieldInfo Field(object owner, string name)
+		{
+			return owner.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
+		}
+
+		/// <summary>The designer's values of the game's scripts, wherever a scene or prefab holds them (their references are filled first, and the arrays sized here filled after): the count of an array that the script indexes, a child or component that it looks up, the script that it casts a prefab to.</summary>
+		static readonly Dictionary<Type, Action<Component>> designerValues = new Dictionary<Type, Action<Component>>
+		{
+			[typeof(WarningsPanelScript)] = panel =>
+			{
+				var list = Field(panel, "warningsList").GetValue(panel);
+				Field(list, "slabPrefab").SetValue(list, SerializedReferences.Build("slabPrefab", true, true, typeof(WarningSlabScript)).GetComponent<WarningSlabScript>());
+			},
+			[typeof(ResearchNodeScript)] = node => Field(node, "connectorSprites").SetValue(node, new Sprite[ResearchGraphConnectionsNode.AnythingToRight + 1]),
+			[typeof(CharacterPanelScript)] = panel =>
+			{
+				// A melee and a ranged slot in each weapon set.
+				Field(panel, "weaponSlabs").SetValue(panel, new IconTextSlabScript[2]);
+				Field(panel, "secondaryWeaponSlabs").SetValue(panel, new IconTextSlabScript[2]);
+			},
+			[typeof(ScorePanelScript)] = panel => Field(panel, "scoreElements").SetValue(panel, new TextMeshProUGUI[8]),
+			[typeof(CouncilFactionSlabScript)] = slab => SerializedReferences.AddChild((Transform)Field(slab, "influenceRectParent").GetValue(slab), "influenceSection", typeof(Image), typeof(HoverFromKey)),
+			[typeof(CreditsWindowScript)] = credits => Field(credits, "pages").SetValue(credits, new GameObject[2]),
+			[typeof(KeyBindWindowScript)] = window => SerializedReferences.AddChild(((GameObject)Field(window, "subtitlePrefab").GetValue(window)).transform, "subtitleText", typeof(TextMeshProUGUI)),
+			[typeof(GameMenuWindowScript)] = window =>
+			{
+				var quitText = (TextMeshProUGUI)Field(window, "quitText").GetValue(window);
+				var fromKey = quitText.gameObject.AddComponent<TextFromKey>();
+				Field(fromKey, "textComponent").SetValue(fromKey, quitText);
+			},
+			[typeof(ItemListWindowScript)] = window => ((Component)Field(window, "itemsElementPrefab").GetValue(window)).gameObject.AddComponent<GridLayoutGroup>(),
+		};
 
 		/// <summary>The scripts that the game's prefabs hold, by path under Resources.</summary>
 		static readonly Dictionary<string, Type[]> prefabs = new Dictionary<string, Type[]>
@@ -151,16 +205,23 @@ namespace Player
 						Frames(1);
 						break;
 					case "--quit":
-						Application.Quit();
+						Quit();
 						break;
 				}
 			}
 			if (!EngineLoop.QuitRequested)
 			{
-				Application.Quit();
+				Quit();
 			}
 			Debug.Log("Player stopped after frame " + Time.frameCount);
 			return Exit(0);
+		}
+
+		/// <summary>Asks the game to quit; where it puts quitting off (to save first) and quits by itself after, frames run until it does.</summary>
+		static void Quit()
+		{
+			Application.Quit();
+			WaitFor(() => EngineLoop.QuitRequested);
 		}
 
 		/// <summary>Ends the process as the engine's player does, with the game's own threads still running.</summary>
@@ -181,6 +242,10 @@ namespace Player
 			foreach (var prefab in prefabs)
 			{
 				Resources.PrefabScripts[prefab.Key] = prefab.Value;
+			}
+			foreach (var designer in designerValues)
+			{
+				SerializedReferences.DesignerValues[designer.Key] = designer.Value;
 			}
 			foreach (var spec in roots)
 			{

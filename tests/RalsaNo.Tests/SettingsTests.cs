@@ -1,3 +1,4 @@
+using System.Linq;
 using RalsaNo;
 using UnityEngine;
 using UnityEngine.Audio;
@@ -60,10 +61,9 @@ namespace RalsaNo.Tests
 			using var environment = new GameTestEnvironment();
 			try
 			{
-				// The bindings window needs a designer-built subtitle prefab (a text inside), so its row is built alone.
-				SettingsSession.LoadTitle();
-				var control = Object.Instantiate(SerializedReferences.Build("SettingsKeyBindControl", true, true, typeof(SettingsKeyBindControl)).GetComponent<SettingsKeyBindControl>());
-				control.Initialize(KeyId.Inventory);
+				var window = SettingsSession.OpenTitleSettings();
+				SettingsSession.Click(window.GetComponentsInChildren<TabButtonSlabScript>()[3].gameObject);
+				var control = Object.FindObjectsOfType<SettingsKeyBindControl>().Single(c => SettingsSession.Field<KeyId>(c, "keyId") == KeyId.Inventory);
 				SettingsSession.Click(control.GetComponentInChildren<Button>().gameObject);
 				Assert.True(KeyPromptWindowScript.IsOpenStatic);
 

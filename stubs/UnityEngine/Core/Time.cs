@@ -1,11 +1,8 @@
-// Stands in for UnityEngine.Time: clocks advanced by EngineLoop.RunFrame; leaves out smoothing and maximum delta.
-using System.Diagnostics;
-
+// Stands in for UnityEngine.Time: clocks advanced by EngineLoop.RunFrame; leaves out smoothing, maximum delta and real time passing within a frame.
 namespace UnityEngine
 {
 	public static class Time
 	{
-		static readonly Stopwatch clock = Stopwatch.StartNew();
 		static float scale = 1f;
 
 		public static float time { get; internal set; }
@@ -20,8 +17,8 @@ namespace UnityEngine
 
 		public static int frameCount { get; internal set; }
 
-		/// <summary>Wall-clock seconds since the engine started.</summary>
-		public static float realtimeSinceStartup => (float)clock.Elapsed.TotalSeconds;
+		/// <summary>Seconds since the engine started, as the player's frames pass (the unscaled clock).</summary>
+		public static float realtimeSinceStartup => unscaledTime;
 
 		public static float timeScale
 		{

@@ -1,9 +1,10 @@
-// Stand-in only (no engine counterpart): fills the serialized fields that a scene or prefab would have set, since no scenes or prefabs ship here: each unset reference of a scene's own objects links to a component of the asked type on a root object already in the scene (on the root named after the field where there is one; an object reference, to the root of that name), else (and always in a prefab) gets a blank child object holding it, or a blank prefab outside the scene where the field's name ends in Prefab; an abstract component reference gets its one nearest concrete subclass; an asset reference (material, mixer, sprite...) gets a blank asset; the empty slots of a sized array are filled alike; a reference to any script (MonoBehaviour) links to the script that holds it; leaves out every designer-set value.
+// Stand-in only (no engine counterpart): fills the serialized fields that a scene or prefab would have set, since no scenes or prefabs ship here: each unset reference of a scene's own objects links to a component of the asked type on a root object already in the scene (on the root named after the field where there is one; an object reference, to the root of that name), else (and always in a prefab) gets a blank child object holding it, or a blank prefab outside the scene where the field's name ends in Prefab; an abstract component reference gets its one nearest concrete subclass; an asset reference (material, mixer, sprite...) gets a blank asset; the empty slots of a sized array are filled alike; a reference to any script (MonoBehaviour) links to the script that holds it; a text input field gets its placeholder and text children; then the designer's values that the host names for a script are set (and the slots of the arrays they size filled); leaves out every other designer-set value.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using TMPro;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine
@@ -12,6 +13,9 @@ namespace UnityEngine
 	{
 		const int MaxDepth = 8;
 		const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+
+		/// <summary>The designer's values of a script type, set once its references are filled; the player (host) fills this, as it builds the scenes.</summary>
+		public static readonly Dictionary<Type, Action<Component>> DesignerValues = new Dictionary<Type, Action<Component>>();
 
 		/// <summary>Makes a game object holding the components, with their references filled before they wake: how the player builds a scene's objects and Resources a prefab.</summary>
 		public static GameObject Build(string name, bool ui, bool asset, params Type[] components) => Build(name, ui, asset, null, components);
@@ -42,6 +46,24 @@ namespace UnityEngine
 			return go;
 		}
 
+		/// <summary>A child object that the designer placed under parent, holding the components, their references filled as in a prefab.</summary>
+		public static GameObject AddChild(Transform parent, string name, params Type[] components)
+		{
+			var child = new GameObject(name);
+			child.SetActive(false);
+			if (parent is RectTransform || components.Any(IsUi))
+			{
+				child.AddComponent<RectTransform>();
+			}
+			child.transform.SetParent(parent, false);
+			foreach (var type in components)
+			{
+				Fill(child.AddComponent(type), new HashSet<Type>(), 1);
+			}
+			child.SetActive(true);
+			return child;
+		}
+
 		/// <summary>True for an object in the running scenes, not in a loaded prefab.</summary>
 		public static bool InScene(GameObject go) => !go.transform.root.gameObject.isAsset;
 
@@ -53,6 +75,16 @@ namespace UnityEngine
 		{
 			ancestors.Add(component.GetType());
 			FillFields(component, component.gameObject, ancestors, depth);
+			if (component is TMP_InputField input && input.placeholder == null)
+			{
+				input.placeholder = AddChild(input.transform, "Placeholder", typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
+				input.textComponent = AddChild(input.transform, "Text", typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
+			}
+			if (DesignerValues.TryGetValue(component.GetType(), out var designer))
+			{
+				designer(component);
+				FillFields(component, component.gameObject, ancestors, depth);
+			}
 			ancestors.Remove(component.GetType());
 		}
 
