@@ -75,8 +75,8 @@ namespace Player
 		static readonly Dictionary<string, Type[]> prefabs = new Dictionary<string, Type[]>
 		{
 			["Prefabs/Units/PlayerCharacter"] = new[] { typeof(PlayerCharacterScript) },
-			["Prefabs/Units/Raider"] = new[] { typeof(UnitScript), typeof(AttackerScript) },
-			["Prefabs/MapObjects/Buildings/Turret"] = new[] { typeof(TurretAttackerScript) },
+			["Prefabs/Units/Raider"] = new[] { typeof(UnitScript), typeof(AttackerScript), typeof(BoxCollider) },
+			["Prefabs/MapObjects/Buildings/Turret"] = new[] { typeof(TurretAttackerScript), typeof(BoxCollider) },
 			["Prefabs/UI/HoverWidgets/HoverWidgetTextPrefab"] = new[] { typeof(DisplayBuilderWidgetText) },
 			["Prefabs/UI/HoverWidgets/HoverWidgetTextWithIconPrefab"] = new[] { typeof(DisplayBuilderWidgetText) },
 			["Prefabs/UI/HoverWidgets/HoverWidgetTitlePrefab"] = new[] { typeof(DisplayBuilderWidgetText) },
@@ -96,7 +96,36 @@ namespace Player
 			["Prefabs/UI/HoverWidgets/DisplayBuilderIconTextSlabPrefab"] = new[] { typeof(DisplayBuilderWidgetIconTextSlab) },
 			["Prefabs/UI/HoverWidgets/DisplayBuilderWidgetProductionArea"] = new[] { typeof(DisplayBuilderWidgetProductionArea) },
 			["Prefabs/UI/HoverWidgets/DisplayBuilderProductionLinesPrefab"] = new[] { typeof(DisplayBuilderWidgetProductionLines) },
+			["Prefabs/PlayerAttacks/ProjectilePrefab"] = new[] { typeof(PlayerAttackScriptProjectile), typeof(Rigidbody), typeof(BoxCollider) },
+			["Prefabs/PlayerAttacks/ShockwavePrefab"] = new[] { typeof(PlayerAttackScriptStatic), typeof(Rigidbody), typeof(BoxCollider) },
 		};
+
+		/// <summary>The designer's values of the assets that need more than their scripts, by path under Resources: the mech's attacks hit through a trigger that moves with their own Rigidbody; the fog of war's vision mask, which the renderer would draw, reads as seen everywhere.</summary>
+		static readonly Dictionary<string, Action<UnityEngine.Object>> assetSetups = new Dictionary<string, Action<UnityEngine.Object>>
+		{
+			["Prefabs/PlayerAttacks/ProjectilePrefab"] = asset => Attack((GameObject)asset, Vector3.one, ("rigidBody", ((GameObject)asset).GetComponent<Rigidbody>()), ("followParent", false)),
+			["Prefabs/PlayerAttacks/ShockwavePrefab"] = asset => Attack((GameObject)asset, new Vector3(3f, 1f, 3f), ("isMelee", true)),
+			["Textures/FogOfWarMask"] = asset =>
+			{
+				var active = RenderTexture.active;
+				RenderTexture.active = (RenderTexture)asset;
+				GL.Clear(false, true, Color.white);
+				RenderTexture.active = active;
+			},
+		};
+
+		/// <summary>An attack prefab: its collider a trigger of the given size, and its script's fields set.</summary>
+		static void Attack(GameObject prefab, Vector3 size, params (string Field, object Value)[] fields)
+		{
+			var box = prefab.GetComponent<BoxCollider>();
+			box.isTrigger = true;
+			box.size = size;
+			var script = prefab.GetComponent<PlayerAttackScriptBase>();
+			foreach (var (field, value) in fields)
+			{
+				script.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(script, value);
+			}
+		}
 
 		public static int Main(string[] args)
 		{
@@ -150,6 +179,34 @@ namespace Player
 						Input.SetKey(key, false);
 						Frames(1);
 						break;
+					case "--point":
+						float x = float.Parse(args[++i], CultureInfo.InvariantCulture), z = float.Parse(args[++i], CultureInfo.InvariantCulture);
+						pointed = new Vector3(x, 0f, z);
+						if (!Point())
+						{
+							return Fail("no main camera to point through");
+						}
+						Frames(1);
+						break;
+					case "--mouse":
+						int button = int.Parse(args[++i], CultureInfo.InvariantCulture);
+						Point();
+						Input.SetMouseButton(button, true);
+						Frames(1);
+						Point();
+						Input.SetMouseButton(button, false);
+						Frames(1);
+						break;
+					case "--hold":
+						var held = Enum.Parse<KeyCode>(args[++i], true);
+						Input.SetKey(held, true);
+						Frames((int)(float.Parse(args[++i], CultureInfo.InvariantCulture) / FrameSeconds));
+						Input.SetKey(held, false);
+						Frames(1);
+						break;
+					case "--screen":
+						PrintScreen();
+						break;
 					case "--quit":
 						Application.Quit();
 						break;
@@ -181,6 +238,10 @@ namespace Player
 			foreach (var prefab in prefabs)
 			{
 				Resources.PrefabScripts[prefab.Key] = prefab.Value;
+			}
+			foreach (var setup in assetSetups)
+			{
+				Resources.AssetSetups[setup.Key] = setup.Value;
 			}
 			foreach (var spec in roots)
 			{
@@ -230,6 +291,29 @@ namespace Player
 				handler.OnPointerClick(click);
 			}
 			Frames(1);
+		}
+
+		/// <summary>The map position that --point put the mouse over.</summary>
+		static Vector3? pointed;
+
+		/// <summary>Puts the mouse over the pointed map position as the main camera sees it now; false with no camera.</summary>
+		static bool Point()
+		{
+			if (pointed == null || Camera.main == null)
+			{
+				return false;
+			}
+			Input.mousePosition = Camera.main.WorldToScreenPoint(pointed.Value);
+			return true;
+		}
+
+		/// <summary>Prints the texts of the active user interface, in the order their objects were made, since the stand-in draws nothing.</summary>
+		static void PrintScreen()
+		{
+			var lines = UnityEngine.Object.FindObjectsOfType<TMP_Text>().Where(t => t.isActiveAndEnabled).Select(t => (t.name, t.text))
+				.Concat(UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Text>().Where(t => t.isActiveAndEnabled).Select(t => (t.name, t.text)))
+				.Where(t => !string.IsNullOrWhiteSpace(t.text));
+			Debug.Log("Player: screen at frame " + Time.frameCount + "\n" + string.Join("\n", lines.Select(t => "  " + t.name + ": " + t.text.Replace("\n", " / "))));
 		}
 
 		static int Fail(string why)

@@ -12,8 +12,7 @@ namespace RalsaNo.Tests
 		{
 			using var environment = new GameTestEnvironment();
 			var map = Defence.Start(environment);
-			// The stand-in engine draws no vision into the fog texture, so fog is turned off as the
-			// debug tools do; otherwise no raider is ever seen by a turret.
+			// Fog of war is turned off as the debug tools do, so every raider is shown at once.
 			SystemsManager.Instance.debugTools.SetRemoveFogOfWar(true);
 			var turret = Defence.Build(map, "turret");
 			map.EnemyRaidSystem.SpawnEnemyRaid(0, 1f, Defence.SpawnTileNear(map, turret));

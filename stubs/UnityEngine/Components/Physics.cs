@@ -1,4 +1,4 @@
-// Stand-in for the engine's Physics queries: rays and boxes tested against the world bounds of the enabled colliders; no simulation runs.
+// Stand-in for the engine's Physics queries: rays and boxes tested against the world bounds of the enabled colliders; trigger messages sent once a frame on bounds overlap; no forces or collisions are simulated.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -8,6 +8,7 @@ namespace UnityEngine
 	{
 		public const int DefaultRaycastLayers = -5;
 		public static bool queriesHitTriggers { get; set; } = true;
+		private static HashSet<(Collider, Collider)> touching = new HashSet<(Collider, Collider)>();
 
 		private static IEnumerable<Collider> Colliders(int layerMask, QueryTriggerInteraction triggers)
 		{
@@ -50,6 +51,39 @@ namespace UnityEngine
 				}
 			}
 			return found.ToArray();
+		}
+
+		/// <summary>Stand-in only (the player's loop calls it once a frame): OnTriggerEnter when an enabled trigger's bounds start to overlap another collider's and one of the two has a Rigidbody (not the same one), OnTriggerExit when they stop while both are still there; each of the two objects hears it with the other collider.</summary>
+		internal static void SendTriggers()
+		{
+			var colliders = Colliders(~0, QueryTriggerInteraction.Collide).ToArray();
+			var now = new HashSet<(Collider, Collider)>();
+			for (int i = 0; i < colliders.Length; i++)
+			{
+				for (int j = i + 1; j < colliders.Length; j++)
+				{
+					Collider a = colliders[i], b = colliders[j];
+					Rigidbody bodyA = a.GetComponentInParent<Rigidbody>(), bodyB = b.GetComponentInParent<Rigidbody>();
+					if ((a.isTrigger || b.isTrigger) && (bodyA != null || bodyB != null) && bodyA != bodyB && a.bounds.Intersects(b.bounds))
+					{
+						now.Add(touching.Contains((b, a)) ? (b, a) : (a, b));
+					}
+				}
+			}
+			foreach (var (a, b) in now.Where(pair => !touching.Contains(pair)).ToArray())
+			{
+				EngineLoop.SendTrigger(a, b, true);
+				EngineLoop.SendTrigger(b, a, true);
+			}
+			foreach (var (a, b) in touching.Where(pair => !now.Contains(pair)).ToArray())
+			{
+				if (colliders.Contains(a) && colliders.Contains(b))
+				{
+					EngineLoop.SendTrigger(a, b, false);
+					EngineLoop.SendTrigger(b, a, false);
+				}
+			}
+			touching = now;
 		}
 
 		/// <summary>Slab test: the distance along the ray to where it enters the box (0 when it starts inside).</summary>

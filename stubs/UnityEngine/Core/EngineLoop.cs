@@ -24,7 +24,7 @@ namespace UnityEngine
 		/// <summary>True once Application.Quit went through; the player stops its loop.</summary>
 		public static bool QuitRequested { get; private set; }
 
-		/// <summary>Runs one frame: clocks advanced (so Update sees this frame's deltaTime), a pending scene load, Start, Update, coroutines, LateUpdate, end-of-frame coroutines, end-of-frame destroys, then input flags cleared.</summary>
+		/// <summary>Runs one frame: clocks advanced (so Update sees this frame's deltaTime), a pending scene load, Start, trigger messages, Update, coroutines, LateUpdate, end-of-frame coroutines, end-of-frame destroys, then input flags cleared.</summary>
 		public static void RunFrame(float deltaTime)
 		{
 			Time.unscaledDeltaTime = deltaTime;
@@ -48,6 +48,7 @@ namespace UnityEngine
 					}
 				}
 			}
+			Physics.SendTriggers();
 			foreach (var mb in behaviours)
 			{
 				var update = MessagesOf(mb).Update;
@@ -96,6 +97,18 @@ namespace UnityEngine
 			foreach (var mb in ActiveBehaviours())
 			{
 				Call(mb, MessagesOf(mb).OnApplicationFocus, focus);
+			}
+		}
+
+		/// <summary>Sends OnTriggerEnter or OnTriggerExit, with the other collider, to the behaviours on the collider's object.</summary>
+		internal static void SendTrigger(Collider target, Collider other, bool enter)
+		{
+			foreach (var mb in target.gameObject.components.OfType<MonoBehaviour>().ToArray())
+			{
+				if (!mb.destroyed && !mb.dying)
+				{
+					Call(mb, enter ? MessagesOf(mb).OnTriggerEnter : MessagesOf(mb).OnTriggerExit, other);
+				}
 			}
 		}
 
@@ -455,7 +468,7 @@ namespace UnityEngine
 		/// <summary>The message methods a behaviour type declares, found by name (private ones too).</summary>
 		sealed class Messages
 		{
-			public readonly MethodInfo Awake, Start, Update, LateUpdate, OnEnable, OnDisable, OnDestroy, OnApplicationQuit, OnApplicationFocus;
+			public readonly MethodInfo Awake, Start, Update, LateUpdate, OnEnable, OnDisable, OnDestroy, OnApplicationQuit, OnApplicationFocus, OnTriggerEnter, OnTriggerExit;
 
 			public Messages(Type type)
 			{
@@ -468,6 +481,8 @@ namespace UnityEngine
 				OnDestroy = Find(type, "OnDestroy");
 				OnApplicationQuit = Find(type, "OnApplicationQuit");
 				OnApplicationFocus = Find(type, "OnApplicationFocus", typeof(bool));
+				OnTriggerEnter = Find(type, "OnTriggerEnter", typeof(Collider));
+				OnTriggerExit = Find(type, "OnTriggerExit", typeof(Collider));
 			}
 
 			static MethodInfo Find(Type type, string name, params Type[] parameters)

@@ -1,4 +1,4 @@
-// Stands in for UnityEngine.Resources: text assets read from Resources/ beside the program, else a blank placeholder of the asked type (a prefab holding the scripts that the host names for it, its serialized references filled by SerializedReferences); leaves out real asset bundles.
+// Stands in for UnityEngine.Resources: text assets read from Resources/ beside the program, else a blank placeholder of the asked type (a prefab holding the scripts that the host names for it, with the designer values that the host sets, its serialized references filled by SerializedReferences); leaves out real asset bundles.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -11,6 +11,9 @@ namespace UnityEngine
 	{
 		/// <summary>The scripts that a prefab holds, by its path under Resources; the player (host) fills this, as it builds the scenes.</summary>
 		public static readonly Dictionary<string, Type[]> PrefabScripts = new Dictionary<string, Type[]>();
+
+		/// <summary>The designer's values of an asset (on a prefab, its root object), by its path under Resources, set as it loads; the player (host) fills this.</summary>
+		public static readonly Dictionary<string, Action<Object>> AssetSetups = new Dictionary<string, Action<Object>>();
 
 		public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
 
@@ -26,7 +29,7 @@ namespace UnityEngine
 			{
 				var ui = path.Contains("/UI/") || SerializedReferences.IsUi(systemTypeInstance);
 				var scripts = PrefabScripts.TryGetValue(path, out var held) ? held : Type.EmptyTypes;
-				var go = SerializedReferences.Build(name, ui, true, systemTypeInstance == typeof(GameObject) ? scripts : scripts.Append(systemTypeInstance).Where(type => !type.IsAbstract).Distinct().ToArray());
+				var go = SerializedReferences.Build(name, ui, true, AssetSetups.GetValueOrDefault(path), systemTypeInstance == typeof(GameObject) || scripts.Any(systemTypeInstance.IsAssignableFrom) ? scripts : scripts.Append(systemTypeInstance).Where(type => !type.IsAbstract).Distinct().ToArray());
 				return systemTypeInstance == typeof(GameObject) ? go : go.GetComponent(systemTypeInstance);
 			}
 			Object result = null;
@@ -44,6 +47,7 @@ namespace UnityEngine
 			}
 			result ??= Placeholder(systemTypeInstance == typeof(Object) ? typeof(TextAsset) : systemTypeInstance);
 			result.name = name;
+			AssetSetups.GetValueOrDefault(path)?.Invoke(result);
 			return result;
 		}
 
