@@ -1,4 +1,4 @@
-// Stand-in for the engine's BoxCollider: a box in the object's space, whose world bounds follow the transform; simulates no contacts.
+// Stand-in for the engine's BoxCollider: a box in the object's space, whose world bounds follow the transform; its only contacts are the trigger messages that Physics sends when bounds meet.
 namespace UnityEngine
 {
 	public class BoxCollider : Collider

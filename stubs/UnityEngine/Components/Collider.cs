@@ -1,4 +1,4 @@
-// Stand-in for the engine's Collider: on/off, trigger flag and world bounds (a point at its position; shapes widen it); simulates no contacts.
+// Stand-in for the engine's Collider: on/off, trigger flag and world bounds (a point at its position; shapes widen it); its only contacts are the trigger messages that Physics sends when bounds meet.
 namespace UnityEngine
 {
 	public class Collider : Component
