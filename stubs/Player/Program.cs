@@ -98,6 +98,12 @@ namespace Player
 			["Prefabs/UI/HoverWidgets/DisplayBuilderProductionLinesPrefab"] = new[] { typeof(DisplayBuilderWidgetProductionLines) },
 		};
 
+		/// <summary>The sizes of the prefabs' arrays that scripts index: a research node's connector pieces, one for each of ResearchGraphConnectionsNode's numbers.</summary>
+		static readonly Dictionary<(Type, string), int> arraySizes = new Dictionary<(Type, string), int>
+		{
+			[(typeof(ResearchNodeScript), "connectorSprites")] = 7,
+		};
+
 		public static int Main(string[] args)
 		{
 			EngineLoop.SceneLoader = BuildScene;
@@ -181,6 +187,10 @@ namespace Player
 			foreach (var prefab in prefabs)
 			{
 				Resources.PrefabScripts[prefab.Key] = prefab.Value;
+			}
+			foreach (var size in arraySizes)
+			{
+				SerializedReferences.ArraySizes[size.Key] = size.Value;
 			}
 			foreach (var spec in roots)
 			{

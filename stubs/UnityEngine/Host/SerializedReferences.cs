@@ -13,6 +13,9 @@ namespace UnityEngine
 		const int MaxDepth = 8;
 		const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
+		/// <summary>The designer's size of an array that a script indexes, by the script type declaring the field and the field's name; the player sets them.</summary>
+		public static readonly Dictionary<(Type, string), int> ArraySizes = new Dictionary<(Type, string), int>();
+
 		/// <summary>Makes a game object holding the components, with their references filled before they wake: how the player builds a scene's objects and Resources a prefab.</summary>
 		public static GameObject Build(string name, bool ui, bool asset, params Type[] components) => Build(name, ui, asset, null, components);
 
@@ -65,6 +68,11 @@ namespace UnityEngine
 					if ((field.IsPublic || field.IsDefined(typeof(SerializeFieldAttribute))) && !field.IsNotSerialized && !field.IsInitOnly && !field.IsLiteral)
 					{
 						var value = field.GetValue(target);
+						if (field.FieldType.IsArray && (value as Array)?.Length is null or 0 && ArraySizes.TryGetValue((type, field.Name), out int size))
+						{
+							value = Array.CreateInstance(field.FieldType.GetElementType(), size);
+							field.SetValue(target, value);
+						}
 						if (value is Array array && array.Length > 0 && typeof(Object).IsAssignableFrom(field.FieldType.GetElementType()))
 						{
 							for (int i = 0; i < array.Length; i++)
