@@ -31,6 +31,8 @@ namespace RalsaNo.Tests
 		{
 			using var environment = new GameTestEnvironment();
 			var map = NewGame.Start(environment, 1234);
+			var worker = TypesManager.Instance.GetByKey<ItemType>("worker");
+			SystemsManager.Instance.GlobalStorageSystem.RemoveItem(worker, GameUtils.GetSharedItemCount(worker));
 			WorldSetup.Build(map, "archeologist");
 			var manager = SystemsManager.Instance.ArcheologyManager;
 			var project = TypesManager.Instance.GetByKey<ArcheologyType>("ancient-engine");

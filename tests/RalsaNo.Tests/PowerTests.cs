@@ -9,7 +9,7 @@ namespace RalsaNo.Tests
 	{
 		private static MapObject Build(MapInstance map, string construction, WorldPosition at)
 		{
-			return SystemsManager.Instance.BuildManager.BuildObject(TypesManager.Instance.GetByKey<ConstructionType>(construction), map, at, 0);
+			return SystemsManager.Instance.BuildManager.BuildObject(TypesManager.Instance.GetByKey<ConstructionType>(construction), map, at, 0, ignoreBuildRules: true);
 		}
 
 		[Fact]

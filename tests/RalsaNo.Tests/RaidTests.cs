@@ -30,15 +30,19 @@ namespace RalsaNo.Tests
 			using var environment = new GameTestEnvironment();
 			var map = Defence.Start(environment);
 			var target = Defence.CommandCenter(map).CenterPosition;
+			// Raiders walk around water, so their way to the command center is measured over land.
+			var filter = TypesManager.GetByKeyWithNull<EntityFilterType>("block-enemy");
+			map.BlockedTilesManager.GetOrCreateBlockerMap(filter);
+			var field = FlowField.CreateFlowField(map, map.BlockedTilesManager.GetBlockerMapId(filter), new[] { target.ToGridPosition() });
 			map.EnemyRaidSystem.SpawnEnemyRaid(0);
 			var raiders = Defence.Raiders(map);
-			var before = raiders.Select(r => MapUtils.GetDistanceSquared(r.CenterPosition, target)).ToArray();
+			var before = raiders.Select(r => field.GetDistance(r.CenterPosition.ToGridPosition().x, r.CenterPosition.ToGridPosition().y)).ToArray();
 
 			NewGame.RunFrames(90);
 
 			Assert.Equal(1, map.EnemyRaidSystem.CurrentActiveWaves);
 			Assert.Single(raiders.Select(r => r.GetComponentOfType<UnitComponentRaidAi>().GroupId).Distinct());
-			Assert.All(raiders.Select((r, i) => before[i] - MapUtils.GetDistanceSquared(r.CenterPosition, target)), d => Assert.True(d > 0));
+			Assert.All(raiders.Select((r, i) => before[i] - field.GetDistance(r.CenterPosition.ToGridPosition().x, r.CenterPosition.ToGridPosition().y)), d => Assert.True(d > 0));
 		}
 
 		[Fact]

@@ -18,7 +18,7 @@ namespace RalsaNo.Tests
 		private static MapObject Build(MapInstance map, string construction, int dx)
 		{
 			var center = map.MapObjects.First(o => o.Type.Key == "commandcenter").CenterPosition;
-			return SystemsManager.Instance.BuildManager.BuildObject(TypesManager.Instance.GetByKey<ConstructionType>(construction), map, new WorldPosition(center.x + dx, center.y), 0);
+			return SystemsManager.Instance.BuildManager.BuildObject(TypesManager.Instance.GetByKey<ConstructionType>(construction), map, new WorldPosition(center.x + dx, center.y), 0, ignoreBuildRules: true);
 		}
 
 		/// <summary>
@@ -29,7 +29,7 @@ namespace RalsaNo.Tests
 		{
 			bool firstX = true;
 			var path = RoadBuilder.GetRailPositionsToBuild(from.CenterPosition.ToGridPosition(), to.CenterPosition.ToGridPosition(), ref firstX);
-			Assert.True(new RoadBuilder(map, SystemsManager.Instance.BuildManager).BuildRails(path, TypesManager.Instance.GetByKey<ConstructionType>("rail")) > 0);
+			Assert.True(new RoadBuilder(map, SystemsManager.Instance.BuildManager).BuildRails(path, TypesManager.Instance.GetByKey<ConstructionType>("roadtile")) > 0);
 			return path;
 		}
 

@@ -17,8 +17,8 @@ namespace RalsaNo.Tests
 		public static MapObject Build(MapInstance map, string construction)
 		{
 			PlayerCharacter.Instance.Inventory.AddItem("funds", 100);
-			var center = map.MapObjects.First(o => o.Type.Key == "commandcenter").CenterPosition;
-			var obj = SystemsManager.Instance.BuildManager.BuildObject(TypesManager.Instance.GetByKey<ConstructionType>(construction), map, new WorldPosition(center.x + 4, center.y), 0);
+			var type = TypesManager.Instance.GetByKey<ConstructionType>(construction);
+			var obj = SystemsManager.Instance.BuildManager.BuildObject(type, map, BuildEconomy.FreeSpot(map, type), 0);
 			NewGame.RunFrames(5);
 			Assert.NotNull(obj);
 			return obj;
