@@ -1,0 +1,112 @@
+using System.Linq;
+using Infrastructure;
+using RalsaNo;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+namespace RalsaNo.Tests
+{
+	/// <summary>
+	/// A new game started with Data/ as shipped and no mod: the content that each job of the player
+	/// reaches first.
+	/// </summary>
+	public class ShippedContentTests
+	{
+		private static void PressKey(KeyCode key)
+		{
+			Input.SetKey(key, true);
+			NewGame.RunFrames(1);
+			Input.SetKey(key, false);
+			NewGame.RunFrames(1);
+		}
+
+		private static void Click(Component target)
+		{
+			foreach (var handler in target.GetComponentsInChildren<IPointerClickHandler>())
+			{
+				handler.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+			}
+			NewGame.RunFrames(1);
+		}
+
+		[Fact]
+		public void TheBuildMenuPlacesAShackAndAFarmButNothingOnWater()
+		{
+			using var environment = new GameTestEnvironment();
+			var map = NewGame.Start(environment, 1234);
+			var shack = BuildEconomy.Construction("shack");
+			var farm = BuildEconomy.Construction("farm");
+			int funds = BuildEconomy.StoredFunds(map);
+
+			PressKey(KeyCode.Tab);
+			Assert.True(HudConstructionMenusScript.Instance.IsOpen);
+			PressKey(KeyCode.Alpha1);
+			Assert.Same(shack, SystemsManager.Instance.BuildManager.CurrentActiveConstruction);
+			BuildEconomy.Click(BuildEconomy.FreeSpot(map, shack));
+			PressKey(KeyCode.Alpha2);
+			Assert.Same(farm, SystemsManager.Instance.BuildManager.CurrentActiveConstruction);
+			BuildEconomy.Click(BuildEconomy.FreeSpot(map, farm));
+			var water = Enumerable.Range(0, map.Size.x).Select(x => new WorldPosition(x + 0.5f, 0.5f)).First(p => map.GetTerrainIntile(p.ToGridPosition().x, 0).Tags.Contains("blocked"));
+			BuildEconomy.Click(water);
+
+			Assert.Single(map.ObjectsManager.GetObjectsOfType(shack.ConstructedObject));
+			Assert.Single(map.ObjectsManager.GetObjectsOfType(farm.ConstructedObject));
+			Assert.Equal(funds - 40, BuildEconomy.StoredFunds(map));
+			Assert.False(SystemsManager.Instance.BuildManager.IsConstructionAvailable(BuildEconomy.Construction("powerplant")));
+		}
+
+		[Fact]
+		public void AScrapperBuiltOnAHeapOfTheNewMapGathersItsScrap()
+		{
+			using var environment = new GameTestEnvironment();
+			var map = NewGame.Start(environment, 1234);
+			var heap = map.ObjectsManager.GetAllComponentsOfType<MapObjectComponentResource>().First(r => r.GetBuildOptions().Any());
+			Assert.True(heap.HasInteractionAvailable());
+
+			var scrapper = SystemsManager.Instance.BuildManager.BuildObject(heap.GetBuildOptions().Single(), map, heap.MapObject.CenterPosition, heap.MapObject.Rotation);
+			NewGame.RunFrames(Mathf.RoundToInt(1.5f * GameConfig.CycleTimeInSeconds / NewGame.FrameSeconds));
+
+			Assert.True(scrapper.GetComponentOfType<MapObjectComponentResourceHarvester>().OutputInventory.GetItemCount(TypesManager.Instance.GetByKey<ItemType>("scrap")) > 0);
+		}
+
+		[Fact]
+		public void ALabMakesResearchPointsAndAResearchChainUnlocksBuildingsAndTrade()
+		{
+			using var environment = new GameTestEnvironment();
+			var map = NewGame.Start(environment, 1234);
+			var lab = WorldSetup.Build(map, "laboratory");
+			var manager = SystemsManager.Instance.ResearchManager;
+			var chain = new[] { "workshop", "electricity", "logistics" }.Select(TypesManager.Instance.GetByKey<ResearchType>).ToArray();
+
+			manager.AddToQueue(chain[2]);
+			Assert.Equal(new[] { 1, 2, 3 }, chain.Select(manager.GetPlaceInQueue));
+			NewGame.RunFrames(Mathf.RoundToInt(1.5f * GameConfig.CycleTimeInSeconds / NewGame.FrameSeconds));
+			Assert.True(lab.GetComponentOfType<MapObjectComponentProduction>().OutputInventory.GetItemCount(TypesManager.Instance.GetByKey<ItemType>("research-points")) > 0);
+			PlayerCharacter.Instance.Inventory.AddItem("research-points", 90);
+			NewGame.RunFrames(5);
+
+			Assert.All(chain, r => Assert.True(manager.IsResearchComplete(r)));
+			Assert.True(SystemsManager.Instance.BuildManager.IsConstructionAvailable(BuildEconomy.Construction("powerplant")));
+			Assert.True(TypesManager.Instance.GetByKey<GenericUnlockType>("trade").IsUnlocked);
+		}
+
+		[Fact]
+		public void ARuinOfTheNewMapSellsItsOfferForACharge()
+		{
+			using var environment = new GameTestEnvironment();
+			var map = NewGame.Start(environment, 1234);
+			var store = map.ObjectsManager.GetAllComponentsOfType<MapObjectComponentRuinStore>().First();
+			var offer = store.GetSetEntries("main").Single();
+			int have = PlayerCharacter.Instance.Inventory.GetItemCount(offer.CraftedItem.ItemType);
+
+			Click(store.CreateWidget().GetComponentsInChildren<TextButtonSlabScript>().Single(b => b.name == "openStoreButton"));
+			var window = Object.FindObjectsOfType<CraftingWindowScript>().Single(w => w.gameObject.activeInHierarchy);
+			Click(window.GetComponentsInChildren<IconTextSlabBase>().Single(s => s.name != "producedItemSlab"));
+			Click(window.GetComponentsInChildren<TextButtonSlabScript>().Single(b => b.name == "craftButton"));
+
+			Assert.Equal(have + offer.CraftedItem.Amount, PlayerCharacter.Instance.Inventory.GetItemCount(offer.CraftedItem.ItemType));
+			Assert.Equal(1, store.GetCharges());
+		}
+	}
+}
