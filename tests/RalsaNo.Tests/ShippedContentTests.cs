@@ -92,6 +92,27 @@ namespace RalsaNo.Tests
 		}
 
 		[Fact]
+		public void CraftedArmourAndRifleGoIntoTheMechsSlots()
+		{
+			using var environment = new GameTestEnvironment();
+			NewGame.Start(environment, 1234);
+			var armour = TypesManager.Instance.GetByKey<ItemType>("armor-plating");
+			var rifle = TypesManager.Instance.GetByKey<ItemType>("wpn-rifle");
+			var equipment = PlayerCharacter.Instance.PlayerEquipment;
+			PlayerCharacter.Instance.Inventory.AddItem("scrap", 10);
+
+			Assert.True(SystemsManager.Instance.CraftingManager.PerformCraft(TypesManager.Instance.GetByKey<CraftingType>("armor-plating"), true));
+			Assert.True(SystemsManager.Instance.CraftingManager.PerformCraft(TypesManager.Instance.GetByKey<CraftingType>("wpn-rifle"), true));
+			Assert.True(armour.IsEquipableInSlot("armor") && rifle.IsEquipableInSlot("wpn-ranged"));
+			equipment.EquipItem(armour, "armor", 0);
+			equipment.EquipWeapon(rifle, 1, true);
+
+			Assert.Equal(150f, PlayerCharacter.Instance.PlayerUnit.HealthComponent.MaxHealth);
+			Assert.Same(rifle, equipment.PrimaryWeapons[1].ItemType);
+			Assert.Equal(0, PlayerCharacter.Instance.Inventory.GetItemCount(armour));
+		}
+
+		[Fact]
 		public void ARuinOfTheNewMapSellsItsOfferForACharge()
 		{
 			using var environment = new GameTestEnvironment();
