@@ -45,7 +45,8 @@ namespace RalsaNo.Tests
 		{
 			using var environment = new GameTestEnvironment();
 			var map = Defence.Start(environment);
-			map.EnemyRaidSystem.SpawnEnemyRaid(0);
+			// Three times the raid's strength, so that the wave holds more than the one raider killed.
+			map.EnemyRaidSystem.SpawnEnemyRaid(0, 3f);
 			var raider = Defence.Raiders(map).First();
 			var attackable = raider.Attackable;
 

@@ -19,9 +19,10 @@ namespace RalsaNo.Tests
 			return map;
 		}
 
+		/// <summary>The enemies that march on the city: those with a raid's AI, not the guards that the map puts on islands.</summary>
 		public static Unit[] Raiders(MapInstance map)
 		{
-			return map.UnitsManager.Units.Where(u => u.Type.IsEnemy).ToArray();
+			return map.UnitsManager.Units.Where(u => u.Type.IsEnemy && u.GetComponentOfType<UnitComponentRaidAi>() != null).ToArray();
 		}
 
 		public static MapObject CommandCenter(MapInstance map)
