@@ -40,7 +40,7 @@ namespace RalsaNo
         {
             if (windowBase != null)
             {
-                Initialize("general.inventory");
+                Initialize(TextUtils.GetText("general.inventory"));
             }
             itemsList.Initialize(contents);
             itemsList.Sort = GameConfig.GetAutoListItemSorting;
