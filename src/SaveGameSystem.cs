@@ -151,7 +151,7 @@ namespace RalsaNo
                 return;
             }
 
-            if (!ignoreLastSaveTime)
+            if (!ignoreLastSaveTime && Time.unscaledTime < lastAutoSave + minTimeBetweenAutosaves)
             {
                 lastAutoSave = Time.unscaledTime;
                 callback?.Invoke();
