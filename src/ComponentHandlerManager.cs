@@ -85,12 +85,15 @@ namespace RalsaNo {
         }
 
         /// <summary>
-        /// Replays add handlers for existing instance components, then type components, then
-        /// subscribes to later changes. Calling it twice for one entity subscribes twice and
-        /// doubles every later callback.
+        /// Subscribes to later changes, then replays add handlers for existing instance components,
+        /// then type components. Calling it twice for one entity subscribes twice and doubles every
+        /// later callback.
         /// </summary>
         public TEntity CallEntityAddHandlers(TEntity obj) {
-            // Snapshot, because handlers may add or remove components.
+            obj.onChildComponentAdded += this.CallComponentAddHandlers;
+            obj.onChildComponentRemoved += this.CallComponentRemoveHandlers;
+            // Snapshot, because handlers may add or remove components; those are heard through
+            // the subscription above.
             foreach (var comp in obj.GetComponents().ToArray()) {
                 this.CallComponentAddHandlers(comp);
             }
@@ -98,8 +101,6 @@ namespace RalsaNo {
             foreach (TypeComponent comp in obj.TypeBase.TypeComponents.GetComponents().ToArray()) {
                 this.CallComponentTypeAddHandlers(obj, comp);
             }
-            obj.onChildComponentAdded += this.CallComponentAddHandlers;
-            obj.onChildComponentRemoved += this.CallComponentRemoveHandlers;
             
             return obj;
         }
