@@ -92,6 +92,7 @@ namespace RalsaNo
             AddButton("Remove From Map", SystemsManager.Instance.debugTools.ForceDelete);
             AddButton("Take-off", SystemsManager.Instance.MapManager.CityMap.TakeoffManager.ForceImmediateLaunch);
             AddButton("Switch Map", DestinationSelectWindowScript.StartFlightProcedure);
+            AddButton("Test Expedition", ExpeditionMinigameManager.LaunchTestExpedition);
             // Regenerates using the current map's own generation parameters.
             AddButton("Regenerate Map", () => DestinationSelectWindowScript.LoadNewMap(MapInstance.CurrentMap.GenParams, false));
             AddButton("Reset City Lights", SystemsManager.Instance.MapManager.CityMap.CityLightsManager.ResetLights);
