@@ -26,11 +26,17 @@ namespace RalsaNo
 		}
 
 		/// <summary>
-		/// Travels to another map within the running game, without loading a scene.
+		/// Travels to another map within the running game, without loading a scene: the new map
+		/// replaces the old one's display, the destination window closes and the city lands.
 		/// </summary>
 		public static void LoadNewMap(GameState gameState, MapGenParams genParams)
 		{
-			new NewMapStarter().LoadNewMap(SystemsManager.Instance, gameState, genParams);
+			var systemsManager = SystemsManager.Instance;
+			new NewMapStarter().LoadNewMap(systemsManager, gameState, genParams);
+			systemsManager.MapManager.DisplayMap(systemsManager.MapManager.CityMap);
+			foreach (var window in FindObjectsOfType<DestinationSelectWindowScript>())
+				window.Close();
+			systemsManager.MapManager.CityMap.TakeoffManager.DoLanding();
 		}
 
 		protected void Start()

@@ -139,8 +139,8 @@ namespace RalsaNo
             var cameraMove = new CameraMoveData(GameConfig.Config.GetChild("display.liftoff.camera-view"));
             cameraMove.destPos = MapInstance.CurrentMap.Size.ToWorldTopRight() / 2;
             CameraScript.Instance.CurrentlyFreeCamera = true;
-            // The camera is locked and keys are captured by this manager; nothing here releases
-            // them, not even TakeoffComplete.
+            // The camera is locked and keys are captured by this manager until the city has
+            // risen, just before TakeoffComplete.
             SystemsManager.Instance.CameraScript.cameraLockingObjects.Add(this);
             SystemsManager.Instance.CameraScript.StartMoveAction(cameraMove);
             SystemsManager.Instance.InputManager.InterceptKeys(this);
@@ -187,6 +187,8 @@ namespace RalsaNo
                 // speed while the warmup wait uses scaled Time.
                 if (time > totalTime)
                 {
+                    SystemsManager.Instance.CameraScript.cameraLockingObjects.Remove(this);
+                    SystemsManager.Instance.InputManager.ReleaseKeys(this);
                     map.TakeoffManager.TakeoffComplete();
                     yield break;
                 }
