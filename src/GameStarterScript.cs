@@ -6,8 +6,7 @@ namespace RalsaNo
 {
 	/// <summary>
 	/// Sits in the game scene and, on Start, begins the game that was asked for before the scene
-	/// loaded: a saved game if one was handed to LoadGame, otherwise a new one, where ironman holds
-	/// only when picked in the new-game window.
+	/// loaded: a saved game if one was handed to LoadGame, otherwise a new one.
 	/// </summary>
 	public class GameStarterScript : MonoBehaviour
 	{
@@ -48,7 +47,7 @@ namespace RalsaNo
 			if (state != null)
 				new LoadGameStarter().StartLoadGame(SystemsManager.Instance, state);
 			else
-				new NewGameStarter().StartNewGame(SystemsManager.Instance, NewGameWindowScript.CurrentNewGameData == null);
+				new NewGameStarter().StartNewGame(SystemsManager.Instance);
 		}
 	}
 }
