@@ -340,10 +340,12 @@ namespace Player
 			return condition();
 		}
 
+		/// <summary>The first active object of the scene with that name; a name ending in * stands for any name that begins with the rest.</summary>
 		static GameObject Find(string name)
 		{
+			bool prefix = name.EndsWith("*");
 			return UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.gameObject)
-				.FirstOrDefault(go => go.name == name && go.activeInHierarchy && SerializedReferences.InScene(go));
+				.FirstOrDefault(go => (prefix ? go.name.StartsWith(name.TrimEnd('*'), StringComparison.Ordinal) : go.name == name) && go.activeInHierarchy && SerializedReferences.InScene(go));
 		}
 
 		/// <summary>A left click: every click handler on the object hears it, as the event system would tell them.</summary>
