@@ -227,10 +227,10 @@ namespace Player
 						input.GetComponentInChildren<TMP_InputField>().text = text;
 						break;
 					case "--key":
-						var key = Enum.Parse<KeyCode>(args[++i], true);
-						Input.SetKey(key, true);
+						var keys = args[++i].Split('+').Select(k => Enum.Parse<KeyCode>(k, true)).ToArray();
+						Array.ForEach(keys, k => Input.SetKey(k, true));
 						Frames(1);
-						Input.SetKey(key, false);
+						Array.ForEach(keys, k => Input.SetKey(k, false));
 						Frames(1);
 						break;
 					case "--point":
@@ -340,12 +340,18 @@ namespace Player
 			return condition();
 		}
 
-		/// <summary>The first active object of the scene with that name; a name ending in * stands for any name that begins with the rest.</summary>
+		/// <summary>The first active object of the scene with that name (a name ending in * stands for any name that begins with the rest), else the nearest clickable parent of an active text that shows it, as a player reads a button's label.</summary>
 		static GameObject Find(string name)
 		{
 			bool prefix = name.EndsWith("*");
-			return UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.gameObject)
+			var found = UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.gameObject)
 				.FirstOrDefault(go => (prefix ? go.name.StartsWith(name.TrimEnd('*'), StringComparison.Ordinal) : go.name == name) && go.activeInHierarchy && SerializedReferences.InScene(go));
+			var label = found == null ? UnityEngine.Object.FindObjectsOfType<TMP_Text>().FirstOrDefault(t => t.text == name && t.gameObject.activeInHierarchy && SerializedReferences.InScene(t.gameObject)) : null;
+			for (var parent = label?.transform; parent != null && found == null; parent = parent.parent)
+			{
+				found = parent.GetComponent<IPointerClickHandler>() != null ? parent.gameObject : null;
+			}
+			return found;
 		}
 
 		/// <summary>A left click: every click handler on the object hears it, as the event system would tell them.</summary>
