@@ -22,6 +22,8 @@ namespace RalsaNo.Tests
 			var raider = Defence.Raiders(map).First();
 			var speed = StatModifiersManager.Instance.ApplyModifiers(1f, raider, "speed");
 
+			// The raid may spawn the raider on the trap's own tile, so it walks up from the tile beside it.
+			raider.SetPosition(new WorldPosition(trap.CenterPosition.x + 1, trap.CenterPosition.y));
 			raider.SetPosition(trap.CenterPosition);
 			NewGame.RunFrames(3);
 

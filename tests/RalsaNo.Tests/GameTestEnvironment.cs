@@ -16,6 +16,13 @@ namespace RalsaNo.Tests
 	{
 		public string DataPath { get; } = Path.Combine(Path.GetTempPath(), "RalsaNoTests", Guid.NewGuid().ToString("N"));
 
+		static GameTestEnvironment()
+		{
+			// The player's start step, once a process: it lets the library build the config that it
+			// asks for (the texts) after a reset.
+			EngineLoop.RunInitializers(typeof(GameConfig).Assembly, RuntimeInitializeLoadType.AfterAssembliesLoaded);
+		}
+
 		public GameTestEnvironment()
 		{
 			Directory.CreateDirectory(DataPath);
@@ -35,6 +42,10 @@ namespace RalsaNo.Tests
 			EngineLoop.Reset();
 			PlayerPrefs.DeleteAll();
 			GameConfig.ResetConfig(new[] { "Data" });
+			// What the previous test's scenes left in statics that a new process starts without: the
+			// title screen's input manager and the new-game window's settings.
+			InputManager.ClearInstance();
+			NewGameWindowScript.CurrentNewGameData = null;
 		}
 	}
 }
