@@ -18,7 +18,7 @@ namespace RalsaNo.Tests
 			using var environment = new GameTestEnvironment();
 			var map = Defence.Start(environment);
 			var trap = Defence.Build(map, "trap");
-			map.EnemyRaidSystem.SpawnEnemyRaid(0);
+			map.EnemyRaidSystem.SpawnEnemyRaid(0, 1f, Defence.SpawnTileNear(map, trap));
 			var raider = Defence.Raiders(map).First();
 			var speed = StatModifiersManager.Instance.ApplyModifiers(1f, raider, "speed");
 
