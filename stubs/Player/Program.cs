@@ -340,7 +340,7 @@ namespace Player
 			return condition();
 		}
 
-		/// <summary>The first active object of the scene with that name (a name ending in * stands for any name that begins with the rest), else the nearest clickable parent of an active text that shows it, as a player reads a button's label.</summary>
+		/// <summary>The first active object of the scene with that name (a name ending in * stands for any name that begins with the rest), else the clickable object nearest to an active text that shows it, as a player reads a button's or a toggle's label.</summary>
 		static GameObject Find(string name)
 		{
 			bool prefix = name.EndsWith("*");
@@ -349,7 +349,7 @@ namespace Player
 			var label = found == null ? UnityEngine.Object.FindObjectsOfType<TMP_Text>().FirstOrDefault(t => t.text == name && t.gameObject.activeInHierarchy && SerializedReferences.InScene(t.gameObject)) : null;
 			for (var parent = label?.transform; parent != null && found == null; parent = parent.parent)
 			{
-				found = parent.GetComponent<IPointerClickHandler>() != null ? parent.gameObject : null;
+				found = (parent.GetComponentsInChildren<Component>().FirstOrDefault(c => c is IPointerClickHandler) as Component)?.gameObject;
 			}
 			return found;
 		}

@@ -30,7 +30,7 @@ namespace RalsaNo.Tests
 			using var environment = new GameTestEnvironment();
 			var map = Defence.Start(environment);
 			var shack = Defence.Build(map, "shack");
-			map.EnemyRaidSystem.SpawnEnemyRaid(0, 1f, Defence.SpawnTileNear(map, shack));
+			map.EnemyRaidSystem.SpawnEnemyRaid(0, 3f, Defence.SpawnTileNear(map, shack));
 
 			Assert.True(Defence.RunUntil(() => !map.MapObjects.Contains(shack), 900));
 			NewGame.RunFrames(1);

@@ -48,15 +48,15 @@ namespace RalsaNo.Tests
 		}
 
 		/// <summary>
-		/// The nearest tile to the object where raiders may spawn, on its side away from the command
-		/// center.
+		/// The nearest tile beside the object where raiders may spawn, on its side away from the
+		/// command center.
 		/// </summary>
 		public static GridPosition SpawnTileNear(MapInstance map, MapObject obj)
 		{
 			var blocked = map.BlockedTilesManager.GetOrCreateBlockerMap(TypesManager.GetByKeyWithNull<EntityFilterType>("block-enemy-spawn")).blockedTiles;
 			var core = CommandCenter(map).CenterPosition;
 			return Enumerable.Range(0, map.Size.x).SelectMany(x => Enumerable.Range(0, map.Size.y).Select(y => new GridPosition(x, y)))
-				.Where(p => !blocked[p.x, p.y] && MapUtils.GetDistanceSquared(p.ToWorldCenter(), core) > MapUtils.GetDistanceSquared(p.ToWorldCenter(), obj.CenterPosition))
+				.Where(p => !blocked[p.x, p.y] && !obj.Positions.Contains(p) && MapUtils.GetDistanceSquared(p.ToWorldCenter(), core) > MapUtils.GetDistanceSquared(p.ToWorldCenter(), obj.CenterPosition))
 				.OrderBy(p => MapUtils.GetDistanceSquared(p.ToWorldCenter(), obj.CenterPosition)).First();
 		}
 
