@@ -73,7 +73,8 @@ namespace Player
 				Name = name,
 				Setup = go =>
 				{
-					typeof(GameObjRefSetter).GetField("key", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(go.GetComponent<GameObjRefSetter>(), key);
+					var setter = go.GetComponent<GameObjRefSetter>();
+					Field(setter, "key").SetValue(setter, key);
 					if (key == "windows-parent")
 					{
 						SerializedReferences.Build(nameof(TwoWindowsContainerScript), true, false, typeof(TwoWindowsContainerScript)).transform.SetParent(go.transform, false);
@@ -177,7 +178,7 @@ namespace Player
 			var script = prefab.GetComponent<PlayerAttackScriptBase>();
 			foreach (var (field, value) in fields)
 			{
-				script.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(script, value);
+				Field(script, field).SetValue(script, value);
 			}
 		}
 
@@ -227,11 +228,7 @@ namespace Player
 						input.GetComponentInChildren<TMP_InputField>().text = text;
 						break;
 					case "--key":
-						var keys = args[++i].Split('+').Select(k => Enum.Parse<KeyCode>(k, true)).ToArray();
-						Array.ForEach(keys, k => Input.SetKey(k, true));
-						Frames(1);
-						Array.ForEach(keys, k => Input.SetKey(k, false));
-						Frames(1);
+						Press(1, args[++i].Split('+').Select(k => Enum.Parse<KeyCode>(k, true)).ToArray());
 						break;
 					case "--point":
 						float x = float.Parse(args[++i], CultureInfo.InvariantCulture), z = float.Parse(args[++i], CultureInfo.InvariantCulture);
@@ -253,10 +250,7 @@ namespace Player
 						break;
 					case "--hold":
 						var held = Enum.Parse<KeyCode>(args[++i], true);
-						Input.SetKey(held, true);
-						Frames((int)(float.Parse(args[++i], CultureInfo.InvariantCulture) / FrameSeconds));
-						Input.SetKey(held, false);
-						Frames(1);
+						Press((int)(float.Parse(args[++i], CultureInfo.InvariantCulture) / FrameSeconds), held);
 						break;
 					case "--screen":
 						PrintScreen();
@@ -272,6 +266,15 @@ namespace Player
 			}
 			Debug.Log("Player stopped after frame " + Time.frameCount);
 			return Exit(0);
+		}
+
+		/// <summary>Holds the keys down together for that many frames, then runs a frame with them released.</summary>
+		static void Press(int frames, params KeyCode[] keys)
+		{
+			Array.ForEach(keys, k => Input.SetKey(k, true));
+			Frames(frames);
+			Array.ForEach(keys, k => Input.SetKey(k, false));
+			Frames(1);
 		}
 
 		/// <summary>Asks the game to quit; where it puts quitting off (to save first) and quits by itself after, frames run until it does.</summary>

@@ -7,14 +7,6 @@ namespace RalsaNo.Tests
 {
 	public class ExpeditionMinigameTests
 	{
-		private static void Press(KeyCode key)
-		{
-			Input.SetKey(key, true);
-			NewGame.RunFrames(1);
-			Input.SetKey(key, false);
-			NewGame.RunFrames(1);
-		}
-
 		/// <summary>
 		/// The test expedition starts in the middle room of its cross with 25 food for 10 workers,
 		/// one food each a move: entering the start room leaves 15, the room above 5, and the top
@@ -28,7 +20,7 @@ namespace RalsaNo.Tests
 			Input.SetKey(KeyCode.LeftShift, true);
 			for (int i = 0; i < 3; i++)
 			{
-				Press(KeyCode.BackQuote);
+				NewGame.Press(KeyCode.BackQuote);
 			}
 			Input.SetKey(KeyCode.LeftShift, false);
 			Assert.True(DebugSettings.Instance.enableDebugTools);

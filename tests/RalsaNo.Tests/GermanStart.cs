@@ -15,15 +15,6 @@ namespace RalsaNo.Tests
 		/// <summary>A text that shows its own dotted key, as GetText gives for a key with no text.</summary>
 		private static readonly Regex RawKey = new Regex(@"^[a-z0-9-]+(\.[A-Za-z0-9-]+)+$");
 
-		private static void RunUntil(System.Func<bool> condition)
-		{
-			for (int i = 0; i < 300 && !condition(); i++)
-			{
-				NewGame.RunFrames(1);
-			}
-			Assert.True(condition());
-		}
-
 		private static void Click(GameObject target)
 		{
 			foreach (var handler in target.GetComponents<IPointerClickHandler>())
@@ -36,7 +27,7 @@ namespace RalsaNo.Tests
 		private static void Click(string name)
 		{
 			GameObject target = null;
-			RunUntil(() => (target = Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).FirstOrDefault(go => go.name == name && go.activeInHierarchy && SerializedReferences.InScene(go))) != null);
+			WorldSetup.RunUntil(() => (target = Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).FirstOrDefault(go => go.name == name && go.activeInHierarchy && SerializedReferences.InScene(go))) != null, 10);
 			Click(target);
 		}
 
@@ -53,7 +44,7 @@ namespace RalsaNo.Tests
 			SceneManager.LoadScene("LaunchScene");
 			NewGame.RunFrames(2);
 			Click("de");
-			RunUntil(() => SceneManager.GetActiveScene().name == "TitleScene");
+			WorldSetup.RunUntil(() => SceneManager.GetActiveScene().name == "TitleScene", 10);
 			NewGame.RunFrames(3);
 			var shown = new HashSet<string>(ShownTexts());
 
@@ -73,7 +64,7 @@ namespace RalsaNo.Tests
 			Click("startButton");
 			shown.UnionWith(ShownTexts());
 			Click("startButton");
-			RunUntil(() => SceneManager.GetActiveScene().name == "GameScene");
+			WorldSetup.RunUntil(() => SceneManager.GetActiveScene().name == "GameScene", 10);
 			NewGame.RunFrames(30);
 			Input.SetKey(KeyCode.Escape, true);
 			NewGame.RunFrames(1);

@@ -26,6 +26,15 @@ namespace RalsaNo.Tests
 			return MapInstance.CurrentMap;
 		}
 
+		/// <summary>Presses a key for one frame, then runs a frame with it released.</summary>
+		public static void Press(KeyCode key)
+		{
+			Input.SetKey(key, true);
+			RunFrames(1);
+			Input.SetKey(key, false);
+			RunFrames(1);
+		}
+
 		public static void RunFrames(int count)
 		{
 			for (int i = 0; i < count; i++)

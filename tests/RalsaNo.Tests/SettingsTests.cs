@@ -67,16 +67,16 @@ namespace RalsaNo.Tests
 				SettingsSession.Click(control.GetComponentInChildren<Button>().gameObject);
 				Assert.True(KeyPromptWindowScript.IsOpenStatic);
 
-				Press(KeyCode.J);
+				NewGame.Press(KeyCode.J);
 
 				Assert.False(KeyPromptWindowScript.IsOpenStatic);
 				Assert.Equal(KeyCode.J, KeyBindingUtils.GetKeycode(KeyId.Inventory));
 				int opened = 0;
 				System.Action openInventory = () => opened++;
 				InputManager.Instance.RegisterKeyPressed(KeyId.Inventory, openInventory);
-				Press(KeyCode.I);
+				NewGame.Press(KeyCode.I);
 				Assert.Equal(0, opened);
-				Press(KeyCode.J);
+				NewGame.Press(KeyCode.J);
 				InputManager.Instance.UnregisterKeyPressed(KeyId.Inventory, openInventory);
 				Assert.Equal(1, opened);
 
@@ -90,12 +90,5 @@ namespace RalsaNo.Tests
 			}
 		}
 
-		private static void Press(KeyCode key)
-		{
-			Input.SetKey(key, true);
-			NewGame.RunFrames(1);
-			Input.SetKey(key, false);
-			NewGame.RunFrames(1);
-		}
 	}
 }

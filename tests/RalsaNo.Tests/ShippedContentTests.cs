@@ -13,14 +13,6 @@ namespace RalsaNo.Tests
 	/// </summary>
 	public class ShippedContentTests
 	{
-		private static void PressKey(KeyCode key)
-		{
-			Input.SetKey(key, true);
-			NewGame.RunFrames(1);
-			Input.SetKey(key, false);
-			NewGame.RunFrames(1);
-		}
-
 		private static void Click(Component target)
 		{
 			foreach (var handler in target.GetComponentsInChildren<IPointerClickHandler>())
@@ -39,12 +31,12 @@ namespace RalsaNo.Tests
 			var farm = BuildEconomy.Construction("farm");
 			int funds = BuildEconomy.StoredFunds(map);
 
-			PressKey(KeyCode.Tab);
+			NewGame.Press(KeyCode.Tab);
 			Assert.True(HudConstructionMenusScript.Instance.IsOpen);
-			PressKey(KeyCode.Alpha1);
+			NewGame.Press(KeyCode.Alpha1);
 			Assert.Same(shack, SystemsManager.Instance.BuildManager.CurrentActiveConstruction);
 			BuildEconomy.Click(BuildEconomy.FreeSpot(map, shack));
-			PressKey(KeyCode.Alpha2);
+			NewGame.Press(KeyCode.Alpha2);
 			Assert.Same(farm, SystemsManager.Instance.BuildManager.CurrentActiveConstruction);
 			BuildEconomy.Click(BuildEconomy.FreeSpot(map, farm));
 			var water = Enumerable.Range(0, map.Size.x).Select(x => new WorldPosition(x + 0.5f, 0.5f)).First(p => map.GetTerrainIntile(p.ToGridPosition().x, 0).Tags.Contains("blocked"));

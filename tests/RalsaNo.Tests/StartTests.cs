@@ -9,19 +9,10 @@ namespace RalsaNo.Tests
 {
 	public class StartTests
 	{
-		private static void RunUntil(System.Func<bool> condition)
-		{
-			for (int i = 0; i < 300 && !condition(); i++)
-			{
-				NewGame.RunFrames(1);
-			}
-			Assert.True(condition());
-		}
-
 		private static void Click(string name)
 		{
 			GameObject target = null;
-			RunUntil(() => (target = Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).FirstOrDefault(go => go.name == name && go.activeInHierarchy)) != null);
+			WorldSetup.RunUntil(() => (target = Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).FirstOrDefault(go => go.name == name && go.activeInHierarchy)) != null, 10);
 			foreach (var handler in target.GetComponents<IPointerClickHandler>())
 			{
 				handler.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
@@ -38,7 +29,7 @@ namespace RalsaNo.Tests
 			Assert.False(GameConfig.IsLcSelected());
 
 			Click("de");
-			RunUntil(() => SceneManager.GetActiveScene().name == "TitleScene");
+			WorldSetup.RunUntil(() => SceneManager.GetActiveScene().name == "TitleScene", 10);
 
 			Assert.Equal("de", GameConfig.GetLocalizationKey());
 			Assert.NotEmpty(Object.FindObjectsOfType<TitleScreenMenuScript>());

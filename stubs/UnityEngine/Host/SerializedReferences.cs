@@ -47,7 +47,10 @@ namespace UnityEngine
 		}
 
 		/// <summary>A child object that the designer placed under parent, holding the components, their references filled as in a prefab.</summary>
-		public static GameObject AddChild(Transform parent, string name, params Type[] components)
+		public static GameObject AddChild(Transform parent, string name, params Type[] components) => Child(parent, false, name, new HashSet<Type>(), 1, components, out _);
+
+		/// <summary>A new object holding the components, their references filled at that depth: a child of parent, or an asset outside the scene (a prefab); last is the component added last.</summary>
+		static GameObject Child(Transform parent, bool asset, string name, HashSet<Type> ancestors, int depth, Type[] components, out Component last)
 		{
 			var child = new GameObject(name);
 			child.SetActive(false);
@@ -55,10 +58,19 @@ namespace UnityEngine
 			{
 				child.AddComponent<RectTransform>();
 			}
-			child.transform.SetParent(parent, false);
+			if (asset)
+			{
+				EngineLoop.MakeAsset(child);
+			}
+			else
+			{
+				child.transform.SetParent(parent, false);
+			}
+			last = null;
 			foreach (var type in components)
 			{
-				Fill(child.AddComponent(type), new HashSet<Type>(), 1);
+				last = child.AddComponent(type);
+				Fill(last, ancestors, depth);
 			}
 			child.SetActive(true);
 			return child;
@@ -183,30 +195,9 @@ namespace UnityEngine
 			}
 			if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
 			{
-				var child = new GameObject(name);
-				child.SetActive(false);
-				if (host.transform is RectTransform || IsUi(type))
-				{
-					child.AddComponent<RectTransform>();
-				}
-				if (name.EndsWith("Prefab", StringComparison.OrdinalIgnoreCase))
-				{
-					// A prefab reference points at an asset, not at an object of the scene.
-					EngineLoop.MakeAsset(child);
-				}
-				else
-				{
-					child.transform.SetParent(host.transform, false);
-				}
-				object made = child;
-				if (type != typeof(GameObject))
-				{
-					var component = child.AddComponent(type);
-					Fill(component, ancestors, depth + 1);
-					made = component;
-				}
-				child.SetActive(true);
-				return made;
+				// A prefab reference points at an asset, not at an object of the scene.
+				var child = Child(host.transform, name.EndsWith("Prefab", StringComparison.OrdinalIgnoreCase), name, ancestors, depth + 1, type == typeof(GameObject) ? Type.EmptyTypes : new[] { type }, out var component);
+				return type == typeof(GameObject) ? child : component;
 			}
 			if (type.IsClass && type.IsDefined(typeof(SerializableAttribute)) && !typeof(Delegate).IsAssignableFrom(type) && !typeof(IEnumerable).IsAssignableFrom(type) && type.GetConstructor(Type.EmptyTypes) is not null)
 			{
