@@ -41,14 +41,23 @@ namespace Player
 				new Root(typeof(Camera), typeof(AudioListener)), new Root(typeof(EventSystem)),
 				Ref("windowsParent", "windows-parent", typeof(RectTransform)), Ref("hoverParent", "hover-parent", typeof(RectTransform)),
 				Ref("musicPlayer", "music-player", typeof(AudioSource)), Ref("ambSrcEnv", "amb-src-env", typeof(AudioSource)),
-				new Root(typeof(TitleScreenMenuScript)) { Setup = go => Hide(go.GetComponent<TitleScreenMenuScript>(), "newBuildMessageWindow", "eaRewardWindow", "roadmapWindow", "langModsWindow", "credits") },
+				new Root(typeof(TitleScreenMenuScript))
+				{
+					Setup = go =>
+					{
+						var title = go.GetComponent<TitleScreenMenuScript>();
+						Hide(title, "newBuildMessageWindow", "eaRewardWindow", "roadmapWindow", "langModsWindow", "credits");
+						// The title menu can never be dismissed, and never wires its frame's close button.
+						Hide((Component)Field(title, "windowBase").GetValue(title), "closeButton");
+					},
+				},
 			},
 			["StoryScene"] = new[] { new Root(typeof(Camera), typeof(AudioListener)), new Root(typeof(EventSystem)), new Root(typeof(StoryScreenScript)) },
 			["GameScene"] = new[]
 			{
 				new Root(typeof(Camera), typeof(AudioListener), typeof(CameraScript)) { Setup = go => { go.transform.position = new Vector3(0f, 30f, -20f); go.transform.rotation = Quaternion.Euler(55f, 0f, 0f); } },
 				new Root(typeof(EventSystem)), new Root(typeof(Camera), typeof(MinimapCameraScript)),
-				Ref("windowsParent", "windows-parent", typeof(RectTransform)), Ref("hoverParent", "hover-parent", typeof(RectTransform)), Ref("mgmgGrid", "mgmg-grid"),
+				WindowsParentWithContainer(), Ref("hoverParent", "hover-parent", typeof(RectTransform)), Ref("mgmgGrid", "mgmg-grid"),
 				Ref("musicPlayer", "music-player", typeof(AudioSource)), Ref("ambSrcEnv", "amb-src-env", typeof(AudioSource)),
 				new Root(typeof(RectTransform), typeof(LoadingScreenScript)) { Name = "loadingPanel" },
 				new Root(typeof(SystemsManager), typeof(GameStarterScript))
@@ -65,7 +74,7 @@ namespace Player
 			},
 		};
 
-		/// <summary>An object that the game finds by key (GameObjRefSetter); the windows parent holds the two-windows container as its first child.</summary>
+		/// <summary>An object that the game finds by key (GameObjRefSetter).</summary>
 		static Root Ref(string name, string key, params Type[] types)
 		{
 			return new Root(types.Append(typeof(GameObjRefSetter)).ToArray())
@@ -75,12 +84,21 @@ namespace Player
 				{
 					var setter = go.GetComponent<GameObjRefSetter>();
 					Field(setter, "key").SetValue(setter, key);
-					if (key == "windows-parent")
-					{
-						SerializedReferences.Build(nameof(TwoWindowsContainerScript), true, false, typeof(TwoWindowsContainerScript)).transform.SetParent(go.transform, false);
-					}
 				},
 			};
+		}
+
+		/// <summary>The game scene's windows parent, holding the two-windows container as its first child, where PanelManagerScript looks it up and closes it; no title script reads a container.</summary>
+		static Root WindowsParentWithContainer()
+		{
+			var root = Ref("windowsParent", "windows-parent", typeof(RectTransform));
+			var setKey = root.Setup;
+			root.Setup = go =>
+			{
+				setKey(go);
+				SerializedReferences.Build(nameof(TwoWindowsContainerScript), true, false, typeof(TwoWindowsContainerScript)).transform.SetParent(go.transform, false);
+			};
+			return root;
 		}
 
 		/// <summary>Hides the objects that the script's fields name, as the designer left them for the script to show.</summary>
@@ -248,6 +266,13 @@ namespace Player
 						Input.SetMouseButton(button, false);
 						Frames(1);
 						break;
+					case "--drag":
+						if (!Point())
+						{
+							return Fail("--drag needs a --point to start from");
+						}
+						Drag(pointed.Value, new Vector3(float.Parse(args[++i], CultureInfo.InvariantCulture), 0f, float.Parse(args[++i], CultureInfo.InvariantCulture)));
+						break;
 					case "--hold":
 						var held = Enum.Parse<KeyCode>(args[++i], true);
 						Press((int)(float.Parse(args[++i], CultureInfo.InvariantCulture) / FrameSeconds), held);
@@ -343,7 +368,7 @@ namespace Player
 			return condition();
 		}
 
-		/// <summary>The first active object of the scene with that name (a name ending in * stands for any name that begins with the rest), else the clickable object nearest to an active text that shows it, as a player reads a button's or a toggle's label.</summary>
+		/// <summary>The first active object of the scene with that name (a name ending in * stands for any name that begins with the rest), else the clickable object nearest to an active text that shows it, as a player reads a button's or a toggle's label, else the icon button whose hover text it is.</summary>
 		static GameObject Find(string name)
 		{
 			bool prefix = name.EndsWith("*");
@@ -354,18 +379,37 @@ namespace Player
 			{
 				found = (parent.GetComponentsInChildren<Component>().FirstOrDefault(c => c is IPointerClickHandler) as Component)?.gameObject;
 			}
-			return found;
+			return found ?? UnityEngine.Object.FindObjectsOfType<HudButtonScript>().FirstOrDefault(b => b.Data?.hoverText == name && b.gameObject.activeInHierarchy && SerializedReferences.InScene(b.gameObject))?.gameObject;
 		}
 
-		/// <summary>A left click: every click handler on the object hears it, as the event system would tell them.</summary>
+		/// <summary>A left click on the object's area: the click handlers on the object hear it, else those of the first child that has any, as the event system routes a click to the handler under the pointer.</summary>
 		static void Click(GameObject target)
 		{
 			Debug.Log("Player: click " + target.name);
 			var click = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
-			foreach (var handler in target.GetComponents<IPointerClickHandler>())
+			var receiver = target.GetComponentsInChildren<IPointerClickHandler>().FirstOrDefault() as Component;
+			foreach (var handler in receiver != null ? receiver.GetComponents<IPointerClickHandler>() : new IPointerClickHandler[0])
 			{
 				handler.OnPointerClick(click);
 			}
+			Frames(1);
+		}
+
+		/// <summary>A drag with the left button: pressed over the start map position, the mouse moved to the target a map unit a frame, released there.</summary>
+		public static void Drag(Vector3 start, Vector3 target)
+		{
+			pointed = start;
+			Point();
+			Input.SetMouseButton(0, true);
+			Frames(1);
+			int steps = Mathf.Max(1, Mathf.CeilToInt(Vector3.Distance(start, target)));
+			for (int step = 1; step <= steps; step++)
+			{
+				pointed = Vector3.Lerp(start, target, (float)step / steps);
+				Point();
+				Frames(1);
+			}
+			Input.SetMouseButton(0, false);
 			Frames(1);
 		}
 

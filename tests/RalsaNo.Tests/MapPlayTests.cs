@@ -27,6 +27,21 @@ namespace RalsaNo.Tests
 		}
 
 		[Fact]
+		public void ADragInRailModeLaysRailsFromALaboratoryToTheCommandCentre()
+		{
+			using var environment = new GameTestEnvironment();
+			var map = NewGame.Start(environment, 1234);
+			var lab = SystemsManager.Instance.BuildManager.BuildObject(TypesManager.Instance.GetByKey<ConstructionType>("laboratory"), map, new WorldPosition(35, 30), 0);
+			NewGame.Press(KeyCode.Tab);
+			NewGame.Press(KeyCode.N);
+
+			Player.Program.Drag(new Vector3(34.5f, 0f, 29.5f), new Vector3(32.5f, 0f, 32.5f));
+
+			Assert.Equal(2, map.MapObjects.Count(o => o.Type.Key == "roadtile"));
+			Assert.Contains(map.TransportSystem.InputOutputManager.GetObjSlots(lab), slot => slot.IsOutput);
+		}
+
+		[Fact]
 		public void TheMechsShotLowersARaidersHealth()
 		{
 			using var environment = new GameTestEnvironment();
