@@ -5,7 +5,7 @@ using UnityEngine;
 namespace RalsaNo
 {
 	/// <summary>
-	/// Lists the languages of the config's languages file, one button each; picking one hands its
+	/// Lists the languages of the loaded config (Data and enabled mods), one button each; picking one hands its
 	/// code to the callback and closes the window.
 	/// </summary>
 	public class LanguageSelectWindowScript : WindowPanelBaseScript
@@ -27,7 +27,7 @@ namespace RalsaNo
 			Initialize(TextUtils.GetText("windows.langselect.title"));
 			this.onSelected = onSelected;
 			buttonsParent.DestroyChildren();
-			foreach (ConfigEntity language in GameConfig.GetConfigFromFile("languages").GetChild("languages.entities").GetChildEntities())
+			foreach (ConfigEntity language in GameConfig.Config.GetChild("languages.entities").GetChildEntities())
 			{
 				string lc = language.Key;
 				var button = Utils.InstantiateChild(buttonPrefab, buttonsParent);

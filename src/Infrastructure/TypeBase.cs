@@ -11,7 +11,7 @@ namespace Infrastructure
 	/// components each entity of the type starts with. A component config names its class in
 	/// "class" (its key when left out).
 	/// </summary>
-	public abstract class TypeBase : IIdentifiable, IHasTags
+	public abstract class TypeBase : IIdentifiable, IHasTags, ITextSlabContent
 	{
 		private static readonly Dictionary<string, Type> componentClasses = new Dictionary<string, Type>();
 

@@ -18,7 +18,8 @@ namespace RalsaNo.Tests
 		private static MapObject Build(MapInstance map, string construction, int dx)
 		{
 			var center = map.MapObjects.First(o => o.Type.Key == "commandcenter").CenterPosition;
-			return SystemsManager.Instance.BuildManager.BuildObject(TypesManager.Instance.GetByKey<ConstructionType>(construction), map, new WorldPosition(center.x + dx, center.y), 0, ignoreBuildRules: true);
+			// On the row of land below the command center, so that rails between the buildings stay off water.
+			return SystemsManager.Instance.BuildManager.BuildObject(TypesManager.Instance.GetByKey<ConstructionType>(construction), map, new WorldPosition(center.x + dx, center.y - 3.5f), 0, ignoreBuildRules: true);
 		}
 
 		/// <summary>
