@@ -58,14 +58,7 @@ namespace RalsaNo.Tests
 			map.SetTerrains(new Dictionary<GridPosition, TerrainType> { [water] = TypesManager.Instance.GetByKey<TerrainType>("water") });
 			SystemsManager.Instance.BuildManager.ActivateBuildMode(BuildEconomy.Construction("roadtile"));
 
-			Input.mousePosition = Camera.main.WorldToScreenPoint(land.ToWorldCenter().ToVector3());
-			NewGame.RunFrames(1);
-			Input.SetMouseButton(0, true);
-			NewGame.RunFrames(1);
-			Input.mousePosition = Camera.main.WorldToScreenPoint(water.ToWorldCenter().ToVector3());
-			NewGame.RunFrames(1);
-			Input.SetMouseButton(0, false);
-			NewGame.RunFrames(1);
+			Player.Program.Drag(land.ToWorldCenter().ToVector3(), water.ToWorldCenter().ToVector3());
 
 			Assert.Empty(map.ObjectsManager.GetObjectsInTile(land));
 			Assert.Empty(map.ObjectsManager.GetObjectsInTile(water));
