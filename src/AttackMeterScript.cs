@@ -98,5 +98,13 @@ namespace RalsaNo
         protected void DestroyNextIndicator() {
              Destroy(indicators.Dequeue().Value);
         }
+
+        private void OnDestroy()
+        {
+            if (PubsubManager.InstanceWithoutCreate != null)
+            {
+                PubsubManager.InstanceWithoutCreate.timePassed -= TimePassed;
+            }
+        }
     }
 }
