@@ -97,7 +97,10 @@ namespace RalsaNo
             if (gameObject.activeInHierarchy)
             {
                 if (container is IRequiresUpdate upd)
+                {
+                    StopAllCoroutines();
                     StartCoroutine(UpdateContainerCoroutine(upd));
+                }
                 else StopAllCoroutines();
             }
         }
@@ -126,9 +129,8 @@ namespace RalsaNo
                 Debug.LogError("Container is null");
                 return;
             }
-            // Destroys this object's own children, while slabs are created under items; this only
-            // clears them when items is this transform.
-            transform.DestroyChildren();
+            // Destroys the children of items, where the slabs are created.
+            items.transform.DestroyChildren();
 
             slabs = new Dictionary<T, P>();
 
