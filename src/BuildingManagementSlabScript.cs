@@ -52,7 +52,7 @@ namespace RalsaNo
 					ManagementModeSystem.Instance.BuildingClicked(obj);
 					if (SystemsManager.Instance.PanelManager.CurrentOpenPanel is TwoWindowsContainerScript twoPanel)
 					{
-						if (twoPanel.OpenChildren.Length > 0 && twoPanel.OpenChildren[1] is SelectedObjectPanelScript objPanel)
+						if (twoPanel.OpenChildren.Length > 1 && twoPanel.OpenChildren[1] is SelectedObjectPanelScript objPanel)
 						{
 							Action closedObjPanel = null;
 							// The handler removes itself before reopening, so each building click
