@@ -46,9 +46,9 @@ namespace RalsaNo
             // Keys shaped "<building>-<n>" are numbered add-ons of that building; progressLength
             // is the index after the last dash.
             var progressLength = Key.LastIndexOf("-") + 1;
-            // With no dash in Key this becomes Substring(0, -1) and throws.
-            var parentName = Key.Substring(0, progressLength - 1);
-            MapObjectType parentObj = TypesManager.Instance.HasEntity<MapObjectType>(parentName) ? TypesManager.GetByKeyWithNull<MapObjectType>(parentName) : null;
+            // With no dash in Key there is no parent building.
+            var parentName = progressLength > 0 ? Key.Substring(0, progressLength - 1) : null;
+            MapObjectType parentObj = parentName != null && TypesManager.Instance.HasEntity<MapObjectType>(parentName) ? TypesManager.GetByKeyWithNull<MapObjectType>(parentName) : null;
             if (parentObj != null && int.TryParse(Key.Substring(progressLength), out var upgradeLevel))
             {
                 isObjUpgrade = true;
