@@ -73,9 +73,9 @@ namespace RalsaNo
             // A null entity is only logged; the code carries on and uses it as a key.
             if (entity == null) Utils.LogException("Null entity not supported for cached modifiable values. Need to implement if want to use it.");
             var cachedValuesOfStat = Instance.cachedValues.GetOrAddNew(entity).GetOrAddNew(stat);
-            // The new value is not recalculated here and reads as its base value until that stat
-            // next changes.
+            // The new value is calculated at once so it reflects the modifiers already active.
             CachedModifiableValue ret = new CachedModifiableValue(baseValue, entity, stat, specifiers);
+            ret.CalculateModifiedValue(Instance.manager);
             cachedValuesOfStat.Add(ret);
 
             return ret;
@@ -97,9 +97,14 @@ namespace RalsaNo
 
         private void RecalculateModifier(StatModifierType stat, MapEntity entity)
         {
-            // Changes with no entity refresh nothing here, so values for entities do not follow
-            // global modifiers.
-            if (entity == null) return;
+            // Changes with no entity refresh the values of that stat for every entity.
+            if (entity == null)
+            {
+                foreach (var kv in cachedValues)
+                    if (kv.Value.TryGetValue(stat, out var globalValuesOfStat))
+                        foreach (var value in globalValuesOfStat) value.CalculateModifiedValue(manager);
+                return;
+            }
             if (cachedValues.TryGetValue(entity, out var entityDict) && entityDict.TryGetValue(stat, out var cachedValuesOfStat))
                 foreach (var cachedValue in cachedValuesOfStat) cachedValue.CalculateModifiedValue(manager);
         }
