@@ -28,6 +28,7 @@ namespace RalsaNo
 		{
 			this.data = data;
 			IsFinished = false;
+			remainingRotateTime = data.duration;
         }
 
 		public override void Simulate(float deltaTime, float unscaledTime)
@@ -42,7 +43,7 @@ namespace RalsaNo
             
             // A full 360-degree turn takes rotateTime seconds; for example rotateTime 10 and
             // deltaTime 0.02 give 0.72 degrees per step.
-            float deltaAngle = 360 / rotateAroundData.rotateTime * deltaTime;
+            float deltaAngle = 360 / rotateAroundData.rotateTime * deltaTime * rotateAroundData.direction;
             Vector3 point = new Vector3(rotateAroundData.center.x, 0, rotateAroundData.center.y);
             Vector3 direction = cameraTransform.position - point;
             
