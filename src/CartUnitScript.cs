@@ -22,7 +22,11 @@ namespace RalsaNo
 
 		private void SetContents(UnitComponentTransporter transporter)
 		{
-			// Throws if the inventory is empty, because First is called with no fallback.
+			// An empty inventory leaves the cart without contents.
+			if (!transporter.TotalInventory.Items.Any())
+			{
+				return;
+			}
 			string resourcePath = transporter.TotalInventory.Items.First().ItemType.CartPrefab;
 			if (string.IsNullOrEmpty(resourcePath))
 			{
