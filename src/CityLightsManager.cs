@@ -83,6 +83,7 @@ namespace RalsaNo {
             foreach (var pair in ogPos) {
                 this.RemoveLight(pair.Key, pair.Value);
             }
+            this.state.objectsThatMovedMe.Clear();
 
             this.CalculateWantedDisplayPositions();
 
@@ -151,6 +152,12 @@ namespace RalsaNo {
                     // remove
                     if (currentLight != null) {
                         this.RemoveLight(display, currentLight);
+                    }
+                    var mover = this.objectsThatMovedMe.GetOrDefault(display);
+                    if (mover != null) {
+                        this.objectToMovedLight.Remove(mover);
+                        this.objectsThatMovedMe.Remove(display);
+                        this.state.objectsThatMovedMe.Remove(display);
                     }
                 } else {
                     if (currentLight == null) {
