@@ -20,15 +20,15 @@ namespace RalsaNo
 
         public void Simulate(float deltaTime, float unscaledTime)
         {
-            // Removals queued by RemoveObj are applied here before iterating, so the set is never
-            // changed during the foreach; additions are applied immediately.
+            // Removals queued by RemoveObj are applied here before iterating; the foreach runs over
+            // a copy of the set, so additions, which are applied immediately, cannot disturb it.
             foreach (var c in componentsToRemove)
             {
                 components.Remove(c);
             }
             componentsToRemove.Clear();
 
-            foreach (var c in components)
+            foreach (var c in new List<IComponentWithSimulate>(components))
             {
                 c.Simulate(deltaTime, unscaledTime);
             }
@@ -36,6 +36,7 @@ namespace RalsaNo
 
         private void AddObj(IComponentWithSimulate comp)
         {
+            componentsToRemove.RemoveAll(x => x == comp);
             components.Add(comp);
         }
 
