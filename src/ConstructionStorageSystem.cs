@@ -63,6 +63,12 @@ namespace RalsaNo
 				// order.
 				storageComponent.ReduceCostsPartial(remainingCost);
 			}
+
+			// Whatever is still owed is taken from the shared storage.
+			foreach (IReadOnlyItemInstance item in remainingCost.ToArray())
+			{
+				remainingCost.RemoveItem(item.ItemType, map.SharedStorageManager.SharedStorage.RemoveItem(item.ItemType, item.Amount));
+			}
 		}
 
 		public void RemoveCosts(ItemType item, int amount)
