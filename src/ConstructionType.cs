@@ -172,7 +172,7 @@ namespace RalsaNo
 
             if (buildInfoWindow == false && gamepedia == false)
             {
-                DisplayBuilderGameExtensions.AddCostsAndCreateCostsContainer(list, Costs, GameUtils.SharedInventory);
+                DisplayBuilderGameExtensions.AddCostsAndCreateCostsContainer(list, GetModifiedCosts(), GameUtils.SharedInventory);
             }
 
             return list;

@@ -76,5 +76,19 @@ namespace RalsaNo.Tests
 			council.ChangeFactionInfluence(traders, -40);
 			Assert.Equal(1f, StatModifiersManager.Instance.ApplyModifiers(1, null, "expedition-costs"), 3);
 		}
+
+		[Fact]
+		public void TheEngineersHighestLevelLowersTheBuildCostsThatABlueprintsTooltipShows()
+		{
+			using var environment = new GameTestEnvironment();
+			NewGame.Start(environment, 1234);
+			var engineers = TypesManager.Instance.GetByKey<CouncilFactionType>("engineers");
+			var shack = TypesManager.Instance.GetByKey<ConstructionType>("shack");
+
+			SystemsManager.Instance.CouncilManager.ChangeFactionInfluence(engineers, 70);
+
+			var costs = shack.HoverGenericGetter().Select(w => w.initData).OfType<DisplayBuilderWidgetItemList.CreateContainerInitData>().Single().costs;
+			Assert.Equal(18, costs.Single(i => i.ItemType.Key == "funds").Amount);
+		}
 	}
 }
