@@ -134,9 +134,9 @@ namespace RalsaNo {
 			state.potentialCouncilmen.Clear();
 			foreach (var faction in Factions) {
 				// The chosen leader's faction gains ChosenInfluenceDelta and every other faction
-				// gets NotChosenInfluenceDelta. newCouncilman is dereferenced here, so passing
-				// null throws after the leader has been cleared.
-				if (faction == newCouncilman.Faction) {
+				// gets NotChosenInfluenceDelta. A null newCouncilman gives every faction
+				// NotChosenInfluenceDelta.
+				if (faction == newCouncilman?.Faction) {
 					ChangeFactionInfluence(faction, ChosenInfluenceDelta);
 				} else {
 					ChangeFactionInfluence(faction, NotChosenInfluenceDelta);
