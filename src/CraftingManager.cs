@@ -31,7 +31,7 @@ public class CraftingManager {
       this.state.acquiredItems = new HashSet<string>();
       foreach (KeyValuePair<int, int> pair in state.craftedItems) {
         CraftingType craft = TypesManager.GetByIdWithNull<CraftingType>(pair.Key);
-        this.state.acquiredItems.Add(craft.CraftedItem.ItemType);
+        this.state.acquiredItems.Add(craft.CraftedItem.ItemType.Key);
       }
     }
     // A multiplier of zero or below is reset to 1; otherwise power crafting would cost nothing.
