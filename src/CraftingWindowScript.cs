@@ -339,9 +339,9 @@ namespace RalsaNo
                         onClick = () => SelectCategory(categoryCopy, tabButton)
                     });
 
-                // The category object is the dictionary key, so its conversion to string must be
-                // unique per category, or a later tab overwrites an earlier entry.
-                this.categoryButtonInstances[category] = tabButton;
+                // The category key is the dictionary key, so it must be unique per category, or a
+                // later tab overwrites an earlier entry.
+                this.categoryButtonInstances[category.Key] = tabButton;
 
                 if (pressedButton == null)
                 {
