@@ -45,7 +45,7 @@ namespace RalsaNo
                 // Slabs that are not SlabBaseScript<T> make this cast null.
                 SlabBaseScript<T> ovrideSlab = slab as SlabBaseScript<T>;
                 
-                if (slab == null) continue;
+                if (ovrideSlab == null) continue;
                 
                 ovrideSlab.SetHoverOverride(getOverride?.Invoke(item));
             }
