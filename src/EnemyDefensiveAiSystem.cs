@@ -97,7 +97,7 @@ namespace RalsaNo
 			{
 				playerUnitAttackable = PlayerCharacter.Instance?.PlayerUnit?.Attackable;
 			}
-			playerUntargetable = StatModifiersManager.Instance.ApplyModifiers(0f, playerUnitAttackable.MapEntity, untargetableStat) > 0f;
+			playerUntargetable = playerUnitAttackable != null && StatModifiersManager.Instance.ApplyModifiers(0f, playerUnitAttackable.MapEntity, untargetableStat) > 0f;
 			
 			// Spreads aggro checks so each AI is checked about once per aggroCheckInterval, capped
 			// at 200 per frame. Example: 120 AIs with deltaTime 0.05 gives ceil(0.05 / 0.75 * 120)
