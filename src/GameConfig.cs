@@ -407,13 +407,13 @@ namespace RalsaNo
 		public static int GetItemSortingValue(ItemType item)
 		{
 			// Throws for an item key that is not registered.
-			return _instance.ItemSortingOrder[item.Key];
+			return Instance.ItemSortingOrder[item.Key];
 		}
 
 		public static double GetAutoListItemSorting(IIconTextSlabData val)
 		{
 			// Unknown keys sort as -1.
-			return _instance.ItemSortingOrder.GetOrDefault(val.Key, -1);
+			return Instance.ItemSortingOrder.GetOrDefault(val.Key, -1);
 		}
 
 		public static string GetBuildVersionNumber()
