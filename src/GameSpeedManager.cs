@@ -94,7 +94,7 @@ namespace RalsaNo {
                     Time.timeScale = 1f;
                 }
             }
-            if (!systemPaused && allowSpeedup && this.IsSpeedup && Time.timeScale != 3f) {
+            if (!systemPaused && allowSpeedup && this.IsSpeedup) {
                 Time.timeScale = 3f;
             } else {
                 // Example: turning speed-up off takes 3 back to 1, while 0 stays 0.
