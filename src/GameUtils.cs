@@ -484,6 +484,7 @@ namespace RalsaNo
 			Object.Destroy(renderTexture);
 
 			var bytes = screenshot.EncodeToJPG(80);
+			Object.Destroy(screenshot);
 			return bytes;
 		}
 
