@@ -355,8 +355,8 @@ namespace RalsaNo
                 }
             }
 
-            // The filter is re-applied after slabs are built; it runs only if the text differs
-            // from lastFilter.
+            // The filter is re-applied after slabs are built, so the new slabs are filtered too.
+            lastFilter = null;
             ApplyFilter();
         }
 
