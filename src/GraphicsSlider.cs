@@ -143,7 +143,7 @@ namespace RalsaNo {
             while (true) {
                 Vector3 viewport = myCamera.WorldToViewportPoint(targetPos);
                 
-                if (viewport.x >= 0 && viewport.y >= 0 && viewport.x <= 1 && viewport.y <= 1) {
+                if (viewport.z > 0 && viewport.x >= 0 && viewport.y >= 0 && viewport.x <= 1 && viewport.y <= 1) {
                     // Show exactly where it is
                     myTransform.anchorMin = myTransform.anchorMax = viewport;
                     myTransform.anchoredPosition = Vector2.zero;
@@ -152,7 +152,7 @@ namespace RalsaNo {
                 }
 
                 // Behind camera if z value is 0
-                Vector2 posFromCenter = (Vector2) (viewport.z > 0 ? viewport : -viewport) - new Vector2(0.5f, 0.5f);
+                Vector2 posFromCenter = ((Vector2) viewport - new Vector2(0.5f, 0.5f)) * (viewport.z > 0 ? 1f : -1f);
                 // Dividing by the larger offset pushes the point onto the viewport edge; an offset
                 // of (0.8, 0.2) from centre becomes (1, 0.25), which is then mapped to anchors (1,
                 // 0.625).
