@@ -30,7 +30,7 @@ namespace RalsaNo
         {
             // Once the delay has elapsed, LateUpdate stops repositioning until the next Initialize
             // resets the timer.
-            if (frames < tooltipAppearTime)
+            if (frames <= tooltipAppearTime)
             {
                 Reposition();
 
