@@ -150,6 +150,9 @@ namespace RalsaNo
                 container.Add(numberSlab);
             }
 
+            benefitsList.Initialize(container);
+            benefitsList.ResetDisplay();
+
             UpdateFreeBuildings();
         }
 
