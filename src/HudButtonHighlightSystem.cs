@@ -35,10 +35,14 @@ namespace RalsaNo
 
         public void ButtonRemoved(string buttonId, HudButtonScript button)
         {
-            // Only forgets the overlay image; it does not destroy it, since the button is going
-            // away with it.
+            // Destroys the overlay image if it still exists, and forgets it.
             if (buttonsToHighlights.ContainsKey(button))
             {
+                Image highlight = buttonsToHighlights[button];
+                if (highlight != null)
+                {
+                    UnityEngine.Object.Destroy(highlight.gameObject);
+                }
                 buttonsToHighlights.Remove(button);
             }
 
@@ -85,8 +89,8 @@ namespace RalsaNo
             // Unity's ?? skips its overloaded null check, so a destroyed sprite asset is not
             // replaced by the default here.
             Sprite sprite = button.HighlightImage ?? defaultHighlightSprite;
-            // Highlighting the same button twice creates a second overlay and loses track of the
-            // first.
+            // Highlighting the same button twice replaces the earlier overlay.
+            ClearInternal(button);
             buttonsToHighlights[button] = Utils.CreateOntopImageSliced(button.transform, sprite, "ButtonHighlight");
         }
 
