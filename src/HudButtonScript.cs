@@ -115,6 +115,7 @@ namespace RalsaNo
 
 		public void Initialize(HudButtonData buttonData)
 		{
+			UnregisterShortcut();
 			this.buttonData = buttonData;
 
 			RefreshShortcut();
