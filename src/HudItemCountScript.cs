@@ -55,7 +55,7 @@ namespace RalsaNo {
             } else {
                 // Saved ids are only cached, not re-added to state, because they are already
                 // there.
-                foreach(ItemType item in state.trackedItems.Select(x => TypesManager.GetByIdWithNull<ItemType>(x))) {
+                foreach(ItemType item in state.trackedItems.Select(x => TypesManager.GetByIdWithNull<ItemType>(x)).Where(x => x != null)) {
                     CacheTrackedItem(item);
                 }
             }
