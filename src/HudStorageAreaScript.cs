@@ -26,7 +26,10 @@ namespace RalsaNo
             base.Open();
             // The scrap button is hidden each time the window opens; callers must call
             // EnableScrapButton afterwards to offer it.
-            scrapModeButton.gameObject.SetActive(false);
+            if (scrapModeButton != null)
+            {
+                scrapModeButton.gameObject.SetActive(false);
+            }
             DisableScrapMode();
         }
 
