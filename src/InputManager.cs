@@ -433,8 +433,8 @@ namespace RalsaNo
 
         /// <summary>
         /// Inside the edge band, or up to the overshoot distance past the screen, scrolling counts.
-        /// Example: distance 10 and overshoot 5 give -1 for x from -5 to 10. This uses the display
-        /// resolution, not the window size.
+        /// Example: distance 10 and overshoot 5 give -1 for x from -5 to 10. This uses the window
+        /// size, not the display resolution.
         /// </summary>
         public int GetMouseScreenEdgePosition(bool isX) // +1 right/top, -1 left/bottom, 0 otherwise
         {
@@ -442,13 +442,13 @@ namespace RalsaNo
             if (isX)
             {
                 if (mousePos.x <= edgeScrollDistance && mousePos.x >= -this.edgeScrollOvershootDistance) return -1;
-                float distFromRightEdge = Screen.currentResolution.width - mousePos.x;
+                float distFromRightEdge = Screen.width - mousePos.x;
                 if (distFromRightEdge <= edgeScrollDistance && distFromRightEdge >= -this.edgeScrollOvershootDistance) return 1;
             }
             else
             {
                 if (mousePos.y <= edgeScrollDistance && mousePos.y >= -this.edgeScrollOvershootDistance) return -1;
-                float distFromTopEdge = Screen.currentResolution.height - mousePos.y;
+                float distFromTopEdge = Screen.height - mousePos.y;
                 if (distFromTopEdge <= edgeScrollDistance && distFromTopEdge >= -this.edgeScrollOvershootDistance) return 1;
             }
             return 0;
@@ -612,9 +612,9 @@ namespace RalsaNo
             var keys = ((KeyId[])Enum.GetValues(typeof(KeyId)))
                 .Where(x => Input.GetKeyDown(KeyBindingUtils.GetKeycode(x)));
 
-            // Unlike DispatchKeyPressed this iterates the live set, so a handler must not register
-            // or unregister any-key handlers while being called.
-            foreach (var action in actions)
+            // Like DispatchKeyPressed this iterates a copy, so a handler may register or
+            // unregister any-key handlers while being called.
+            foreach (var action in new List<Action<KeyId>>(actions))
             {
                 foreach (var key in keys)
                 {
