@@ -85,7 +85,7 @@ namespace RalsaNo
                 // A null item type on either the slot or the query matches everything;
                 // CanInputFromPosition passes null, so any input slot on the tile counts.
                 return inputs.GetOrDefault(pos)
-                    ?.Where(x => x.ItemType == null || x.ItemType == itemType)
+                    ?.Where(x => itemType == null || x.ItemType == null || x.ItemType == itemType)
                     .IsEmpty() == false;
             }
 
