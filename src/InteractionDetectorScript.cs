@@ -18,6 +18,7 @@ namespace RalsaNo
     {
         protected Dictionary<Collider, HashSet<InteractableEntry>> colliderToInteractable;
         protected HashSet<InteractableEntry> interactables;
+        private readonly Dictionary<Collider, NotifyMeWhenDisabledScript> notifiers = new Dictionary<Collider, NotifyMeWhenDisabledScript>();
 
         private void Awake()
         {
@@ -62,11 +63,12 @@ namespace RalsaNo
                      any = true;
                  }
             }
-            if (any) {
+            if (any && !notifiers.ContainsKey(other)) {
                 // A disabled or destroyed object raises no exit event, so this helper triggers the
                 // removal instead; without it, entries for vanished objects would stay listed.
                 var restore = other.gameObject.AddComponent<NotifyMeWhenDisabledScript>();
                 restore.onDisabled += () => OnTriggerExit(other);
+                notifiers[other] = restore;
             }
         }
         private void OnTriggerExit(Collider other)
@@ -78,7 +80,10 @@ namespace RalsaNo
                 colliderToInteractable.Remove(other);
                 // The helper is removed together with the entries, so a later enter can add a
                 // fresh one without leaving duplicate handlers.
-                Destroy(other.gameObject.GetComponent<NotifyMeWhenDisabledScript>());
+                if (notifiers.TryGetValue(other, out var notifier)) {
+                    notifiers.Remove(other);
+                    Destroy(notifier);
+                }
             }
         }
 
