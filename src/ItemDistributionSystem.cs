@@ -153,8 +153,8 @@ namespace RalsaNo
         }
 
         /// <summary>
-        /// Each input inventory gets its full demanded count, whatever amount is left. amount only
-        /// decides when to stop after a whole receiver and whether to log a surplus.
+        /// Each input inventory gets its demanded count, capped by the amount that is left. amount
+        /// also decides when to stop after a whole receiver and whether to log a surplus.
         /// </summary>
         protected void ItemArrived(MapObjectComponentItemDistributor distributor, ItemType item, int amount)
         {
@@ -162,13 +162,13 @@ namespace RalsaNo
             {
                 foreach (var inputInventory in receiver.MapObject.GetComponentsOfType<IInputInventory>())
                 {
-                    int needed = inputInventory.InputDemand.GetItemCount(item);
+                    int needed = Math.Min(inputInventory.InputDemand.GetItemCount(item), amount);
                     inputInventory.InputItemsArrived(item, needed);
                     amount -= needed;
                 }
 
                 // The check comes after the whole receiver, so a receiver with several input
-                // inventories is always filled completely before the loop stops.
+                // inventories is always served as far as the amount allows before the loop stops.
                 if (amount <= 0)
                 {
                     break;
