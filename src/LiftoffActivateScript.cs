@@ -13,8 +13,11 @@ namespace RalsaNo
 		[SerializeField]
 		private float particleDisableDelay = 30f;
 
+		private int liftoffCount;
+
 		public override void ActivateLiftoffMode()
 		{
+			liftoffCount++;
 			foreach (GameObject obj in activateAtLiftoff)
 			{
 				obj.SetActive(true);
@@ -56,8 +59,12 @@ namespace RalsaNo
 
 		private IEnumerator DeactivateParticleSystem(GameObject obj, float delay)
 		{
+			int startCount = liftoffCount;
 			yield return new WaitForSeconds(delay);
-			obj.SetActive(false);
+			if (startCount == liftoffCount)
+			{
+				obj.SetActive(false);
+			}
 		}
 	}
 }
