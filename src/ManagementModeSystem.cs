@@ -20,6 +20,7 @@ namespace RalsaNo
 
 
         private bool isActive;
+        private bool pausedByMode;
 
         private ButtonsPanelScript managementLayersButtons;
         private Dictionary<string, HudButtonData> layerButtonDatas;
@@ -156,6 +157,7 @@ namespace RalsaNo
                 GameUtils.AllowOverseerMode)
             {
                 SystemsManager.Instance.TimeManager.PlayerPause();
+                pausedByMode = true;
             }
         }
 
@@ -186,14 +188,15 @@ namespace RalsaNo
                 managementLayersButtons.Close();
             }
 
-            // This unpauses any player pause while the setting is on, including one the player set
+            // This unpauses only a pause that ActivateMode set, leaving one the player set
             // themselves.
-            if (SettingsWindowScript.IsAutoPauseInManagement &&
+            if (pausedByMode &&
                 SystemsManager.Instance.TimeManager.IsPlayerPaused &&
                 GameUtils.AllowOverseerMode)
             {
                 SystemsManager.Instance.TimeManager.PlayerUnpause();
             }
+            pausedByMode = false;
         }
 
         public void EnterSpecificInputMode()
