@@ -227,7 +227,11 @@ namespace RalsaNo
                     }, () => transportDisplay.GetEulerAngles(cart), transportDisplay.GetObjectName(cart), cart);
 
                     GameObject obj = AddPrimarePrefabDisplay(entity, displayObj, cartsParent);
-                    var comp = obj.GetComponent<TransportCartScript>() ?? obj.AddComponent<TransportCartScript>();
+                    var comp = obj.GetComponent<TransportCartScript>();
+                    if (comp == null)
+                    {
+                        comp = obj.AddComponent<TransportCartScript>();
+                    }
                     comp.Initialize(displayObj, cart);
 
                     return;
