@@ -131,9 +131,10 @@ namespace RalsaNo {
         // for each cluster, find available positions
         // then choose random position from the cluster of sufficient size
 
+        var takenPositions = new HashSet<GridPosition>();
         foreach (var cluster in clusters) {
-          // Fresh per cluster, so overlapping clusters do not see each other's placed objects
-          // until AddMapObject runs later.
+          // Fresh per cluster; AddMapObject runs later, so tiles of objects queued for earlier
+          // clusters are excluded through takenPositions.
           var clusterFreePositions = new bool[map.Size.x, map.Size.y];
           var pos = map
               .GetConnectedNeighbors(
@@ -143,7 +144,7 @@ namespace RalsaNo {
                   (src, dst) => IsPositionFree(dst, map, spawn)
               );
           foreach (var p in pos) {
-            clusterFreePositions[p.x, p.y] = true;
+            clusterFreePositions[p.x, p.y] = !takenPositions.Contains(p);
           }
 
           for (var i = 0; i < spawn.objectsPerCluster; ++i) {
@@ -165,6 +166,9 @@ namespace RalsaNo {
             var createPos = clusterPositions.GetRandomElement();
             var posCalc = new MapObjectPositionCalc(createPos.ToWorldCenter(), spawn.objType.Size, rotation, true);
             objectsToCreate.Add(new Pair<WorldPosition, int>(posCalc.center, rotation));
+            foreach (var gp in posCalc.gridPositions) {
+              takenPositions.Add(gp);
+            }
             // Marks the footprint and every tile within minDistanceInCluster of it as taken,
             // keeping objects in a cluster apart.
             foreach (var np in map.GetConnectedNeighbors(
