@@ -83,7 +83,7 @@ namespace RalsaNo
         /// </summary>
         public void DisplayMap(MapInstance map)
         {
-            if (MapScript.DisplayedMapInstance == null)
+            if (MapScript.DisplayedMapInstance == null && map != null)
             {
                 var displayedMap = MapScript.CreateMap();
                 MapScript.DisplayedMapInstance = displayedMap;
