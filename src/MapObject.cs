@@ -92,6 +92,7 @@ namespace RalsaNo
             {
                 State.rotation = rotation;
             }
+            _posCalc = null;
             base.SetPosition(pos);
         }
 
