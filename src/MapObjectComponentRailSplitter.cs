@@ -34,6 +34,7 @@ namespace RalsaNo
             // Saved state stores rotations relative to the object; runtime sets hold world-space
             // grid offsets.
             itemDirections = state.itemDirections
+                .Where(x => TypesManager.GetByIdWithNull<ItemType>(x.Key) != null)
                 .ToDictionary(x => TypesManager.GetByIdWithNull<ItemType>(x.Key), x => x.Value.Select(y=>RotationToDirection(y)).ToHashSet());
             catchAllDirections = state.catchAllDirections.Select(y=>RotationToDirection(y))
                 .ToHashSet();
