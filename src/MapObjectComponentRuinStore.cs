@@ -240,6 +240,10 @@ namespace RalsaNo {
 					// Nothing was added because the prerequisite was already present; the pick is
 					// retried, and the loop ends once the pools empty.
 					if (preReqCraft == null) {
+						if (itemChancesPerCategoryPerPrefType [catName].Count == 0) {
+							itemChancesPerCategoryPerPrefType.Remove (catName);
+							chancePerCategory.Remove (catName);
+						}
 						i--;
 						continue;
 					} else {
