@@ -79,6 +79,8 @@ namespace RalsaNo
 		public void RemoveItems(Inventory items)
 		{
 			storageInventory.RemoveInventory(items);
+			var storageAmount = storageInventory.Items.Select(x => x.Amount).Sum();
+			requiredItems.SetItemsStored(storageAmount);
 		}
 
 		public bool IsPossibleItem (ItemType item)
