@@ -137,6 +137,7 @@ namespace RalsaNo
          }
 
          terrainsParent = new GameObject("Terrains").transform;
+         terrainsParent.SetParent(transform);
 
          // Terrains are built twice: once normally and once with the minimap flag set, which is
          // cleared again right after.

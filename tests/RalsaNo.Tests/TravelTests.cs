@@ -13,6 +13,11 @@ namespace RalsaNo.Tests
 			return string.Concat(Enumerable.Range(0, map.Size.x).SelectMany(x => Enumerable.Range(0, map.Size.y).Select(y => map.GetTerrainIntile(x, y).Key[0])));
 		}
 
+		private static int TerrainObjects()
+		{
+			return Object.FindObjectsOfType<Transform>().Count(t => t.name == "Terrains");
+		}
+
 		[Fact]
 		public void TravellingToADestinationTakesTheCityToANewMap()
 		{
@@ -20,6 +25,7 @@ namespace RalsaNo.Tests
 			var map = NewGame.Start(environment, 1234);
 			var building = WorldSetup.Build(map, "archeologist");
 			var terrain = Terrain(map);
+			int terrainObjects = TerrainObjects();
 			var expeditions = map.ExpeditionManager;
 			var mapManager = SystemsManager.Instance.MapManager;
 
@@ -35,6 +41,8 @@ namespace RalsaNo.Tests
 			Assert.NotEqual(terrain, Terrain(map));
 			Assert.NotSame(expeditions, map.ExpeditionManager);
 			Assert.NotEmpty(map.ExpeditionManager.Options);
+			// The old map's terrains leave with its view.
+			Assert.Equal(terrainObjects, TerrainObjects());
 		}
 
 		[Fact]
