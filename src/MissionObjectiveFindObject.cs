@@ -88,7 +88,10 @@ namespace RalsaNo
 		public override void StepEnded()
 		{
 			base.StepEnded();
-			this.Unregister();
+			if (this.map != null)
+			{
+				this.Unregister();
+			}
 			SystemsManager.Instance.PubsubManager.cityMapSet -= new Action<MapInstance>(this.CityMapSet);
 			this.RemoveMinimap();
 		}
