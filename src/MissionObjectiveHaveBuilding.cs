@@ -31,15 +31,15 @@ namespace RalsaNo
 			base.StepStarted();
 			MapInstance cityMap = SystemsManager.Instance?.MapManager?.CityMap;
 			this.currentAmount = 0;
-			// Type and tag counts are added separately, so a building matching both the type and
-			// the tag is counted twice in the starting total.
+			// When a tag is set, the tag pass counts every building matching the type or the tag,
+			// so it replaces the type-only count in the starting total.
 			if (this.buildingType != null)
 			{
 				this.currentAmount = cityMap.ObjectsManager.GetObjectsOfType(this.buildingType).Where(new Func<MapObject, bool>(this.IsBuildingAndUpgradeMatch)).Count<MapObject>();
 			}
 			if (!string.IsNullOrEmpty(this.tag))
 			{
-				this.currentAmount += cityMap.ObjectsManager.Objects.Where(new Func<MapObject, bool>(this.IsBuildingAndUpgradeMatch)).Count<MapObject>();
+				this.currentAmount = cityMap.ObjectsManager.Objects.Where(new Func<MapObject, bool>(this.IsBuildingAndUpgradeMatch)).Count<MapObject>();
 			}
 			// With "gain" set, only buildings counted after this point contribute; e.g. starting
 			// with 3 and reaching 5 gives 2.
