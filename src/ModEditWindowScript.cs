@@ -65,16 +65,16 @@ namespace RalsaNo
 			this.Initialize(TextUtils.GetText("modding.edit-title"));
 			this.selectedMod = selectedMod;
 			
+			var visOptions = new List<String>();
+			visOptions.Add(TextUtils.GetText("modding.visibility-option." + MyModInfo.Visibility.Private));
+			visOptions.Add(TextUtils.GetText("modding.visibility-option." + MyModInfo.Visibility.FriendsOnly));
+			visOptions.Add(TextUtils.GetText("modding.visibility-option." + MyModInfo.Visibility.Public));
+
+			visibilityDropdown.Initialize("", new [] { "0", "1", "2" }, visOptions.ToArray(), null, null, (int)selectedMod.visibility);
+
 			if (firstInit)
 			{
 				firstInit = false;
-				
-				var visOptions = new List<String>();
-				visOptions.Add(TextUtils.GetText("modding.visibility-option." + MyModInfo.Visibility.Private));
-				visOptions.Add(TextUtils.GetText("modding.visibility-option." + MyModInfo.Visibility.FriendsOnly));
-				visOptions.Add(TextUtils.GetText("modding.visibility-option." + MyModInfo.Visibility.Public));
-
-				visibilityDropdown.Initialize("", new [] { "0", "1", "2" }, visOptions.ToArray(), null, null, (int)selectedMod.visibility);
 				
 				saveButton.SetOnClick(SaveMod);
 				uploadButton.SetOnClick(Upload);
@@ -145,6 +145,8 @@ namespace RalsaNo
 			if (ioError)
 			{
 				ShowError(TextUtils.GetText("modding.io-error", "CreateItem"));
+				clickBlocker.SetActive(false);
+				onGotUid = null;
 				return;
 			}
 			
@@ -153,6 +155,8 @@ namespace RalsaNo
 			if (Steamworks.EResult.k_EResultOK != result.m_eResult)
 			{
 				ShowError(TextUtils.GetText("modding.error", "CreateItem", result.m_eResult));
+				clickBlocker.SetActive(false);
+				onGotUid = null;
 				return;
 			}
 
