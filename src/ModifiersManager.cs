@@ -35,8 +35,8 @@ namespace RalsaNo
         public int UpgradePointsToAdd { get; protected set; }
 
         // since global storage may not exist yet (because it's created by skills, which are initialized after modifiers)
-        protected HashSet<Inventory> globalCapacityAddPending = new HashSet<Inventory>();
-        protected HashSet<Inventory> globalCapacityRemovePending = new HashSet<Inventory>();
+        protected List<Inventory> globalCapacityAddPending = new List<Inventory>();
+        protected List<Inventory> globalCapacityRemovePending = new List<Inventory>();
 
         public ModifiersManager(State state)
         {
@@ -213,6 +213,14 @@ namespace RalsaNo
                     foreach (var entry in modifiers.FreeConstructions)
                     {
                         freeConstructionsBalance[entry.Key] = freeConstructionsBalance.GetOrDefault(entry.Key, 0) - entry.Value;
+                    }
+                }
+
+                if (modifiers.MaxAmountBuildings != null)
+                {
+                    foreach (var entry in modifiers.MaxAmountBuildings)
+                    {
+                        maxAmountBuildingsBalance[entry.Key] = maxAmountBuildingsBalance.GetOrDefault(entry.Key, 0) - entry.Value;
                     }
                 }
 
