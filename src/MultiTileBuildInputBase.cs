@@ -125,7 +125,7 @@ namespace RalsaNo
         {
             DestroyPreviews();
 
-            ShowPreviewAtPosition(lastMousePosition, 0);
+            ShowPreviewAtPosition(lastMousePosition, rotation);
         }
 
         protected virtual void ShowPreviewAtPosition(WorldPosition worldPosition, int rotation)
