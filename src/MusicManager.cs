@@ -122,8 +122,8 @@ namespace RalsaNo
 				StopDefaultIfNeeded();
 			}
 
-			currentOnDone = onDone;
 			PlayInternal(music, false);
+			currentOnDone = onDone;
 		}
 
 		public void PlayLoop(string music)
@@ -183,7 +183,7 @@ namespace RalsaNo
 					clipFile = ResourceLoader<AudioClip>.GetResource("Audio", string.Format(defaultFilename, music)),
 					volume = defaultVolume,
 					clipId = music,
-					loopClipFile = ResourceLoader<AudioClip>.GetResource("Audio", music + "-start", true),
+					loopClipFile = ResourceLoader<AudioClip>.GetResource("Audio", string.Format(defaultFilename, music + "-loop"), true),
 				};
 			}
 
