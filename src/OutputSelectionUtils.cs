@@ -31,7 +31,7 @@ namespace RalsaNo
 			var mins = sourceObj.GetComponentOfType<IStorageComponent>();
 			// With one plain output choice and nothing to store, an untyped output slot is added
 			// at once with no window.
-			if (outSlot == null && mins == null)
+			if (outSlot == null && mins == null && items.Count == 1)
 			{
 				map.TransportSystem.InputOutputManager.AddSlot(sourceObj, exit, null, true);
 				return;
