@@ -1165,7 +1165,7 @@ namespace RalsaNo
             int totalTransferred = 0;
             foreach (IItemReceivingElement receiver in receivers)
             {
-                totalTransferred += receiver.TryRecieveItem(item.ItemType, amountToTransfer);
+                totalTransferred += receiver.TryRecieveItem(item.ItemType, amountToTransfer - totalTransferred);
                 if (totalTransferred >= amountToTransfer)
                 {
                     break;
