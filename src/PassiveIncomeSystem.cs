@@ -171,7 +171,13 @@ namespace RalsaNo
             var acceptingComponents = passiveIncomePerObject.Keys.Where(x => x.AcceptedItems.Contains(item)).ToList();
             var incomeForItem = TotalPassiveIncome.values.GetOrDefault(item, 0f);
             if (incomeForItem <= 0)
+            {
+                foreach (MapObjectComponentPassiveIncome changedComp in changedObjects)
+                {
+                    onObjProductionChanged?.Invoke(changedComp);
+                }
                 return;
+            }
 
             // Starts at 0, so if every accepting component has a negative priority, none matches
             // and the income goes to the fallback.
