@@ -30,15 +30,17 @@ namespace RalsaNo {
 				hitTargets.Add(targetAttackable);
 				// onHit returns how many enemies this hit destroyed; the running total makes the
 				// multikill achievement see the largest count reached by one attack.
-				destroyedEnemies += onHit(targetAttackable);
+				int killedNow = onHit(targetAttackable);
+				destroyedEnemies += killedNow;
 
-				if(destroyedEnemies > 0) {
+				if(killedNow > 0) {
 					SystemsManager.Instance.AchievementsManager.SetAchievementProgressMax(isMelee ? "multikill-melee" : "multikill-ranged", destroyedEnemies);
-					GameUtils.PlayerKilledEnemy(destroyedEnemies);
+					GameUtils.PlayerKilledEnemy(killedNow);
 				}
 
-				// alreadyhit is never set here, so a non-destroying single-hit attack is limited
-				// only by hitTargets and its lifetime.
+				// alreadyhit is set here, so a non-destroying single-hit attack ignores later
+				// contacts.
+				alreadyhit = true;
 				if(destroyOnHit) {
 					Destroy(gameObject);
 				}
