@@ -20,11 +20,11 @@ namespace RalsaNo {
 
 			// Pellets are spread evenly from -BurstAngle to +BurstAngle; with 3 pellets and 10
 			// degrees they go at -10, 0 and 10. A BurstCount of 1 makes this divide by zero,
-			// giving infinity, and the single pellet's lerp factor then comes out as NaN.
+			// giving infinity, so a single pellet is aimed straight ahead instead.
 			float it = 1f / (weapon.BurstCount - 1);
 			for (int i = 0; i < weapon.BurstCount; ++i) {
 				PlayerAttackScriptBase proj = Instantiate(shotPrefab);
-				WorldPosition offsetAngle = WorldPosition.FromVector3(Quaternion.AngleAxis(Mathf.Lerp(-weapon.BurstAngle, weapon.BurstAngle, it * i), Vector3.up) * transform.forward);
+				WorldPosition offsetAngle = WorldPosition.FromVector3(Quaternion.AngleAxis(Mathf.Lerp(-weapon.BurstAngle, weapon.BurstAngle, weapon.BurstCount > 1 ? it * i : 0.5f), Vector3.up) * transform.forward);
 				// Each pellet is a projectile of its own with no extra spread; this object only
 				// spawns them.
 				if (proj is PlayerAttackScriptRangedBase rangedProj) {
