@@ -110,9 +110,13 @@ namespace RalsaNo
             }
             else if (PlayerCharacter.AbilityChargingEffect != null)
             {
-                // If ChargeTime is 0 or less, the next frame again finds the remaining time not
-                // positive and reloads it, so the charge never ends through this path.
+                // If ChargeTime is 0 or less, there is nothing to count down, so the charge ends
+                // on this frame.
                 abilityChargingTimeRemaining = PlayerCharacter.AbilityChargingEffect.ChargeTime;
+                if (abilityChargingTimeRemaining <= 0)
+                {
+                    PlayerCharacter.EndAbilityCharging();
+                }
                 return false;
             }
 
