@@ -75,6 +75,10 @@ namespace RalsaNo
             // itself is kept.
             if (playerCharacter.IsOnAttackCooldown)
             {
+                if (wasCharging)
+                {
+                    ChargingEnded();
+                }
                 wasCharging = false;
                 return;
             }
