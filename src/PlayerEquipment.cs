@@ -376,8 +376,8 @@ namespace RalsaNo
                     ItemUnequipped(oldItem, cat, ind);
 
                 // An empty slot in the incoming set falls back to the primary weapon at that
-                // index, so PrimaryWeapons needs both entries filled.
-                var item = newSet[wpnIndex]?.ItemType ?? PrimaryWeapons[wpnIndex].ItemType;
+                // index; if both are empty nothing is equipped there.
+                var item = newSet[wpnIndex]?.ItemType ?? PrimaryWeapons[wpnIndex]?.ItemType;
                 ItemEquipped(item, cat, ind);
             }
 
