@@ -12,6 +12,11 @@ namespace RalsaNo
 
         private void OnDestroy()
         {
+            foreach (var pair in positionChangeCallbacks)
+            {
+                pair.Key.PositionChangeDispatcher.onPositionChanged -= pair.Value;
+            }
+            positionChangeCallbacks.Clear();
         }
 
         public static PrefabDisplayManager Create(Transform parent)
