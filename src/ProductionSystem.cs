@@ -360,7 +360,7 @@ namespace RalsaNo
             foreach (MapObjectComponentProduction compProd in obj.GetComponentsOfType<MapObjectComponentProduction>())
             {
                 compProd.RefreshDemandInventory();
-                if (!IsRecipeAvailable(compProd, compProd.CurrentProduction, out var unusedUpgrade))
+                if (compProd.CurrentProduction != null && !IsRecipeAvailable(compProd, compProd.CurrentProduction, out var unusedUpgrade))
                 {
                     SetNewProduction(compProd, compProd.AvailableProductionTypes.First());
                 }
