@@ -32,6 +32,10 @@ namespace RalsaNo
 		/// </summary>
 		static bool WantsToQuit()
 		{
+			if (instance != null)
+			{
+				PlayerPrefs.SetFloat(timeInGameKey, instance.totalTimeInGame);
+			}
 			// Quitting is allowed unless the systems manager exists and refuses.
 			if (SystemsManager.Instance != null)
 			{
