@@ -364,12 +364,12 @@ namespace RalsaNo
             unitRangeSqr *= unitRangeSqr;
             var unitWorldPos = aiComponent.MapEntity.WorldPosition;
             var myPos = unitWorldPos.ToGridPositionStruct();
-            if (!group.isAggro)
+            if (!group.isAggro && aggroFlowField[myPos.x, myPos.y] != null)
             {
                 // Aggro is sticky for the whole group. Once any unit stands on a tile that has an
                 // aggro flow direction, isAggro stays true for as long as the group exists. This
                 // check runs concurrently from several workers, but it only ever writes true.
-                group.isAggro = aggroFlowField[myPos.x, myPos.y] != null;
+                group.isAggro = true;
             }
 
 
