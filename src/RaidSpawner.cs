@@ -217,10 +217,10 @@ namespace RalsaNo {
 
 			var availablePrefab = ResourceLoader<GameObject>.GetResource("Prefabs/Markers", "TileHighlightAvailablePrefab", false);
 			var blockedPrefab = ResourceLoader<GameObject>.GetResource("Prefabs/Markers", "TileHighlightBlockedPrefab", false);
-			// Swaps the shared filter to "block-enemy"; the field is also read by
-			// BlockedTilesInstance, but that getter reuses the map it already built.
-			blockFilter = TypesManager.GetByKeyWithNull<EntityFilterType>("block-enemy");
-			var blockedMap = map.BlockedTilesManager.GetOrCreateBlockerMap(blockFilter).blockedTiles;
+			// Uses a separate "block-enemy" filter for the display; the shared field read by
+			// BlockedTilesInstance is left as set in the constructor.
+			var displayFilter = TypesManager.GetByKeyWithNull<EntityFilterType>("block-enemy");
+			var blockedMap = map.BlockedTilesManager.GetOrCreateBlockerMap(displayFilter).blockedTiles;
 			var flowField = map.RaidAiSystem.NormalRaidFlowFieldSystem.FlowField;
 			// Marks every tile, not only spawn points, as blocked or available under the current
 			// filter.
