@@ -80,6 +80,8 @@ namespace RalsaNo
 					return;
 				}
 			}
+			researchManager.SetQueue(selectedSubject);
+			refreshSelected();
 		}
 
 		protected void UnlockResearch()
