@@ -195,9 +195,16 @@ namespace RalsaNo
 				this.state.completedResearches.Add(researchType.Id);
 			}
 
-			// Progress is dropped so a repeating research starts again from zero with its higher
-			// cost.
-			this.state.researchProgress.Remove(researchType.Id);
+			// Progress is reset so a repeating research starts again from zero with its higher
+			// cost, and stays unlocked.
+			if (researchType.IsRepeating)
+			{
+				this.state.researchProgress[researchType.Id] = 0;
+			}
+			else
+			{
+				this.state.researchProgress.Remove(researchType.Id);
+			}
 
 			this.CacheCompletedResearch(researchType);
 
