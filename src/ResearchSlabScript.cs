@@ -87,6 +87,7 @@ namespace RalsaNo
 		protected void SetActiveResearch(bool isActive)
 		{
 			activeObj.SetActive(isActive);
+			wasActiveResearch = isActive;
 		}
 
 		/// <summary>
