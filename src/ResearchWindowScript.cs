@@ -33,8 +33,17 @@ namespace RalsaNo
 				selectedDisplayHelper = new ResearchInfoDisplayHelper(researchManager, RefreshDisplay);
 			}
 
-			// Each Initialize call adds another handler to onResearchComplete.
+			// Each Initialize call keeps a single handler on onResearchComplete.
+			PubsubManager.Instance.onResearchComplete -= OnResearchComplete;
 			PubsubManager.Instance.onResearchComplete += OnResearchComplete;
+		}
+
+		private void OnDestroy()
+		{
+			if (PubsubManager.InstanceWithoutCreate != null)
+			{
+				PubsubManager.InstanceWithoutCreate.onResearchComplete -= OnResearchComplete;
+			}
 		}
 
 		public override void Open()
