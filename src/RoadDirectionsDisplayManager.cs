@@ -141,9 +141,9 @@ namespace RalsaNo
             // The marker sits halfway between the two tile centers; for example a source at (0,0)
             // and a destination at (2,0) place it at (1,0).
             var halfway = new WorldPosition(diff.x / 2, diff.y / 2);
-            // A small offset lifts the arrow above the floor. This uses the source tile's floor
-            // height and not the objHeight argument.
-            var displayLocation = (sourcePos + halfway).ToVector3(heightManager.GetHeight(source) + 0.06f);
+            // A small offset lifts the arrow above the road. This uses the objHeight argument,
+            // which includes the road's prefab height above the floor.
+            var displayLocation = (sourcePos + halfway).ToVector3(objHeight + 0.06f);
 
             var displayContainer = new PrefabDisplayContainer(roadDirectionMarkerPrefab, displayLocation, Quaternion.LookRotation(diff.ToVector3()).eulerAngles, "RoadDirection " + source + "-" + displayLocation);
             prefabDisplayer.AddDisplay(displayContainer, transform);
