@@ -167,7 +167,7 @@ namespace RalsaNo
         /// </summary>
         public static string CitizensAmount
         {
-            get { return SettingsDropdownScript.GetValueStatic("citizens-amount", "1"); }
+            get { return SettingsDropdownScript.GetValueStatic("citizens-amount", "100"); }
         }
 
         /// <summary>
@@ -398,8 +398,8 @@ namespace RalsaNo
             initIndex = options.IndexOf(CitizensAmount);
             if (initIndex < 0)
             {
-                // Index 3 is "100", so an unknown stored value shows the full citizen amount even
-                // though the stored default is "1".
+                // Index 3 is "100", so an unknown stored value shows the full citizen amount, the
+                // same as the stored default.
                 initIndex = 3;
             }
             settingsScripts["citizens-amount"] = SettingsDropdownScript.Create(options, display, null, (int x, string y) => {

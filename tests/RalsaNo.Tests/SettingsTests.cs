@@ -32,6 +32,15 @@ namespace RalsaNo.Tests
 		}
 
 		[Fact]
+		public void WithTheDefaultSettingsTheCitysWorkersWalkItsStreets()
+		{
+			using var environment = new GameTestEnvironment();
+			NewGame.Start(environment, 1234);
+
+			WorldSetup.RunUntil(() => Object.FindObjectsOfType<Transform>().Any(t => t.name == "Citizen"), 10);
+		}
+
+		[Fact]
 		public void MutingAVolumeSilencesItsMixerAndUnmutingBringsBackTheStoredVolume()
 		{
 			using var environment = new GameTestEnvironment();
