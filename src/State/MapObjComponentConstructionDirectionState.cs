@@ -19,10 +19,8 @@ namespace RalsaNo.State
 
         public override GameComponent CreateComponent(GameEntity obj)
         {
-            // Passes for an owner that is either a MapObject or a
-            // MapObjectComponentUnderConstruction, and the cast below then requires it to be a
-            // MapObject.
-            if (obj is not MapObject && obj is not MapObjectComponentUnderConstruction)
+            // Passes only for an owner that is a MapObject, which the cast below requires.
+            if (obj is not MapObject)
             {
                 Debug.LogException(new LoggedException($"Creating MapObjectComponent without a map object but a {obj.GetType().Name}"));
                 return null;
