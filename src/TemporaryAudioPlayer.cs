@@ -15,10 +15,12 @@ namespace RalsaNo
 		[SerializeField]
 		public AudioSource audioSource;
 		Action<AudioSource> onDone;
+		AudioClip playingClip;
 
 		public void Initialize(AudioClip clip, Action<AudioSource> onDone)
 		{
 			this.onDone = onDone;
+			playingClip = clip;
 			audioSource.PlayOneShot(clip);
 			StartCoroutine(NotifyWhenDone());
 		}
@@ -26,6 +28,7 @@ namespace RalsaNo
 		public void Initialize(AudioClip clip, Vector3 position, Action<AudioSource> onDone)
 		{
 			this.onDone = onDone;
+			playingClip = clip;
 			transform.position = position;
 			audioSource.PlayOneShot(clip);
 			StartCoroutine(NotifyWhenDone());
@@ -33,9 +36,9 @@ namespace RalsaNo
 
 		private IEnumerator NotifyWhenDone()
 		{
-			// Waits the length of audioSource.clip, not the one-shot clip, then polls each frame
+			// Waits the length of the one-shot clip, then polls each frame
 			// until the source is silent.
-			yield return new WaitForSeconds(audioSource.clip.length);
+			yield return new WaitForSeconds(playingClip.length);
 			while (audioSource.isPlaying)
 			{
 				yield return null;
