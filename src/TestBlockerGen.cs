@@ -119,7 +119,7 @@ namespace RalsaNo
             gridSize = new GridPosition(grid.SizeX(), grid.SizeY());
 
             TypesManager types = new TypesManager(new TypeIdsManager(new TypeIdsManagerState()));
-            TerrainType[] terrains = new TerrainType[] { types.GetByKey<TerrainType>("water"), types.GetByKey<TerrainType>("dirt") };
+            TerrainType[] terrains = new TerrainType[] { types.GetByKey<TerrainType>("dirt"), types.GetByKey<TerrainType>("water") };
 
             // Cells are matched against this index. It must equal the value GenerateGrid used, or
             // the blocker set would be the other terrain.
