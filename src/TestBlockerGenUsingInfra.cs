@@ -241,9 +241,12 @@ namespace RalsaNo
         void Update()
         {
 
-            inputManager.Simulate();
+            if (cameraScript != null && inputManager != null)
+            {
+                inputManager.Simulate();
 
-            cameraScript.Simulate(Time.deltaTime, TimeManager.UnscaledDeltaTime);
+                cameraScript.Simulate(Time.deltaTime, TimeManager.UnscaledDeltaTime);
+            }
 
 
             if (Input.GetKeyDown(KeyCode.R))
