@@ -35,7 +35,7 @@ namespace RalsaNo
             {
                  var fileHelperEngine = new FileHelperEngine<LcMappingSingle>();
                  // Reads "Texts-de.csv" for language "de" and writes "Texts-de.json".
-                 var records = fileHelperEngine.ReadFile(fileName + "-" + lang + ".csv");
+                 var records = fileHelperEngine.ReadFile(fileName + (string.IsNullOrEmpty(lang)? "" : "-"+ lang) + ".csv");
                 var valueDict = new Dictionary<string, string>();
                 foreach (var record in records)
                 {
