@@ -51,10 +51,13 @@ namespace RalsaNo
 
 		private void Update()
 		{
-			// Needs cameraScript to be assigned, because inputManager is only created together
+			// Runs only when cameraScript was assigned, because inputManager is only created together
 			// with it in Start.
-			inputManager.Simulate();
-			cameraScript.Simulate(Time.deltaTime, TimeManager.UnscaledDeltaTime);
+			if (inputManager != null)
+			{
+				inputManager.Simulate();
+				cameraScript.Simulate(Time.deltaTime, TimeManager.UnscaledDeltaTime);
+			}
 
 			int aaLevel = QualitySettings.antiAliasing;
 			// Clamping treats 0 (off) as 1, so doubling moves through 1, 2, 4 and 8 and halving
