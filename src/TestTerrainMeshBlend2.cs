@@ -79,8 +79,10 @@ namespace RalsaNo
 
         private void Update()
         {
-            // Update relies on Start having created inputManager, which only happens when
-            // cameraScript is set.
+            // Start creates inputManager only when cameraScript is set; without it there is no
+            // camera to drive.
+            if (inputManager == null)
+                return;
             inputManager.Simulate();
             cameraScript.Simulate(Time.deltaTime, TimeManager.UnscaledDeltaTime);
         }
