@@ -74,6 +74,8 @@ namespace RalsaNo
 
         private void Update()
         {
+            if (inputManager == null)
+                return;
             inputManager.Simulate();
             cameraScript.Simulate(Time.deltaTime, TimeManager.UnscaledDeltaTime);
         }
