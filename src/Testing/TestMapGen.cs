@@ -20,8 +20,8 @@ namespace Testing {
 
         private void Start() {
             GenerateMap();
-            // Input and camera are set up only when a camera script is assigned, yet Update uses
-            // them unconditionally.
+            // Input and camera are set up only when a camera script is assigned, and Update uses
+            // them only then.
             if (cameraScript != null) {
 
                 inputManager = InputManager.CreateInstance();
@@ -30,8 +30,10 @@ namespace Testing {
         }
 
         private void Update() {
-            inputManager.Simulate();
-            cameraScript.Simulate(Time.deltaTime, TimeManager.UnscaledDeltaTime);
+            if (inputManager != null) {
+                inputManager.Simulate();
+                cameraScript.Simulate(Time.deltaTime, TimeManager.UnscaledDeltaTime);
+            }
             if (Input.GetKeyDown(KeyCode.R)) {
                 GenerateMap();
             }
