@@ -28,8 +28,8 @@ namespace RalsaNo
 
 		public override string ToString()
 		{
-			// Throws if there is no config path, because ComponentConfig is then null.
-			return this.MapEntity.DebugName + "." + this.ComponentConfig.Key;
+			// Leaves the key empty if there is no config path, because ComponentConfig is then null.
+			return this.MapEntity.DebugName + "." + this.ComponentConfig?.Key;
 		}
 	}
 }
