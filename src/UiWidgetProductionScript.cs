@@ -91,7 +91,7 @@ namespace RalsaNo
             // ClearInit removes this subscription again.
             if (prod is MapObjectComponentResourceHarvester harvester)
             {
-                remainingResourcesArea.gameObject.SetActive(false);
+                remainingResourcesArea.gameObject.SetActive(true);
                 harvester.onResourceCountChanged += UpdateResourcesRemaining;
                 UpdateResourcesRemaining(harvester.NearbyResourceCount);
                 designateImporter.gameObject.SetActive(false);
