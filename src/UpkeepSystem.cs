@@ -415,10 +415,12 @@ namespace RalsaNo
 
         protected void ModifierChanged(StatModifierType stat, MapEntity entity)
         {
-            // Only a specific entity is marked dirty here; a null entity only reaches the
-            // upkeep-modifier branch below.
+            // A specific entity is marked dirty alone; a null entity marks every upkeep object
+            // dirty.
             if (stat == assignedModifier && entity != null)
                 dirtyAssigned.Add(entity);
+            else if (stat == assignedModifier)
+                dirtyAssigned.UnionWith(allUpkeeps.Keys);
 
             if (IsUpkeepModifier(stat))
             {
