@@ -160,7 +160,9 @@ namespace RalsaNo {
 		void EndBiomeEffect() {
 			DestroyEffectIfExists(true);
 			state.effectActive = false;
-			state.timeToEffectStartOrEnd = biomeEffect.coolDown.GetRandomFloat();
+			if (biomeEffect != null) {
+				state.timeToEffectStartOrEnd = biomeEffect.coolDown.GetRandomFloat();
+			}
 		}
 
 		void DestroyEffectIfExists(bool gradual) {
