@@ -45,7 +45,7 @@ namespace RalsaNo
 
 			if (floorDist != null)
 			{
-				floorPlane = new Plane(Vector3.up, autoFloorHeight);
+				floorPlane = new Plane(Vector3.up, new Vector3(0f, autoFloorHeight, 0f));
 				Ray ray = autoCamera.ScreenPointToRay(Input.mousePosition);
 				floorPlane.Raycast(ray, out var distShit);
 				floorDist.text = distShit.ToString("0.00");
@@ -74,7 +74,7 @@ namespace RalsaNo
 			if (!planeSet)
 			{
 				planeSet = true;
-				floorPlane = new Plane(Vector3.up, autoFloorHeight);
+				floorPlane = new Plane(Vector3.up, new Vector3(0f, autoFloorHeight, 0f));
 			}
 
 			float furthestFloor = 0f;
