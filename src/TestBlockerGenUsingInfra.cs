@@ -133,7 +133,7 @@ namespace RalsaNo
             gridSize = new GridPosition(grid.SizeX(), grid.SizeY());
 
             TypesManager types = new TypesManager(new TypeIdsManager(new TypeIdsManagerState()));
-            TerrainType[] terrains = new TerrainType[] { types.GetByKey<TerrainType>("water"), types.GetByKey<TerrainType>("dirt") };
+            TerrainType[] terrains = new TerrainType[] { types.GetByKey<TerrainType>("dirt"), types.GetByKey<TerrainType>("water") };
 
             // Passed to the generator and used by GenerateGrid, so both agree on which index is
             // blocker terrain.
