@@ -242,11 +242,14 @@ namespace RalsaNo
         void Update()
         {
 
-            // Needs cameraScript to be assigned, because inputManager is only created together
-            // with it in Start.
-            inputManager.Simulate();
+            // Runs only when cameraScript was assigned, because inputManager is only created
+            // together with it in Start.
+            if (inputManager != null)
+            {
+                inputManager.Simulate();
 
-            cameraScript.Simulate(Time.deltaTime, TimeManager.UnscaledDeltaTime);
+                cameraScript.Simulate(Time.deltaTime, TimeManager.UnscaledDeltaTime);
+            }
 
 
             // R re-runs Start. Old props go with the terrain, and a new random map and scatter are

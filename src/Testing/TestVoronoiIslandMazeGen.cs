@@ -71,8 +71,10 @@ namespace Testing {
         }
 
         private void Update() {
-            inputManager.Simulate();
-            cameraScript.Simulate(Time.deltaTime, TimeManager.UnscaledDeltaTime);
+            if (inputManager != null) {
+                inputManager.Simulate();
+                cameraScript.Simulate(Time.deltaTime, TimeManager.UnscaledDeltaTime);
+            }
             if (Input.GetKeyDown(KeyCode.R)) {
                 // R starts a new coroutine without stopping the old one, so two generations can
                 // draw over each other.
