@@ -248,7 +248,11 @@ namespace Infrastructure
 		/// <summary>The object's CanvasGroup, added when missing.</summary>
 		public static CanvasGroup GetCanvasGroup(this Component component) => component.gameObject.GetCanvasGroup();
 
-		public static CanvasGroup GetCanvasGroup(this GameObject obj) => obj.GetComponent<CanvasGroup>() ?? obj.AddComponent<CanvasGroup>();
+		public static CanvasGroup GetCanvasGroup(this GameObject obj)
+		{
+			var cg = obj.GetComponent<CanvasGroup>();
+			return cg != null ? cg : obj.AddComponent<CanvasGroup>();
+		}
 
 		/// <summary>Sets the alpha of the object's CanvasGroup (cg when given) and returns that group.</summary>
 		public static CanvasGroup SetAlpha(this GameObject obj, float alpha, CanvasGroup cg = null)
