@@ -41,9 +41,9 @@ namespace RalsaNo
         public EnemySpawnSetInstance(State state)
         {
             this.state = state;
-            // A unit id that resolves to null becomes a null key, which ToDictionary rejects; a
-            // second unresolved id would collide the same way.
-            Entries = state.entries.ToDictionary(x => TypesManager.GetByIdWithNull<UnitType>(x.Key),
+            // Unit ids that no longer resolve are skipped, since ToDictionary rejects a null key.
+            Entries = state.entries.Where(x => TypesManager.GetByIdWithNull<UnitType>(x.Key) != null)
+                                   .ToDictionary(x => TypesManager.GetByIdWithNull<UnitType>(x.Key),
                                                  x => new EnemySpawnEntryInstance(x.Value));
         }
 
