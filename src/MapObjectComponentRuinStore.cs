@@ -222,8 +222,10 @@ namespace RalsaNo {
 							itemChancesPerPrefType [itemChancesForPrefType.Key] = configData.preferredTypes.GetOrDefault (itemChancesForPrefType.Key, 1);
 					}
 					if (itemChancesPerPrefType.Count == 0) {
-						Debug.Log ("Not enough items to fill ruins crafting");
-						break;
+						itemChancesPerCategoryPerPrefType.Remove (catName);
+						chancePerCategory.Remove (catName);
+						i--;
+						continue;
 					}
 					var prefType = Utils.GetRandomByChances (itemChancesPerPrefType);
 					var craftChances = itemChancesPerCategoryPerPrefType [catName] [prefType];
