@@ -49,6 +49,7 @@ namespace RalsaNo
     public void RemoveItems(Inventory items)
     {
       storageInventory.RemoveInventory(items);
+      requiredItems.SetItemsStored(storageInventory.Items.Select(x => x.Amount).Sum());
     }
 
     public bool IsPossibleItem(ItemType item)
