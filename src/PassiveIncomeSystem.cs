@@ -193,10 +193,11 @@ namespace RalsaNo
                 if (fallbackObject == null)
                 {
                     Utils.LogException("No fallback object and no comp accepting item " + item.Key);
-                    return;
                 }
-                
-                objectsForIncome.Add(fallbackObject);
+                else
+                {
+                    objectsForIncome.Add(fallbackObject);
+                }
             }
             // For example, an income of 9 with three top-priority components gives 3 each. A
             // non-global item then goes into each building's own storage.
