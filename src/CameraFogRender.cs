@@ -132,6 +132,10 @@ namespace RalsaNo
 
         public byte[] GetSeenTexture()
         {
+            if (loadedTexture != null)
+            {
+                UnityEngine.Object.Destroy(loadedTexture);
+            }
             loadedTexture = new Texture2D(seenMaskTex.width, seenMaskTex.height);
             FogOfWarUtils.UpdateTextureFromRenderTexture(loadedTexture, seenMaskTex);
             

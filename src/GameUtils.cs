@@ -425,6 +425,7 @@ namespace RalsaNo
 
 			var screenshot = ScreenCapture.CaptureScreenshotAsTexture();
 			var bytes = ImageConversion.EncodeToJPG(screenshot, 100);
+			Object.Destroy(screenshot);
 			var fileId = GetNextFreeScreenshotFile("Screenshot-Ui", "jpg");
 			System.IO.File.WriteAllBytes(fileId, bytes);
 			Debug.Log($"Took screenshot to: {fileId}");
