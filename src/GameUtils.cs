@@ -425,6 +425,7 @@ namespace RalsaNo
 
 			var screenshot = ScreenCapture.CaptureScreenshotAsTexture();
 			var bytes = ImageConversion.EncodeToJPG(screenshot, 100);
+			Object.Destroy(screenshot);
 			var fileId = GetNextFreeScreenshotFile("Screenshot-Ui", "jpg");
 			System.IO.File.WriteAllBytes(fileId, bytes);
 			Debug.Log($"Took screenshot to: {fileId}");
@@ -484,6 +485,7 @@ namespace RalsaNo
 			Object.Destroy(renderTexture);
 
 			var bytes = screenshot.EncodeToJPG(80);
+			Object.Destroy(screenshot);
 			return bytes;
 		}
 

@@ -222,8 +222,10 @@ namespace RalsaNo {
 							itemChancesPerPrefType [itemChancesForPrefType.Key] = configData.preferredTypes.GetOrDefault (itemChancesForPrefType.Key, 1);
 					}
 					if (itemChancesPerPrefType.Count == 0) {
-						Debug.Log ("Not enough items to fill ruins crafting");
-						break;
+						itemChancesPerCategoryPerPrefType.Remove (catName);
+						chancePerCategory.Remove (catName);
+						i--;
+						continue;
 					}
 					var prefType = Utils.GetRandomByChances (itemChancesPerPrefType);
 					var craftChances = itemChancesPerCategoryPerPrefType [catName] [prefType];
@@ -240,6 +242,10 @@ namespace RalsaNo {
 					// Nothing was added because the prerequisite was already present; the pick is
 					// retried, and the loop ends once the pools empty.
 					if (preReqCraft == null) {
+						if (itemChancesPerCategoryPerPrefType [catName].Count == 0) {
+							itemChancesPerCategoryPerPrefType.Remove (catName);
+							chancePerCategory.Remove (catName);
+						}
 						i--;
 						continue;
 					} else {

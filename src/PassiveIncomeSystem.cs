@@ -171,7 +171,13 @@ namespace RalsaNo
             var acceptingComponents = passiveIncomePerObject.Keys.Where(x => x.AcceptedItems.Contains(item)).ToList();
             var incomeForItem = TotalPassiveIncome.values.GetOrDefault(item, 0f);
             if (incomeForItem <= 0)
+            {
+                foreach (MapObjectComponentPassiveIncome changedComp in changedObjects)
+                {
+                    onObjProductionChanged?.Invoke(changedComp);
+                }
                 return;
+            }
 
             // Starts at 0, so if every accepting component has a negative priority, none matches
             // and the income goes to the fallback.
@@ -187,10 +193,11 @@ namespace RalsaNo
                 if (fallbackObject == null)
                 {
                     Utils.LogException("No fallback object and no comp accepting item " + item.Key);
-                    return;
                 }
-                
-                objectsForIncome.Add(fallbackObject);
+                else
+                {
+                    objectsForIncome.Add(fallbackObject);
+                }
             }
             // For example, an income of 9 with three top-priority components gives 3 each. A
             // non-global item then goes into each building's own storage.

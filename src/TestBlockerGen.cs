@@ -119,7 +119,7 @@ namespace RalsaNo
             gridSize = new GridPosition(grid.SizeX(), grid.SizeY());
 
             TypesManager types = new TypesManager(new TypeIdsManager(new TypeIdsManagerState()));
-            TerrainType[] terrains = new TerrainType[] { types.GetByKey<TerrainType>("water"), types.GetByKey<TerrainType>("dirt") };
+            TerrainType[] terrains = new TerrainType[] { types.GetByKey<TerrainType>("dirt"), types.GetByKey<TerrainType>("water") };
 
             // Cells are matched against this index. It must equal the value GenerateGrid used, or
             // the blocker set would be the other terrain.
@@ -242,11 +242,14 @@ namespace RalsaNo
         void Update()
         {
 
-            // Needs cameraScript to be assigned, because inputManager is only created together
-            // with it in Start.
-            inputManager.Simulate();
+            // Runs only when cameraScript was assigned, because inputManager is only created
+            // together with it in Start.
+            if (inputManager != null)
+            {
+                inputManager.Simulate();
 
-            cameraScript.Simulate(Time.deltaTime, TimeManager.UnscaledDeltaTime);
+                cameraScript.Simulate(Time.deltaTime, TimeManager.UnscaledDeltaTime);
+            }
 
 
             // R re-runs Start. Old props go with the terrain, and a new random map and scatter are

@@ -133,7 +133,7 @@ namespace RalsaNo
             gridSize = new GridPosition(grid.SizeX(), grid.SizeY());
 
             TypesManager types = new TypesManager(new TypeIdsManager(new TypeIdsManagerState()));
-            TerrainType[] terrains = new TerrainType[] { types.GetByKey<TerrainType>("water"), types.GetByKey<TerrainType>("dirt") };
+            TerrainType[] terrains = new TerrainType[] { types.GetByKey<TerrainType>("dirt"), types.GetByKey<TerrainType>("water") };
 
             // Passed to the generator and used by GenerateGrid, so both agree on which index is
             // blocker terrain.
@@ -241,9 +241,12 @@ namespace RalsaNo
         void Update()
         {
 
-            inputManager.Simulate();
+            if (cameraScript != null && inputManager != null)
+            {
+                inputManager.Simulate();
 
-            cameraScript.Simulate(Time.deltaTime, TimeManager.UnscaledDeltaTime);
+                cameraScript.Simulate(Time.deltaTime, TimeManager.UnscaledDeltaTime);
+            }
 
 
             if (Input.GetKeyDown(KeyCode.R))
