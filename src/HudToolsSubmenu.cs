@@ -228,57 +228,57 @@ namespace RalsaNo
 				}
 				else
 				{
-					bool flag;
-					bool flag2 = false;
+					bool costHintShown;
+					bool debrisHovered = false;
 					// A debris object under the cursor takes priority: its rebuild hover is built
 					// only when the hovered debris changes, not every frame.
 					foreach (MapObject objectsInTile in MapInstance.CurrentMap.ObjectsManager.GetObjectsInTile(InputManager.Instance.GetMapMousePosition().ToGridPosition()))
 					{
-						MapObjectComponentPlayerDebris componentOfType = objectsInTile.GetComponentOfType<MapObjectComponentPlayerDebris>();
-						if (componentOfType != null)
+						MapObjectComponentPlayerDebris debris = objectsInTile.GetComponentOfType<MapObjectComponentPlayerDebris>();
+						if (debris != null)
 						{
-							if (objDebris != componentOfType)
+							if (objDebris != debris)
 							{
-								componentOfType.GetModifiedCosts();
-								PanelManagerScript.ShowHover(GetRebuildHover(componentOfType));
-								objDebris = componentOfType;
+								debris.GetModifiedCosts();
+								PanelManagerScript.ShowHover(GetRebuildHover(debris));
+								objDebris = debris;
 							}
-							flag2 = true;
+							debrisHovered = true;
 							break;
 						}
 					}
 					// The hover is closed once the cursor leaves debris, so it never outlives its
 					// target.
-					if (objDebris != null && !flag2)
+					if (objDebris != null && !debrisHovered)
 					{
 						PanelManagerScript.CloseHover();
 						objDebris = null;
 					}
-					flag = false;
+					costHintShown = false;
 					if (objDebris == null)
 					{
-						foreach (MapObject objectsInTile2 in MapInstance.CurrentMap.ObjectsManager.GetObjectsInTile(InputManager.Instance.GetMapMousePosition().ToGridPosition()))
+						foreach (MapObject tileObject in MapInstance.CurrentMap.ObjectsManager.GetObjectsInTile(InputManager.Instance.GetMapMousePosition().ToGridPosition()))
 						{
-							IReadOnlyInventory repairCosts = systemsManager.BuildManager.GetRepairCosts(objectsInTile2);
+							IReadOnlyInventory repairCosts = systemsManager.BuildManager.GetRepairCosts(tileObject);
 							if (repairCosts == null)
 							{
 								continue;
 							}
-							ItemType byKey = TypesManager.Instance.GetByKey<ItemType>("funds");
-							int itemCount = repairCosts.GetItemCount(byKey);
+							ItemType fundsItem = TypesManager.Instance.GetByKey<ItemType>("funds");
+							int itemCount = repairCosts.GetItemCount(fundsItem);
 							// Only objects with a nonzero funds cost show a cost hint; when
 							// several match, the last one wins.
 							if (itemCount > 0)
 							{
-								flag = true;
-								contextTxt = "contexthints.repair-costs".GetText(objectsInTile2.Name, byKey.Name, itemCount);
+								costHintShown = true;
+								contextTxt = "contexthints.repair-costs".GetText(tileObject.Name, fundsItem.Name, itemCount);
 								SystemsManager.Instance.PanelManager.ShowContextHintOverride(contextTxt);
 							}
 						}
 					}
 					// Falls back to the plain repair hint when no debris is hovered and nothing
 					// costs funds.
-					if (!flag)
+					if (!costHintShown)
 					{
 						contextTxt = "contexthints.repair".GetText();
 						SystemsManager.Instance.PanelManager.ShowContextHintOverride(contextTxt);
@@ -429,26 +429,26 @@ namespace RalsaNo
 			}
 			foreach (MapObject item in hashSet)
 			{
-				MapObjectComponentPlayerDebris componentOfType = item.GetComponentOfType<MapObjectComponentPlayerDebris>();
-				if (componentOfType != null)
+				MapObjectComponentPlayerDebris debris = item.GetComponentOfType<MapObjectComponentPlayerDebris>();
+				if (debris != null)
 				{
 					// A debris piece whose costs cannot be paid shows the error and is skipped,
 					// and the others are still tried.
-					if (!GameUtils.HasSharedCosts(componentOfType.GetModifiedCosts()))
+					if (!GameUtils.HasSharedCosts(debris.GetModifiedCosts()))
 					{
 						GameUtils.ShowErrorMessageWithSound("messages.build.cantbuild.nocosts".GetText(), "error");
 					}
 					else
 					{
-						componentOfType.Rebuild();
+						debris.Rebuild();
 					}
 				}
 			}
 			// Repair runs over every collected object after rebuilding, so objects that are not
 			// debris are handled too.
-			foreach (MapObject item2 in hashSet)
+			foreach (MapObject mapObject in hashSet)
 			{
-				systemsManager.BuildManager.TryRepairBuilding(item2);
+				systemsManager.BuildManager.TryRepairBuilding(mapObject);
 			}
 		}
 
@@ -456,10 +456,10 @@ namespace RalsaNo
 		{
 			foreach (MapObject objectsInTile in systemsManager.MapManager.DisplayedMap.ObjectsManager.GetObjectsInTile(pos))
 			{
-				MapObjectComponentUpkeep componentOfType = objectsInTile.GetComponentOfType<MapObjectComponentUpkeep>();
-				if (componentOfType != null && componentOfType.CanPlayerDeactivate)
+				MapObjectComponentUpkeep upkeep = objectsInTile.GetComponentOfType<MapObjectComponentUpkeep>();
+				if (upkeep != null && upkeep.CanPlayerDeactivate)
 				{
-					componentOfType.SetPlayerDisabled(!componentOfType.IsPlayerDeactivated);
+					upkeep.SetPlayerDisabled(!upkeep.IsPlayerDeactivated);
 				}
 			}
 		}

@@ -16,11 +16,11 @@ namespace RalsaNo
 			// Children listed in objectsToKeep survive the rebuild; every other child of the
 			// holder is destroyed. The loop runs backwards because destroyed children may still be
 			// counted until the frame ends.
-			HashSet<Transform> hashSet = new HashSet<Transform>(this.objectsToKeep);
+			HashSet<Transform> keep = new HashSet<Transform>(this.objectsToKeep);
 			for (int i = this.holder.childCount - 1; i >= 0; i--)
 			{
 				Transform child = this.holder.GetChild(i);
-				if (!hashSet.Contains(child))
+				if (!keep.Contains(child))
 				{
 					UnityEngine.Object.Destroy(child.gameObject);
 				}
@@ -140,14 +140,14 @@ namespace RalsaNo
 		protected void CreateProductionElement(ItemListWindowScript.ProductionElement element)
 		{
 			Button button = this.productionElementPrefab.InstantiateChild(this.holder);
-			DisplayBuilderWidgetProductionArea componentInChildren = button.GetComponentInChildren<DisplayBuilderWidgetProductionArea>();
-			DisplayBuilderWidgetProductionArea.InitData obj = new DisplayBuilderWidgetProductionArea.InitData
+			DisplayBuilderWidgetProductionArea productionArea = button.GetComponentInChildren<DisplayBuilderWidgetProductionArea>();
+			DisplayBuilderWidgetProductionArea.InitData initData = new DisplayBuilderWidgetProductionArea.InitData
 			{
 				costValues = element.production.Costs,
 				productionValues = element.production.ProducedItems,
 				title = element.production.Name
 			};
-			componentInChildren.Initialize(obj);
+			productionArea.Initialize(initData);
 			// The action comes from the shared getter through a slab data carrying only the
 			// production key, so the getter must resolve productions by key.
 			button.SetOnClick(this.actionGetter(new IconTextSlabData(null, element.production.Key, null, null)).onClick);

@@ -22,10 +22,10 @@ namespace RalsaNo {
         return true;
       }
 
-      var objObj = clickableObjects.Select(x => x.MapEntity).Where(x => x is MapObject).Cast<MapObject>().FirstOrDefault();
-      if (objObj != null) {
+      var mapObject = clickableObjects.Select(x => x.MapEntity).Where(x => x is MapObject).Cast<MapObject>().FirstOrDefault();
+      if (mapObject != null) {
         // A window with no widgets does not count as handling the click, so the caller sees false.
-        if (OpenObjectGui(objObj)) {
+        if (OpenObjectGui(mapObject)) {
           return true;
         }
       }

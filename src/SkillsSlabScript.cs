@@ -53,8 +53,8 @@ namespace RalsaNo
 		/// </summary>
 		protected void AddStatClicked()
 		{
-			int num = PlayerCharacter.Instance.SkillsManager.GetStat(this.stat);
-			if (num >= this.stat.MaxValue)
+			int statValue = PlayerCharacter.Instance.SkillsManager.GetStat(this.stat);
+			if (statValue >= this.stat.MaxValue)
 			{
 				return;
 			}
@@ -62,10 +62,10 @@ namespace RalsaNo
 			{
 				return;
 			}
-			num++;
-			PlayerCharacter.Instance.SkillsManager.SetStat(this.stat, num);
+			statValue++;
+			PlayerCharacter.Instance.SkillsManager.SetStat(this.stat, statValue);
 			AudioManager.PlayClipAtCamera("infra_upgrade", null);
-			SetPointsDisplay(num);
+			SetPointsDisplay(statValue);
 		}
 
 		protected void SetPointsDisplay(int count)
@@ -159,13 +159,13 @@ namespace RalsaNo
 		{
 			foreach (KeyValuePair<PlayerPerkType, HudButtonScript> keyValuePair in perkScripts)
 			{
-				HudButtonScript value = keyValuePair.Value;
-				PlayerPerkType key = keyValuePair.Key;
-				bool flag = PlayerCharacter.Instance.SkillsManager.IsPerkOwned(key);
-				value.MarkSelected(flag);
+				HudButtonScript perkButton = keyValuePair.Value;
+				PlayerPerkType perk = keyValuePair.Key;
+				bool isOwned = PlayerCharacter.Instance.SkillsManager.IsPerkOwned(perk);
+				perkButton.MarkSelected(isOwned);
 				// Owned perks stay interactable so they can still show hover. Others need to be
 				// available and need at least one spare point.
-				value.SetInteractible(flag || (PlayerCharacter.Instance.SkillsManager.IsAvailable(key) && PlayerCharacter.Instance.SkillsManager.UpgradePoints > 0));
+				perkButton.SetInteractible(isOwned || (PlayerCharacter.Instance.SkillsManager.IsAvailable(perk) && PlayerCharacter.Instance.SkillsManager.UpgradePoints > 0));
 			}
 			RefreshInteractable();
 		}

@@ -15,7 +15,7 @@ namespace RalsaNo
         protected HudButtonScript nextButton;
 
         protected string[] tipKeys;
-        protected int currentKey = -1;
+        protected int currentIndex = -1;
 
         /// <summary>
         /// Needs at least one loading tip key. With none, the first tip lookup fails when it
@@ -42,25 +42,25 @@ namespace RalsaNo
         {
             // Random.Range with ints excludes the upper bound, so this picks a valid index from 0
             // to Length-1.
-            currentKey = UnityEngine.Random.Range(0, tipKeys.Length);
+            currentIndex = UnityEngine.Random.Range(0, tipKeys.Length);
             ShowTip();
         }
 
         protected void NextTip()
         {
-            currentKey++;
+            currentIndex++;
             // Wraps forward. With 5 tips, index 4 moves to 0.
-            currentKey %= tipKeys.Length;
+            currentIndex %= tipKeys.Length;
             ShowTip();
         }
 
         protected void PrevTip()
         {
-            currentKey--;
+            currentIndex--;
             // Wraps backward. With 5 tips, index 0 moves to 4.
-            if (currentKey < 0)
+            if (currentIndex < 0)
             {
-                currentKey = tipKeys.Length - 1;
+                currentIndex = tipKeys.Length - 1;
             }
 
             ShowTip();
@@ -68,8 +68,8 @@ namespace RalsaNo
 
         protected void ShowTip()
         {
-            tipText.text = TextUtils.GetText("loading-tips." + tipKeys[currentKey]);
-            windowBase.tmTitle.text = TextUtils.GetText("windows.loadingscreen.tip", currentKey + 1, tipKeys.Length);
+            tipText.text = TextUtils.GetText("loading-tips." + tipKeys[currentIndex]);
+            windowBase.tmTitle.text = TextUtils.GetText("windows.loadingscreen.tip", currentIndex + 1, tipKeys.Length);
         }
     }
 }

@@ -61,8 +61,8 @@ namespace RalsaNo
 
         private void OnValueChanged(float val)
         {
-            var col = Mathf.RoundToInt(Mathf.Lerp(_min, _max, val));
-            SetActualValue(col);
+            var value = Mathf.RoundToInt(Mathf.Lerp(_min, _max, val));
+            SetActualValue(value);
             DispatchChange();
         }
 
