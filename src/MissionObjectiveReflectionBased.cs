@@ -19,8 +19,8 @@ namespace RalsaNo
 
 		private T GetMethod<T>(string configKey, bool allowNull = true)
 		{
-			string valueOrDefault = this.objectiveConfig.GetValueOrDefault<string>(configKey, null);
-			if (string.IsNullOrEmpty(valueOrDefault))
+			string methodName = this.objectiveConfig.GetValueOrDefault<string>(configKey, null);
+			if (string.IsNullOrEmpty(methodName))
 			{
 				if (!allowNull)
 				{
@@ -30,7 +30,7 @@ namespace RalsaNo
 			}
 			// The name is looked up only on this class, and the method must match the delegate's
 			// signature.
-			return (T)(object)Delegate.CreateDelegate(typeof(T), this, typeof(MissionObjectiveReflectionBased).GetMethod(valueOrDefault));
+			return (T)(object)Delegate.CreateDelegate(typeof(T), this, typeof(MissionObjectiveReflectionBased).GetMethod(methodName));
 		}
 
 		public override bool IsObjectiveComplete(float deltaTime, float unscaledTime)
@@ -41,21 +41,13 @@ namespace RalsaNo
 
 		public override void StepStarted()
 		{
-			Action action = this.stepStarted;
-			if (action != null)
-			{
-				action.Invoke();
-			}
+			this.stepStarted?.Invoke();
 			base.StepStarted();
 		}
 
 		public override void StepEnded()
 		{
-			Action action = this.stepEnded;
-			if (action != null)
-			{
-				action.Invoke();
-			}
+			this.stepEnded?.Invoke();
 			base.StepEnded();
 		}
 
