@@ -163,7 +163,7 @@ namespace RalsaNo
 			IMapEntityScript entityScript = mapScript.EntityScriptManager.GetMapEntityScript(obj);
 			if (entityScript != null && entityScript is MapObjectScript mapObjScript)
 			{
-				mapObjScript.TempHideWarnings(true);
+				mapObjScript.SetWarningsVisible(true);
 			}
 		}
 
@@ -242,7 +242,7 @@ namespace RalsaNo
 
 			if (entityScript is MapObjectScript && display.DoesHaveDisplay)
 			{
-				((MapObjectScript)entityScript).TempHideWarnings(false);
+				((MapObjectScript)entityScript).SetWarningsVisible(false);
 			}
 
 			display.transform.position = obj.CenterPosition.ToVector3(map.FloorHeightManager.GetHeight(obj.CenterPosition.ToGridPosition()));

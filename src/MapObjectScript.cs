@@ -22,12 +22,12 @@ namespace RalsaNo
 		/// The parameter is the visibility to apply. It is remembered so a marker created later
 		/// starts in the same state.
 		/// </summary>
-		public void TempHideWarnings(bool show)
+		public void SetWarningsVisible(bool visible)
 		{
-			showWarnings = show;
+			showWarnings = visible;
 			if (warningObj != null)
 			{
-				warningObj.gameObject.SetActive(show);
+				warningObj.gameObject.SetActive(visible);
 			}
 		}
 
@@ -141,7 +141,7 @@ namespace RalsaNo
 			warningObj.Initialzie(warningsContainer, obj);
 			// Reapplies the remembered visibility, so a marker created while warnings are hidden
 			// stays hidden.
-			TempHideWarnings(showWarnings);
+			SetWarningsVisible(showWarnings);
 		}
 
 		protected void HideWarnings(MapObject obj)
