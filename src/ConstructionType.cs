@@ -112,15 +112,15 @@ namespace RalsaNo
             float multiUnclamped = 1f;
             // The modifier result is clamped to at least 0.3, so discounts can never cut costs
             // below 30%.
-            float num = Mathf.Max(0.3f, StatModifiersManager.Instance.ApplyModifiers(multiUnclamped, null, "build-costs", ConstructedObject.ModifierSpecifiers));
-            if (Utils.FloatEqual(num, multiUnclamped))
+            float multiplier = Mathf.Max(0.3f, StatModifiersManager.Instance.ApplyModifiers(multiUnclamped, null, "build-costs", ConstructedObject.ModifierSpecifiers));
+            if (Utils.FloatEqual(multiplier, multiUnclamped))
             {
                 return Costs;
             }
             Inventory inventory = Costs.MakeCopy();
             // Rounds each amount up. For example, 10 at multiplier 0.35 gives 3.5, which becomes
             // 4, so no nonzero cost rounds down to zero.
-            inventory.Multiply(num, Mathf.CeilToInt);
+            inventory.Multiply(multiplier, Mathf.CeilToInt);
             return inventory;
         }
 
@@ -196,9 +196,9 @@ namespace RalsaNo
                 var t = keyValuePair.Key;
                 if (typeof(MapObjectComponentProduction).IsAssignableFrom(t))
                 {
-                    foreach (var viar in keyValuePair.Value.Values)
+                    foreach (var configData in keyValuePair.Value.Values)
                     {
-                        if (viar is MapObjectComponentProduction.ComponentConfigData pcc)
+                        if (configData is MapObjectComponentProduction.ComponentConfigData pcc)
                         {
                             componentProductions.Add(pcc);
                         }

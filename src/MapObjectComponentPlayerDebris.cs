@@ -37,9 +37,9 @@ namespace RalsaNo
             // The copy keeps upgrade costs from being added into the construction's own cost
             // inventory.
             var costs = Construction.GetModifiedCosts().MakeCopy();
-            foreach (var upgradeId in State.upgradeIds.Select(x => TypesManager.GetByIdWithNull<BuildingUpgradeType>(x)))
+            foreach (var upgrade in State.upgradeIds.Select(x => TypesManager.GetByIdWithNull<BuildingUpgradeType>(x)))
             {
-                costs.AddInventory(upgradeId.GetModifiedCosts(Construction.ConstructedObject));
+                costs.AddInventory(upgrade.GetModifiedCosts(Construction.ConstructedObject));
             }
 
             return costs;

@@ -216,18 +216,18 @@ namespace RalsaNo {
 						continue;
 					}
 
-					var itemChancesPerPrefType = new Dictionary<string, float> ();
+					var prefTypeChances = new Dictionary<string, float> ();
 					foreach (var itemChancesForPrefType in itemChancesPerCategoryPerPrefType [catName]) {
 						if (itemChancesForPrefType.Value.Count > 0)
-							itemChancesPerPrefType [itemChancesForPrefType.Key] = configData.preferredTypes.GetOrDefault (itemChancesForPrefType.Key, 1);
+							prefTypeChances [itemChancesForPrefType.Key] = configData.preferredTypes.GetOrDefault (itemChancesForPrefType.Key, 1);
 					}
-					if (itemChancesPerPrefType.Count == 0) {
+					if (prefTypeChances.Count == 0) {
 						itemChancesPerCategoryPerPrefType.Remove (catName);
 						chancePerCategory.Remove (catName);
 						i--;
 						continue;
 					}
-					var prefType = Utils.GetRandomByChances (itemChancesPerPrefType);
+					var prefType = Utils.GetRandomByChances (prefTypeChances);
 					var craftChances = itemChancesPerCategoryPerPrefType [catName] [prefType];
 					var selectedCraft = Utils.GetRandomByChances (craftChances);
 					if (selectedCraft == null) {

@@ -65,10 +65,10 @@ namespace RalsaNo {
 		protected bool IsMatchingObj(MapObject obj) {
 			// With a production set, at least one production component must be running that
 			// production.
-			var isAproper = neededActiveProduction == null || !obj.GetComponentsOfType<MapObjectComponentProduction>().Where(x => x.CurrentProduction == neededActiveProduction && x.IsProducing).IsEmpty();
-			var needsActive = !requiresActive || obj.MapInstance.DisableSystem.IsObjectEnabled(obj);
+			var hasActiveProduction = neededActiveProduction == null || !obj.GetComponentsOfType<MapObjectComponentProduction>().Where(x => x.CurrentProduction == neededActiveProduction && x.IsProducing).IsEmpty();
+			var isEnabledAsRequired = !requiresActive || obj.MapInstance.DisableSystem.IsObjectEnabled(obj);
 			var hasUpgrade = upgrade == null || obj.MapInstance.UpgradesManager.IsUpgradeOwned(upgrade, obj);
-			return isAproper && needsActive && hasUpgrade;
+			return hasActiveProduction && isEnabledAsRequired && hasUpgrade;
 		}
 
 		protected void ObjectAdded(MapObject obj) {

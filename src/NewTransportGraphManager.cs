@@ -184,11 +184,11 @@ namespace RalsaNo
             {
                 // Nodes already at the splitter's entrance are connected to it here, because they
                 // were placed before the splitter and would not otherwise link forward.
-                var set2 = posToNodes.GetOrDefault(splitter.EnterFromPosition, new HashSet<IConveyorMoveNode>());
-                foreach (var node2 in set2)
+                var entranceNodes = posToNodes.GetOrDefault(splitter.EnterFromPosition, new HashSet<IConveyorMoveNode>());
+                foreach (var entranceNode in entranceNodes)
                 {
                     // queued layer -> splitter
-                    AddConnectionToDestPos(node2, node.NodePosition);
+                    AddConnectionToDestPos(entranceNode, node.NodePosition);
                 }
 
                 AddConnectionToDestPos(node, splitter.ForwardPosition);

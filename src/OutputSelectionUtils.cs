@@ -28,17 +28,17 @@ namespace RalsaNo
 				return;
 			}
 
-			var mins = sourceObj.GetComponentOfType<IStorageComponent>();
+			var storage = sourceObj.GetComponentOfType<IStorageComponent>();
 			// With one plain output choice and nothing to store, an untyped output slot is added
 			// at once with no window.
-			if (outSlot == null && mins == null && items.Count == 1)
+			if (outSlot == null && storage == null && items.Count == 1)
 			{
 				map.TransportSystem.InputOutputManager.AddSlot(sourceObj, exit, null, true);
 				return;
 			}
 
 			ItemListWindowScript.SliderElement minSlider = null;
-			if (mins != null)
+			if (storage != null)
 			{
 				minSlider = new ItemListWindowScript.SliderElement()
 				{
@@ -94,8 +94,8 @@ namespace RalsaNo
 				{
 					if (t.IsUnlocked)
 					{
-						foreach (var i2 in t.ProducedItems.values.Select(x => (ItemType)x.Key))
-							potentialProducedItems.Add(i2);
+						foreach (var item in t.ProducedItems.values.Select(x => (ItemType)x.Key))
+							potentialProducedItems.Add(item);
 					}
 				}
 			}
@@ -114,22 +114,21 @@ namespace RalsaNo
 			var result = new List<ItemListWindowScript.Element>();
 			var currentContainer = new UpdatingContainer<IIconTextSlabData>(cont => UpdateItems(cont, buildingHas));
 			var secondContainer = false;
-			foreach (var it in allItems)
+			foreach (var item in allItems)
 			{
 				// At the first item that is neither held nor producible, the first group is closed
 				// and an "other" group starts with the "~all~" entry.
-				if (!secondContainer && buildingHas.GetItemCount(it) == 0 && !potentialProducedItems.Contains(it))
+				if (!secondContainer && buildingHas.GetItemCount(item) == 0 && !potentialProducedItems.Contains(item))
 				{
 					//second container
 					secondContainer = true;
 					result.Add(new ItemListWindowScript.ItemsElement { contents = currentContainer, highlighted = prevItem == null ? null : Utils.MakeHashset(prevItem.Key) });
 					currentContainer = new UpdatingContainer<IIconTextSlabData>(cont => UpdateItems(cont, buildingHas));
-					var pass = new IconTextSlabData(Utils.GetSprite("Sprites/Items", "item_all", false), "~all~", "", TextUtils.GetText("items.all.name"));
-					currentContainer.Add(pass);
+					var allItemsEntry = new IconTextSlabData(Utils.GetSprite("Sprites/Items", "item_all", false), "~all~", "", TextUtils.GetText("items.all.name"));
+					currentContainer.Add(allItemsEntry);
 					result.Add(new ItemListWindowScript.TitleElement { text = TextUtils.GetText("general.other") });
 				}
-				var key = it;
-				var element = GameUtils.CreateIconTextSlabDataFromItem(key, buildingHas.GetItemCount(it).ToString());
+				var element = GameUtils.CreateIconTextSlabDataFromItem(item, buildingHas.GetItemCount(item).ToString());
 				currentContainer.Add(element);
 			}
 
@@ -146,8 +145,8 @@ namespace RalsaNo
 				secondContainer = true;
 				result.Add(new ItemListWindowScript.ItemsElement { contents = currentContainer, highlighted = prevItem == null ? null : Utils.MakeHashset(prevItem.Key) });
 				currentContainer = new UpdatingContainer<IIconTextSlabData>(cont => UpdateItems(cont, buildingHas));
-				var pass = new IconTextSlabData(Utils.GetSprite("Sprites/Items", "item_all", false), "~all~", "", TextUtils.GetText("items.all.name"));
-				currentContainer.Add(pass);
+				var allItemsEntry = new IconTextSlabData(Utils.GetSprite("Sprites/Items", "item_all", false), "~all~", "", TextUtils.GetText("items.all.name"));
+				currentContainer.Add(allItemsEntry);
 				result.Add(new ItemListWindowScript.TitleElement { text = TextUtils.GetText("general.other") });
 			}
 

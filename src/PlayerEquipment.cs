@@ -168,8 +168,8 @@ namespace RalsaNo
         {
             if (weapon != null)
             {
-                int num = playerCharacter.Inventory.RemoveItem(weapon, 1);
-                if (num == 0)
+                int removed = playerCharacter.Inventory.RemoveItem(weapon, 1);
+                if (removed == 0)
                 {
                     Infrastructure.Utils.LogException("Trying to equip {0} but none in inventory: " + weapon.Key);
                     return;
@@ -209,8 +209,8 @@ namespace RalsaNo
             {
                 // The item leaves the inventory before the category lookup, so a missing category
                 // has to give it back.
-                int num = playerCharacter.Inventory.RemoveItem(item, 1);
-                if (num == 0)
+                int removed = playerCharacter.Inventory.RemoveItem(item, 1);
+                if (removed == 0)
                 {
                     Infrastructure.Utils.LogException("Trying to equip {0} but none in inventory: " + item.Key);
                     return;

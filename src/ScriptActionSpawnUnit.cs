@@ -98,9 +98,9 @@ namespace RalsaNo {
       }
 
       // The appear effect is optional; an empty AppearPrefab or a missing resource skips it.
-      var prefabname = string.IsNullOrEmpty(unitType.AppearPrefab) ? null : ResourceLoader<GameObject>.GetResource("Prefabs/Effects", unitType.AppearPrefab);
-      if (prefabname != null) {
-        GameObject.Instantiate(prefabname, unit.CenterPosition.ToVector3(unit.MapInstance.FloorHeightManager.GetHeight(unit.CenterPosition.ToGridPosition())), Quaternion.identity);
+      var appearPrefab = string.IsNullOrEmpty(unitType.AppearPrefab) ? null : ResourceLoader<GameObject>.GetResource("Prefabs/Effects", unitType.AppearPrefab);
+      if (appearPrefab != null) {
+        GameObject.Instantiate(appearPrefab, unit.CenterPosition.ToVector3(unit.MapInstance.FloorHeightManager.GetHeight(unit.CenterPosition.ToGridPosition())), Quaternion.identity);
       }
     }
   }

@@ -147,7 +147,7 @@ namespace RalsaNo
 
             // Waits for the first camera move to finish, then starts the zoom-out, so the two
             // moves never overlap.
-            IEnumerator wr()
+            IEnumerator StartZoomOutAfterMove()
             {
                 while (SystemsManager.Instance.CameraScript.IsTweening)
                 {
@@ -158,7 +158,7 @@ namespace RalsaNo
                 SystemsManager.Instance.CameraScript.StartMoveAction(cameraMovePartTwo);
             }
             
-            this.StartCoroutine(wr());
+            this.StartCoroutine(StartZoomOutAfterMove());
             
             yield return new WaitForSeconds(warmupTime);
             

@@ -160,10 +160,10 @@ namespace RalsaNo
             var baseMeshes = GenerateBaseMesh(grid, terrainCount);
             for (var i = 0; i < baseMeshes.Length; i++)
             {
-                var gameObjs = baseMeshes[i];
+                var meshes = baseMeshes[i];
                 var terrainMat = GetTerrainMaterial(terrainDatas[i]);
                 
-                foreach (var mesh in gameObjs)
+                foreach (var mesh in meshes)
                 {
                     GameUtils.CreateTerrainObjectFromMesh(mesh, "terrain" + i, terrainMat, Vector3.zero, 0, terrainRoot.transform);
                 }

@@ -41,12 +41,12 @@ namespace RalsaNo {
 			}
 
 			bool lastState = gameObject.activeSelf;
-			bool isInVisible = unitDisplayManager.IsUnitVisible(entity.WorldPosition);
-			gameObject.SetActive(isInVisible);
+			bool isVisible = unitDisplayManager.IsUnitVisible(entity.WorldPosition);
+			gameObject.SetActive(isVisible);
 
 			// Dispatches only on a change of visibility, not on every call.
-			if (lastState != isInVisible) {
-				PubsubManager.Instance.DispatchUnitVisibleStatusChanged(Unit, isInVisible);
+			if (lastState != isVisible) {
+				PubsubManager.Instance.DispatchUnitVisibleStatusChanged(Unit, isVisible);
 			}
 		}
 

@@ -266,9 +266,9 @@ namespace RalsaNo
             result.Add(missingResearch);
 
             // Missing workers.
-            var missingWorkers2 = new GenericWarningData("insufficient-workers", Utils.GetSprite("Sprites/UI", "warningicon_warning"), TextUtils.GetText("hud.warnings.insufficient-workers.text"),
+            var missingWorkers = new GenericWarningData("insufficient-workers", Utils.GetSprite("Sprites/UI", "warningicon_warning"), TextUtils.GetText("hud.warnings.insufficient-workers.text"),
                 TextUtils.GetText("hud.warnings.insufficient-workers.hover"), IsMissingWorkers);
-            result.Add(missingWorkers2);
+            result.Add(missingWorkers);
 
             // Upgrade available.
             GenericWarningData upgradeAvailable = new GenericWarningData("upgrade-available",
