@@ -156,7 +156,7 @@ namespace RalsaNo
                 // project type's own inventory.
                 AccurateInventory costs = this.selected.UpkeepCosts.MakeCopy();
                 foreach (var ownedItem in this.selected.AssignedCosts)
-                    costs.Add(ownedItem.ItemType, (float)ownedItem.Amount);
+                    costs.Add(ownedItem.ItemType, ownedItem.Amount);
 
                 var upkeepData = new DisplayBuilderWidgetProductionArea.InitData
                 {

@@ -49,7 +49,7 @@ namespace RalsaNo
                     indicators.Enqueue(new KeyValuePair<float, GameObject>(i, obj));
                 }
             }
-            progressBar.Value = (float)timeManager.ThreatTime / maxTime;
+            progressBar.Value = timeManager.ThreatTime / maxTime;
             landingNumText.text = TextUtils.GetText("hud.enemy-meter.landingnum", landingNum);
             gameObject.SetActive(DebugSettings.Instance.showAttackBar);
         }
@@ -85,7 +85,7 @@ namespace RalsaNo
                 return;
             }
 
-            progressBar.Value = Mathf.Clamp((float)timeManager.ThreatTime / maxTime, 0, 1);
+            progressBar.Value = Mathf.Clamp(timeManager.ThreatTime / maxTime, 0, 1);
 
             // Removes every marker whose time has passed. It stops at the first future one because
             // the queue is sorted.

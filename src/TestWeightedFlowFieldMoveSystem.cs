@@ -141,7 +141,7 @@ namespace RalsaNo
 			// This is the velocity change needed to reach full speed along the flow. The clamp
 			// below limits it to the change that steeringForceMul times deltaTime can deliver.
 			Vector2 wantedDirection = flowFieldDirection * maxVelocity - entity.velocity;
-			Vector2 desiredSteering = Vector2.ClampMagnitude(wantedDirection/maxVelocity * numbers.wantedDirectionMaxForce, (wantedDirection).magnitude / (deltaTime * (float)numbers.steeringForceMul));
+			Vector2 desiredSteering = Vector2.ClampMagnitude(wantedDirection/maxVelocity * numbers.wantedDirectionMaxForce, (wantedDirection).magnitude / (deltaTime * numbers.steeringForceMul));
 
 			// Neighbours are fetched once and filtered lazily. Each of the two separation passes
 			// below enumerates the query again.

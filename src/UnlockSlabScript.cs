@@ -11,8 +11,7 @@ namespace RalsaNo
 		public override void Initialize(IIconTextSlabData obj, UnityActions actions, object[] properties)
 		{
 			base.Initialize(obj, actions, properties);
-			bool flag = false;
-			this.unlockTypeImage.gameObject.SetActive(flag);
+			this.unlockTypeImage.gameObject.SetActive(false);
 		}
 
 		[SerializeField]
