@@ -125,7 +125,7 @@ namespace RalsaNo
         {
             // The right-click release is checked before the active test because the click itself
             // may be what deactivates the mode.
-            if (rightMouseDown && !InputManager.Instance.IsMouseHeld(1))
+            if (rightMouseDown && !InputManager.Instance.IsMouseHeld(MouseId.Right))
             {
                 rightMouseDown = false;
                 if (CameraScript.Instance.CurrentlyFreeCamera)

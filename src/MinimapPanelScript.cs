@@ -48,7 +48,7 @@ namespace RalsaNo
             }
             else if (eventData.button == PointerEventData.InputButton.Right)
             {
-                SystemsManager.Instance.InputManager.HandleMinimapMouseClick(1, clickPos);
+                SystemsManager.Instance.InputManager.HandleMinimapMouseClick(MouseId.Right, clickPos);
             }
         }
 

@@ -49,13 +49,13 @@ namespace RalsaNo
 
         protected override void Register()
         {
-            inputManager.RegisterMouseClick(0, MouseClicked);
+            inputManager.RegisterMouseClick(InputManager.LeftMouseButton, MouseClicked);
             base.Register();
         }
 
         protected override void Unregister()
         {
-            inputManager.UnregisterMouseClick(0, MouseClicked);
+            inputManager.UnregisterMouseClick(InputManager.LeftMouseButton, MouseClicked);
             base.Unregister();
         }
 
