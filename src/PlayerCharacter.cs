@@ -449,7 +449,7 @@ namespace RalsaNo {
             }
             var playerPos = this.PlayerUnit.WorldPosition;
             // The marker uses the weapon behaviour at index 1 to set the range and target tags.
-            ItemComponentWeapon weapon = PlayerEquipment.WeaponBehaviours[1].Weapon;
+            ItemComponentWeapon weapon = PlayerEquipment.WeaponBehaviours[PlayerEquipment.RangedWeaponBehaviourIndex].Weapon;
             // One extra unit of range allows for the distance from the unit's centre.
             float maxRange = weapon.Range + 1;
 

@@ -381,8 +381,8 @@ namespace RalsaNo
                 ItemEquipped(item, cat, ind);
             }
 
-            Set(0, WeaponsCategoryMelee);
-            Set(1, WeaponsCategoryRanged);
+            Set(MeleeWeaponBehaviourIndex, WeaponsCategoryMelee);
+            Set(RangedWeaponBehaviourIndex, WeaponsCategoryRanged);
             state.isSecondaryActive = !state.isSecondaryActive;
         }
 
