@@ -68,11 +68,11 @@ namespace RalsaNo
                 }
             }
             // Candidates are compared squared, and only the winning distance takes a square root.
-            float closestQqDistance = Mathf.Sqrt(closestCQDistanceSquared);
+            float closestCQDistance = Mathf.Sqrt(closestCQDistanceSquared);
 
             // Under the usual InverseLerp meaning, a distance at the range minimum gives
             // cityPercent 1 and one at the maximum gives 0.
-            float cityPercent = 1f - cityDistanceAmbLerpRange.InverseLerp(closestQqDistance);
+            float cityPercent = 1f - cityDistanceAmbLerpRange.InverseLerp(closestCQDistance);
 
             SetCityVolume(cityPercent);
         }

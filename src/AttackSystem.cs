@@ -70,8 +70,8 @@ namespace RalsaNo
 							{
 								//if range check is fine, assume it stays valid until selected animation is over
 								float range = attacker.Range;
-								bool oldAttackValid = attacker.MapEntity.GetDistanceSquared(attackable.MapEntity) <= range * range;
-								component.IsValid = oldAttackValid;
+								bool inRange = attacker.MapEntity.GetDistanceSquared(attackable.MapEntity) <= range * range;
+								component.IsValid = inRange;
 							}
 
 							if (component.IsValid)

@@ -122,7 +122,7 @@ namespace RalsaNo
         public Dictionary<WorldPosition, GeneratedResult> GetBlockers()
         {
             // Set to true to log elapsed time after each stage.
-            bool del = false;
+            bool logTimings = false;
             Stopwatch sw = new Stopwatch();
             Dictionary<WorldPosition, GeneratedResult> createdObjects = new Dictionary<WorldPosition, GeneratedResult>();
 
@@ -132,7 +132,7 @@ namespace RalsaNo
             // Tiles are removed from this free set as objects claim them, so later stages fill
             // only what earlier stages left.
             var allFreeBlockerTiles = new HashSet<GridPosition>(allBlockerTiles);
-            if (del)
+            if (logTimings)
             {
                 UnityEngine.Debug.Log("Getting all blockers: " + sw.ElapsedMilliseconds);
             }
@@ -141,7 +141,7 @@ namespace RalsaNo
             GenerateSmallNearBorders(allBlockerTiles, allFreeBlockerTiles, createdObjects);
 
 
-            if (del)
+            if (logTimings)
             {
                 UnityEngine.Debug.Log("Generating on borders: " + sw.ElapsedMilliseconds);
             }
@@ -151,7 +151,7 @@ namespace RalsaNo
             {
                 InstantiateObject(pos, largeSizeId, createdObjects);
             });
-            if (del)
+            if (logTimings)
             {
                 UnityEngine.Debug.Log("Generating larges: " + sw.ElapsedMilliseconds);
             }
@@ -176,7 +176,7 @@ namespace RalsaNo
             }
 
 
-            if (del)
+            if (logTimings)
             {
                 UnityEngine.Debug.Log("Generating med/small around larges: " + sw.ElapsedMilliseconds);
             }
@@ -192,7 +192,7 @@ namespace RalsaNo
                 });
             }
 
-            if (del)
+            if (logTimings)
             {
                 UnityEngine.Debug.Log("Generating small around large-med: " + sw.ElapsedMilliseconds);
             }
@@ -205,7 +205,7 @@ namespace RalsaNo
             });
 
 
-            if (del)
+            if (logTimings)
             {
                 UnityEngine.Debug.Log("Generating meds in empty areas: " + sw.ElapsedMilliseconds);
             }
@@ -219,7 +219,7 @@ namespace RalsaNo
                 });
             }
 
-            if (del)
+            if (logTimings)
             {
                 UnityEngine.Debug.Log("Generating small around meds: " + sw.ElapsedMilliseconds);
             }

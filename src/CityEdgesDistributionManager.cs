@@ -37,10 +37,10 @@ namespace RalsaNo {
         public static CityEdgesDistributionManager Create(Transform parent, MapInstance map,
             CityAreaManager cityAreaManager) {
             var obj = new GameObject("CityEdgesDistributionManager");
-            var magr = obj.AddComponent<CityEdgesDistributionManager>();
-            magr.transform.SetParent(parent);
-            magr.Initialize(magr.transform, map, cityAreaManager);
-            return magr;
+            var manager = obj.AddComponent<CityEdgesDistributionManager>();
+            manager.transform.SetParent(parent);
+            manager.Initialize(manager.transform, map, cityAreaManager);
+            return manager;
         }
 
         /// <summary>

@@ -30,10 +30,10 @@ namespace RalsaNo {
         public static ConnectedPrefabDisplayManager Create(Transform parent, string name,
             MapEntityDisplayManager entityDisplayManager, IConnectionManager connectionManager) {
             var obj = new GameObject(name);
-            var mcmgr = obj.AddComponent<ConnectedPrefabDisplayManager>();
-            mcmgr.transform.SetParent(parent);
-            mcmgr.Initialize(connectionManager, entityDisplayManager);
-            return mcmgr;
+            var manager = obj.AddComponent<ConnectedPrefabDisplayManager>();
+            manager.transform.SetParent(parent);
+            manager.Initialize(connectionManager, entityDisplayManager);
+            return manager;
         }
 
         /// <summary>

@@ -78,8 +78,8 @@ namespace RalsaNo
 		/// </summary>
 		
 		protected virtual void DestroyPreviews(){
-			foreach (var pair in highlights.Values){
-				Destroy(pair);
+			foreach (var highlight in highlights.Values){
+				Destroy(highlight);
 			}
 
 			highlights.Clear();

@@ -415,8 +415,8 @@ namespace RalsaNo
 				}
 				Utils.UpdateMin(targetComps[u], MapUtils.GetDistanceSquared(aiComponent.MapEntity.CenterPosition, u.CenterPosition), ref targetInRange, ref targetInRangeDistSqr);
 			}
-			IEnumerable<MapObject> require = objTargets.GetObjectsInRange(aiComponent.MapEntity.CenterPosition, range);
-			foreach (MapObject obj in require)
+			IEnumerable<MapObject> objTargetsInRange = objTargets.GetObjectsInRange(aiComponent.MapEntity.CenterPosition, range);
+			foreach (MapObject obj in objTargetsInRange)
 			{
 				Utils.UpdateMin(targetComps[obj], obj.GetDistanceSquared(aiComponent.MapEntity.CenterPosition), ref targetInRange, ref targetInRangeDistSqr);
 			}

@@ -369,12 +369,12 @@ namespace RalsaNo
                 for (int i = minLevel; i < maxLevel; i++)
                     levelChances[i] = 1f + (i - 1) * 0.25f; //Increase chance for higher values
                 // Uses memory to vary repeated level picks; 0.5 is passed through as given.
-                var optionNumGenResult = new RandomSelectionWithMemory<int>(levelChances, 0.5f);
+                var levelPicker = new RandomSelectionWithMemory<int>(levelChances, 0.5f);
 
                 var options = new List<ExpeditionOption.State>();
                 for (int i = 1; i <= optionsCount; i++)
                 {
-                    var rewardLevel = i <= lowLevelOptions ? optionNumGenResult.GetRandomKey() : Mathf.Max(1, maxLevel);
+                    var rewardLevel = i <= lowLevelOptions ? levelPicker.GetRandomKey() : Mathf.Max(1, maxLevel);
                     var type = Utils.GetRandomElement(allExpeditionTypes);
                     var name = type.Name + " - " + rewardLevel;
                     options.Add(type.GetGenSettings(rewardLevel).GenerateExpeditionOption(type, name, i, rewardLevel));

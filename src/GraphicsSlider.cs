@@ -298,7 +298,7 @@ namespace RalsaNo {
                 // are revealed per second and pausing the game does not stall the text; a timer
                 // above 1 reveals one character per pass.
                 while (charTimer > 1) {
-                    int char0 = txt.text[charIndex++];
+                    int charCode = txt.text[charIndex++];
                     txt.maxVisibleCharacters = charIndex;
                     
                     // At most one sound plays per frame however many characters appear in it, and
@@ -308,7 +308,7 @@ namespace RalsaNo {
                             // The pitch argument comes from the character code: code squared
                             // modulo 78 gives 0 to 77, scaled into 0..1, so the same letter always
                             // gives the same value.
-                            AudioManager.PlayDialogueAudio("dialogue-audio", (char0 * char0 % 78) / 77f);
+                            AudioManager.PlayDialogueAudio("dialogue-audio", (charCode * charCode % 78) / 77f);
                             
                             audioTimer = audioDelay;
                         }

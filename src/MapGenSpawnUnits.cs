@@ -115,13 +115,13 @@ namespace RalsaNo {
         foreach (var c_ in clusters) {
           // Saved centres may no longer be free, so each is moved to the closest free tile
           // searching without diagonals.
-          var c = new MapSearcher(map.Size)
+          var clusterCenter = new MapSearcher(map.Size)
               .SetAllowDiagonal(false)
               .SetValidFunc((x, y) => IsPositionFree(new GridPosition(x, y), map, spawn))
               .GetClosestValidNeighbor(c_);
           var possibleUnitPositions = map
               .GetConnectedNeighbors(
-                  c,
+                  clusterCenter,
                   0,
                   spawn.maxDistanceInCluster,
                   (src, dst) => IsPositionFree(dst, map, spawn)

@@ -57,11 +57,11 @@ namespace RalsaNo
 		private HashSet<MapTraitType> GetCancels()
 		{
 			HashSet<MapTraitType> hashSet = new HashSet<MapTraitType>();
-			foreach (MapTraitType allEntity in TypesManager.Instance.GetAllEntities<MapTraitType>())
+			foreach (MapTraitType otherTrait in TypesManager.Instance.GetAllEntities<MapTraitType>())
 			{
-				if (allEntity != this && IsCancelsTrait(allEntity))
+				if (otherTrait != this && IsCancelsTrait(otherTrait))
 				{
-					hashSet.Add(allEntity);
+					hashSet.Add(otherTrait);
 				}
 			}
 			return hashSet;
@@ -82,8 +82,8 @@ namespace RalsaNo
 			{
 				foreach (StatModifierInstance statModifier2 in Modifiers.StatModifiers)
 				{
-					bool flag = string.IsNullOrEmpty(statModifier.specifier) || string.IsNullOrEmpty(statModifier2.specifier) || statModifier.specifier == statModifier2.specifier;
-					if (statModifier.stat == statModifier2.stat && flag && (statModifier.value > 0f) != (statModifier2.value > 0f))
+					bool specifiersMatch = string.IsNullOrEmpty(statModifier.specifier) || string.IsNullOrEmpty(statModifier2.specifier) || statModifier.specifier == statModifier2.specifier;
+					if (statModifier.stat == statModifier2.stat && specifiersMatch && (statModifier.value > 0f) != (statModifier2.value > 0f))
 					{
 						return true;
 					}

@@ -24,9 +24,9 @@ namespace RalsaNo
 		public override bool IsObjectiveComplete(float deltaTime, float unscaledTime)
 		{
 			MapInstance cityMap = SystemsManager.Instance?.MapManager?.CityMap;
-			IEnumerable<Unit> enumerable = (cityMap != null) ? cityMap.UnitsManager.GetObjectsOfType(this.unitType) : null;
+			IEnumerable<Unit> cityUnits = (cityMap != null) ? cityMap.UnitsManager.GetObjectsOfType(this.unitType) : null;
 			// Returns false while no city map exists.
-			return enumerable != null && enumerable.Count<Unit>() >= this.amount;
+			return cityUnits != null && cityUnits.Count<Unit>() >= this.amount;
 		}
 
 		protected UnitType unitType;
