@@ -61,8 +61,8 @@ namespace RalsaNo
 			{
 				// The shown ammo need is the per-shot cost after the "df-ammo-costs" modifiers,
 				// set against the shared stock.
-				float num = StatModifiersManager.Instance.ApplyModifiers(weapon.AmmoPerShot, PlayerCharacter.Instance.PlayerUnit, "df-ammo-costs", weapon.ModifierSpecifiers);
-				ammoData.SetText(GameUtils.GetHaveNeedTextWithColor(GameUtils.GetSharedItemCount(weapon.AmmoType), num));
+				float ammoPerShot = StatModifiersManager.Instance.ApplyModifiers(weapon.AmmoPerShot, PlayerCharacter.Instance.PlayerUnit, "df-ammo-costs", weapon.ModifierSpecifiers);
+				ammoData.SetText(GameUtils.GetHaveNeedTextWithColor(GameUtils.GetSharedItemCount(weapon.AmmoType), ammoPerShot));
 				ammoObj.RefreshText();
 			}
 		}

@@ -168,17 +168,17 @@ namespace RalsaNo
 
             if (MaxAmountBuildings != null && MaxAmountBuildings.Count > 0)
             {
-                foreach (var free in MaxAmountBuildings)
+                foreach (var maxAmount in MaxAmountBuildings)
                 {
-                    str.AddTextNextLine(TextUtils.GetText("modifiers.max-building", free.Key.Name, GameUtils.GetPlusMinusText(free.Value)));
+                    str.AddTextNextLine(TextUtils.GetText("modifiers.max-building", maxAmount.Key.Name, GameUtils.GetPlusMinusText(maxAmount.Value)));
                 }
             }
 
             if (PassiveIncome != null && PassiveIncome.values.Count > 0)
             {
-                foreach (var free in PassiveIncome.values)
+                foreach (var income in PassiveIncome.values)
                 {
-                    str.AddTextNextLine(TextUtils.GetText("modifiers.passive-income", free.Key.Name, GameUtils.GetPlusMinusText(free.Value, true, "0.#")));
+                    str.AddTextNextLine(TextUtils.GetText("modifiers.passive-income", income.Key.Name, GameUtils.GetPlusMinusText(income.Value, true, "0.#")));
                 }
             }
 

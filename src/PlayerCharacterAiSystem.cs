@@ -142,10 +142,10 @@ namespace RalsaNo
                     }
 
                     bool mousedown = InputManager.Instance.IsMouseHeld(i);
-                    var challengePlaying = SystemsManager.Instance.WasDefaultInputAtStart;
+                    var wasDefaultInputAtStart = SystemsManager.Instance.WasDefaultInputAtStart;
                     // When WasDefaultInputAtStart is false, every held press is latched as ignored
                     // and no weapon fires from the mouse. The latch clears only on release.
-                    if (mousedown && !challengePlaying)
+                    if (mousedown && !wasDefaultInputAtStart)
                     {
                         ignoreCurrentMousePress[i] = true;
                     }

@@ -39,9 +39,9 @@ namespace RalsaNo
 			// Quitting is allowed unless the systems manager exists and refuses.
 			if (SystemsManager.Instance != null)
 			{
-				bool manager = SystemsManager.Instance.WantsToQuit();
+				bool managerAllowsQuit = SystemsManager.Instance.WantsToQuit();
 
-				if (manager == false)
+				if (managerAllowsQuit == false)
 				{
 					return false;
 				}

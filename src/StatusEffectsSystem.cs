@@ -213,8 +213,8 @@ namespace RalsaNo
 					Utils.LogException("Trying to create an effect prefab when one exists for stateffect {0} entity {1}", entry.StatusEffect.Key, entry.Entity.DebugName);
 					GameObject.Destroy(entryEffects[entry]);
 				}
-				var playerEffect = Utils.InstantiateChild(ResourceLoader<GameObject>.GetResource("Prefabs/Effects", prefab), GameUtils.GetMapEntityScript(entry.Entity).MonoBehaviour.transform);
-				entryEffects[entry] = playerEffect;
+				var effectObj = Utils.InstantiateChild(ResourceLoader<GameObject>.GetResource("Prefabs/Effects", prefab), GameUtils.GetMapEntityScript(entry.Entity).MonoBehaviour.transform);
+				entryEffects[entry] = effectObj;
 			}
 
 			if (sort)
@@ -243,21 +243,21 @@ namespace RalsaNo
 			this.entries.Remove(entry);
 			this.state.entries.Remove(entry.GetState());
 
-			var set = activeEffects.GetOrDefault(entry.StatusEffect);
-			if (set != null)
+			var entitiesWithEffect = activeEffects.GetOrDefault(entry.StatusEffect);
+			if (entitiesWithEffect != null)
 			{
-				set.Remove(entry.Entity);
-				if (set.Count == 0)
+				entitiesWithEffect.Remove(entry.Entity);
+				if (entitiesWithEffect.Count == 0)
 				{
 					activeEffects.Remove(entry.StatusEffect);
 				}
 			}
 
-			var set2 = effectsPerEntity.GetOrDefault(entry.Entity);
-			if (set2 != null)
+			var entityEffects = effectsPerEntity.GetOrDefault(entry.Entity);
+			if (entityEffects != null)
 			{
-				set2.Remove(entry.StatusEffect);
-				if (set2.Count == 0)
+				entityEffects.Remove(entry.StatusEffect);
+				if (entityEffects.Count == 0)
 					effectsPerEntity.Remove(entry.Entity);
 			}
 

@@ -151,23 +151,23 @@ namespace RalsaNo
 			{
 				float t = SystemsManager.Instance.TimeManager.TimeInMap;
 				
-				float spendTake = 1 - state.takeoffProgress; // diff
+				float remainingProgress = 1 - state.takeoffProgress; // diff
 
 				// The countdown takes the remaining share of TakeoffTime but never ends sooner
 				// than minTimeInMap on the map clock. Example: TakeoffTime 20, progress 0.5, t 5,
 				// minTimeInMap 30 gives max(15, 30) - 5 = 25 seconds left.
-				float minProgress = Mathf.Max(t + spendTake * TakeoffTime, minTimeInMap) - t;
+				float timeLeft = Mathf.Max(t + remainingProgress * TakeoffTime, minTimeInMap) - t;
 				
-				if (spendTake > 0 && minProgress > 0)
+				if (remainingProgress > 0 && timeLeft > 0)
 				{
-					// Each frame closes deltaTime / minProgress of the remaining gap, so progress
+					// Each frame closes deltaTime / timeLeft of the remaining gap, so progress
 					// nears 1 and is set to 1 once the gap or time left reaches zero.
-					float forward = deltaTime / minProgress;
-					state.takeoffProgress += forward * spendTake;
+					float forward = deltaTime / timeLeft;
+					state.takeoffProgress += forward * remainingProgress;
 				}
 				else
 				{
-					spendTake = 0;
+					remainingProgress = 0;
 					state.takeoffProgress = 1;
 				}
 			}

@@ -27,11 +27,10 @@ namespace RalsaNo
             // Each child name is the type class and its set lists keys of that class.
             foreach (var childName in config.ChildNames)
             {
-                var key = childName;
                 foreach (var item in config.ParseSet(childName))
                 {
-                    var itemConfig = TypesManager.GetByClassAndKey<UnlockRequiringType>(key, item);
-                    Unlocks.Add(itemConfig);
+                    var unlock = TypesManager.GetByClassAndKey<UnlockRequiringType>(childName, item);
+                    Unlocks.Add(unlock);
                 }
             }
 

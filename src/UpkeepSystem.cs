@@ -299,21 +299,21 @@ namespace RalsaNo
                     if (missing.GetItemCount("worker") > 0)
                         GameUtils.ActivateTutorial("missing-workers");
 
-                    var assignedMiss = 0f;
+                    var assignedMetFraction = 0f;
                     if (upkeep.IsAssignedFromProduction)
                     {
-                        assignedMiss = 1;
+                        assignedMetFraction = 1;
                         foreach (var item in missing)
-                            assignedMiss = Mathf.Min(assignedMiss, 1 - (float)item.Amount / assigned.GetItemCount(item.ItemType));
+                            assignedMetFraction = Mathf.Min(assignedMetFraction, 1 - (float)item.Amount / assigned.GetItemCount(item.ItemType));
 
                         hasPartialAssignedModifiers.Add(upkeep.MapObject);
                     }
 
-                    if (upkeep.IsAssignedFromProduction && assignedMiss > 0)
+                    if (upkeep.IsAssignedFromProduction && assignedMetFraction > 0)
                     {
                         // Min keeps the lowest fraction if the same object is evaluated again this
                         // turn.
-                        partialAssigned[upkeep.MapObject] = Mathf.Min(partialAssigned.GetOrDefault(upkeep.MapObject, 1), assignedMiss);
+                        partialAssigned[upkeep.MapObject] = Mathf.Min(partialAssigned.GetOrDefault(upkeep.MapObject, 1), assignedMetFraction);
                         // The full assignment is taken even when only partly met, so later
                         // buildings cannot claim the remainder.
                         assignedInventory.RemoveInventory(assigned);

@@ -130,11 +130,11 @@ namespace RalsaNo
                 // Maps each item to the exact slab object that was added, so that item can be
                 // removed from the open picker's container.
                 var itemToIcon = new Dictionary<ItemType, IIconTextSlabData>();
-                foreach (var p in getPossibleItems())
+                foreach (var itemType in getPossibleItems())
                 {
-                    var item = GameUtils.CreateIconTextSlabDataFromItem(p);
-                    itemToIcon[p] = item;
-                    container.Add(item);
+                    var icon = GameUtils.CreateIconTextSlabDataFromItem(itemType);
+                    itemToIcon[itemType] = icon;
+                    container.Add(icon);
                 }
                 var element = new ItemListWindowScript.ItemsElement() { contents = container };
                 // Declared before the lambdas so the click handlers can close the window. It is

@@ -295,8 +295,8 @@ namespace Testing {
             }
         }
 
-        private void RefreshDisplay(bool map) {
-            if (map) {
+        private void RefreshDisplay(bool mapChanged) {
+            if (mapChanged) {
                 if (cells == null) {
                     cells = new TestGridCell[size.x, size.y];
                     mapParent.DestroyChildren();
