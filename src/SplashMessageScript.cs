@@ -37,7 +37,7 @@ namespace RalsaNo
 
 		protected CanvasGroup GetCanvasGroup()
 		{
-			CanvasGroup canvasGroup = base.gameObject.GetComponent<CanvasGroup>() as CanvasGroup;
+			CanvasGroup canvasGroup = base.gameObject.GetComponent<CanvasGroup>();
 			if (canvasGroup == null)
 			{
 				canvasGroup = base.gameObject.AddComponent<CanvasGroup>();

@@ -466,25 +466,25 @@ namespace RalsaNo
                     if(left && right)
                     {
                         maskUvs[opposite] = new Vector2(0.6666667f, 0); //upper_left_corner
-                        maskUvs[current] = (Vector3)new Vector3(1, 1); //bottom_right_corner
+                        maskUvs[current] = new Vector2(1, 1); //bottom_right_corner
                     }
                     else if (left)
                     {
                         maskUvs[opposite] = new Vector2(0.33333334f, 0f); //upper_left_corner
-                        maskUvs[current] = (Vector3)new Vector3(0.6666667f, 1);
+                        maskUvs[current] = new Vector2(0.6666667f, 1);
                     }
                     else if (right)
                     {
                         maskUvs[opposite] = new Vector2(0.6666667f, 0f); //upper_left_corner
-                        maskUvs[current] = (Vector3)new Vector3(0.33333334f, 1);  //bottom_right_corner
+                        maskUvs[current] = new Vector2(0.33333334f, 1);  //bottom_right_corner
 
                         maskUvs[right_i] = new Vector2(0.33333334f, 0f); //lower_left_corner
-                        maskUvs[left_i] = (Vector3)new Vector3(0.6666667f, 1);  //upper_right_corner
+                        maskUvs[left_i] = new Vector2(0.6666667f, 1);  //upper_right_corner
                     }
                     else //corner_only
                     {
                         maskUvs[opposite] = new Vector2(0, 0); //upper_left_corner
-                        maskUvs[current] = (Vector3)new Vector3(0.33333334f, 1);
+                        maskUvs[current] = new Vector2(0.33333334f, 1);
                     }
 
                     // Fills the two remaining corners as the rectangle spanned by opposite and
