@@ -84,7 +84,7 @@ namespace RalsaNo
 
         protected override void Register()
         {
-            inputManager.RegisterMouseClick(0, BuildObject);
+            inputManager.RegisterMouseClick(InputManager.LeftMouseButton, BuildObject);
             inputManager.RegisterKeyPressed(KeyId.RotateLeft, RotateLeft);
             inputManager.RegisterKeyPressed(KeyId.RotateRight, RotateRight);
             base.Register();
@@ -92,7 +92,7 @@ namespace RalsaNo
 
         protected override void Unregister()
         {
-            inputManager.UnregisterMouseClick(0, BuildObject);
+            inputManager.UnregisterMouseClick(InputManager.LeftMouseButton, BuildObject);
             inputManager.UnregisterKeyPressed(KeyId.RotateLeft, RotateLeft);
             inputManager.UnregisterKeyPressed(KeyId.RotateRight, RotateRight);
             base.Unregister();
