@@ -8,7 +8,7 @@ namespace RalsaNo
         {
             // Integer cost scaled by 141, the same scale as the g costs in
             // JumpPointPathCalculator.
-            return MapUtils.GetDistanceMultiplied(source, dest, 141);
+            return MapUtils.GetDistanceMultiplied(source, dest, DijkstraPathCalculator.DiagonalCost);
         }
     }
 }

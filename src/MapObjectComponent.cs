@@ -55,7 +55,7 @@ namespace RalsaNo
 		{
 			// default implementation returns all neighbors in bounds
 			this.connections = new List<GridPosition>(MapUtils.GetNeighbors(this.MapObject.PositionCalculator,
-				100).Where(x => Map.IsInBounds(x)));
+				DijkstraPathCalculator.StraightCost).Where(x => Map.IsInBounds(x)));
 		}
 
 		uint IMapEntityComponent.EntityId => this.EntityId;

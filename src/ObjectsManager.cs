@@ -134,7 +134,7 @@ namespace RalsaNo
                         checkedObjs.Add(obj);
 
                         var d = obj.GetDistanceMultiplied(calc);
-                        if (d > (distance * 100f))
+                        if (d > (distance * DijkstraPathCalculator.StraightCost))
                             continue;
 
                         if (filter != null && !filter(obj))
