@@ -35,7 +35,7 @@ namespace RalsaNo
             RangeValue worstThreatTiming = state.threatLevelTiming[state.threatLevelTiming.Count - 1];
             // A last threat level of 999 means extreme risk begins at the start of the last window
             // instead of its end.
-            bool hasExtremeThreatInConfig = state.threatLevels[state.threatLevels.Count - 1] == 999;
+            bool hasExtremeThreatInConfig = state.threatLevels[state.threatLevels.Count - 1] == NumericConstants.ExtremeThreatLevel;
             extremeRiskStartTime = hasExtremeThreatInConfig ? worstThreatTiming.min : worstThreatTiming.max;
             raids = state.raids.Select(x => new PlannedRaid(x)).OrderBy(x => x.TimeInRaidPlan).ToList();
         }

@@ -257,7 +257,7 @@ namespace RalsaNo
         {
             if (ManagementModeSystem.IsActive)
                 return;
-            for (int i = 0; i < 5; i++)
+            for (int i = 0; i < PlayerQuickbar.QuickSlotCount; i++)
             {
                 // Keys Alpha1 to Alpha5 map to quick-bar slots 0 to 4. The key code is parsed from
                 // its name on every check.

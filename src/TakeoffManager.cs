@@ -526,7 +526,7 @@ namespace RalsaNo
 			{
 				if (!isGoBackMessageShown)
 				{
-					SplashMessageSystem.Instance.ShowWarningSplash(TextUtils.GetText("hud.warnings.go-to-city.title"), TextUtils.GetText("hud.warnings.go-to-city.text"), "go-to-city", 10);
+					SplashMessageSystem.Instance.ShowWarningSplash(TextUtils.GetText("hud.warnings.go-to-city.title"), TextUtils.GetText("hud.warnings.go-to-city.text"), "go-to-city", SplashMessageSystem.PriorityDefaultWarning);
 					isGoBackMessageShown = true;
 				}
 				return false;

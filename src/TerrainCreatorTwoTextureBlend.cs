@@ -653,7 +653,7 @@ namespace RalsaNo
             // list until currentMesh is recreated below.
             if (vertices != null) // means we are adding stuff
             {
-                if (vertices.Count > 65000) // means we are closing stuff
+                if (vertices.Count > NumericConstants.MaxVerticesPerMesh) // means we are closing stuff
                 {
                     CloseCurrentMesh();
                 }
