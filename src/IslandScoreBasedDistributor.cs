@@ -51,8 +51,8 @@ namespace RalsaNo
             islandToQuadrant = new int[islandsMap.HighestIslandId + 1];
             for (int i = 2; i <= islandsMap.HighestIslandId; i++)
             {
-                int foundSum = 0;
-                int yfoundSum = 0;
+                int xSum = 0;
+                int ySum = 0;
                 int count = 0;
                 var tiles = islandsMap.GetIslandTiles(i);
                 if (tiles == null)
@@ -65,14 +65,14 @@ namespace RalsaNo
                 }
                 foreach (var tile in tiles)
                 {
-                    foundSum += tile.x;
-                    yfoundSum += tile.y;
+                    xSum += tile.x;
+                    ySum += tile.y;
                     count++;
                 }
                 // Integer averages truncate, so the centroid is a tile coordinate rounded toward
                 // zero.
-                int avgX = foundSum / count;
-                int avgY = yfoundSum / count;
+                int avgX = xSum / count;
+                int avgY = ySum / count;
                 // Quadrants go 0 top-left, 1 top-right, 2 bottom-right, 3 bottom-left (higher y as
                 // top), so index plus or minus one is always a side-sharing quadrant.
                 int quadIndex = avgY > this.size.y / 2 ? (avgX <= this.size.x / 2 ? 0 : 1) : (avgX > size.x / 2) ? 2 : 3;

@@ -100,12 +100,12 @@ namespace RalsaNo {
 			// example a 1 s phase at accel 2 and a 1 s phase at accel 1 give speed 3, and braking
 			// distances of 2 and 0.5.
 			float p1Speed = phase1Time * phase1Accel + phase2Time * phase2Accel;
-			float allOfIt = (totalTime - phase1Time - phase2Time) * p1Speed;
+			float constantSpeedDistance = (totalTime - phase1Time - phase2Time) * p1Speed;
 			float phase1Delta = p1Speed * phase1Time - phase1Accel * phase1Time * phase1Time / 2;
 			float p2P1Speed = p1Speed - phase1Accel * phase1Time;
 			float phase2Delta = p2P1Speed * phase2Time - phase2Accel * phase2Time * phase2Time / 2;
 
-			float startHeight = allOfIt + phase1Delta + phase2Delta;
+			float startHeight = constantSpeedDistance + phase1Delta + phase2Delta;
 
 			float speed = p1Speed;
 			float height = startHeight;
