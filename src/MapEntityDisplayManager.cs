@@ -197,18 +197,18 @@ namespace RalsaNo
                 }
             }
 
-            if (entity is MapObject mapObji)
+            if (entity is MapObject mapObject)
             {
-                if (displayType is IConnectedObjectDisplayDefinition unitConDisplay)
+                if (displayType is IConnectedObjectDisplayDefinition connectedDisplay)
                 {
-                    var heightAtCenter = unitConDisplay.IsOnFloor ? map.FloorHeightManager.GetHeight(entity.CenterPosition.ToGridPosition()) : 0;
-                    var mapObj = new ConnectedPrefabDisplayContainer(unitConDisplay, mapObji, heightAtCenter);
+                    var heightAtCenter = connectedDisplay.IsOnFloor ? map.FloorHeightManager.GetHeight(entity.CenterPosition.ToGridPosition()) : 0;
+                    var connectedDisplayObj = new ConnectedPrefabDisplayContainer(connectedDisplay, mapObject, heightAtCenter);
                     // Connected displays are linked here directly and never go through
                     // AddPrimarePrefabDisplay, so no script, minimap icon or collider is added for
                     // them.
-                    LinkEntityToDisplay(entity, mapObj);
+                    LinkEntityToDisplay(entity, connectedDisplayObj);
 
-                    ((displayType is MapObjectWallDisplay) ? WallDisplayManager : RoadsDisplayManager).AddDisplay(mapObj);
+                    ((displayType is MapObjectWallDisplay) ? WallDisplayManager : RoadsDisplayManager).AddDisplay(connectedDisplayObj);
                     return;
                 }
             }

@@ -40,13 +40,13 @@ namespace RalsaNo
 
 		public override bool IsObjectiveComplete(float deltaTime, float unscaledTime)
 		{
-			IHasDistanceCalc hasDistanceCalc = PlayerCharacter.Instance.PlayerUnit;
+			IHasDistanceCalc playerUnit = PlayerCharacter.Instance.PlayerUnit;
 			// The minimap icon is placed once, on the nearest matching object at that moment, and
 			// is not moved if that object goes away.
 			if (this.showOnMinimap && this.minimapDisplay == null)
 			{
 				MapObject mapObject = (from x in this.objects
-				orderby x.GetDistanceSquared(hasDistanceCalc)
+				orderby x.GetDistanceSquared(playerUnit)
 				select x).FirstOrDefault<MapObject>();
 				if (mapObject != null)
 				{
@@ -55,12 +55,12 @@ namespace RalsaNo
 			}
 			// Compared against squared distances to avoid a square root; with the default range 7
 			// the threshold is 49.
-			float num = this.distance * this.distance;
+			float rangeSquared = this.distance * this.distance;
 			using (HashSet<MapObject>.Enumerator enumerator = this.objects.GetEnumerator())
 			{
 				while (enumerator.MoveNext())
 				{
-					if (enumerator.Current.GetDistanceSquared(hasDistanceCalc) <= num)
+					if (enumerator.Current.GetDistanceSquared(playerUnit) <= rangeSquared)
 					{
 						// The icon is removed as soon as a match is found, not only when the step
 						// ends.

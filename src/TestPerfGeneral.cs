@@ -28,54 +28,54 @@ public class TestPerfGeneral : MonoBehaviour
     void Update()
     {
         
-        var shit = new HashSet<int>();
+        var intSet = new HashSet<int>();
         for (int i = 0; i < count; i++)
         {
-            shit.Add(i);
+            intSet.Add(i);
         }
 
-        // Results are folded into ff so the lookups have a consumer, though ff is never read
+        // Results are folded into sink so the lookups have a consumer, though sink is never read
         // afterwards.
-        bool ff = shit.Contains(10000);
+        bool sink = intSet.Contains(10000);
         
 
-        var dd = new Dictionary<int, bool>();
+        var intDict = new Dictionary<int, bool>();
         for (int i = 0; i < count; i++)
         {
-            dd[i] = true;
+            intDict[i] = true;
         }
             
-            ff ^= dd.ContainsKey(12500);
+            sink ^= intDict.ContainsKey(12500);
             
-            var sin = new HashSet<string>();
+            var stringSet = new HashSet<string>();
             for (int i = 0; i < count; i++)
             {
-                sin.Add(strs[i]);
+                stringSet.Add(strs[i]);
             }
             
-            ff ^= sin.Contains(strs[16666]);
+            sink ^= stringSet.Contains(strs[16666]);
             
-            var sid = new Dictionary<string, bool>();
+            var stringDict = new Dictionary<string, bool>();
             for (int i = 0; i < count; i++)
             {
-                sid[strs[i]] = true;
+                stringDict[strs[i]] = true;
             }    
             
-            ff ^= sid.ContainsKey(strs[16666]);
+            sink ^= stringDict.ContainsKey(strs[16666]);
             
             for (int i = 0; i < count; i++)
             {
                 int j = UnityEngine.Random.Range(0, count);
-                ff ^= shit.Contains(j);
+                sink ^= intSet.Contains(j);
             }
             
             for (int i = 0; i < count; i++)
             {
                 int j = UnityEngine.Random.Range(0, count);
-                ff ^= dd.ContainsKey(j);
+                sink ^= intDict.ContainsKey(j);
                 // This writes sequential string keys each pass; they already exist, so the
                 // dictionary size stays at count.
-                sid[strs[i]] = true;
+                stringDict[strs[i]] = true;
             }
     }
     
@@ -265,7 +265,7 @@ public class TestPerfGeneral : MonoBehaviour
     {
         var sw = new System.Diagnostics.Stopwatch();
 
-        var minX = 100;
+        var maxX = 100;
         var maxY = 500;
         int x = 0;
         
@@ -278,7 +278,7 @@ public class TestPerfGeneral : MonoBehaviour
             {
                 // Counts i from 1 to 99 and j from 1 to 499 when iterations is large enough, at
                 // most 99 times 499 = 49401.
-                if (i > 0 && j > 0 && i < minX && j < maxY)
+                if (i > 0 && j > 0 && i < maxX && j < maxY)
                 {
                     x++;
                 }

@@ -47,8 +47,8 @@ namespace RalsaNo
 			{
 				floorPlane = new Plane(Vector3.up, new Vector3(0f, autoFloorHeight, 0f));
 				Ray ray = autoCamera.ScreenPointToRay(Input.mousePosition);
-				floorPlane.Raycast(ray, out var distShit);
-				floorDist.text = distShit.ToString("0.00");
+				floorPlane.Raycast(ray, out var hitDistance);
+				floorDist.text = hitDistance.ToString("0.00");
 			}
 		}
 
@@ -84,13 +84,13 @@ namespace RalsaNo
 			for (float y = 0f; y <= 1f; y += 0.5f)
 			{
 				Ray ray = autoCamera.ViewportPointToRay(new Vector2(x, y));
-				if (!floorPlane.Raycast(ray, out var distShit))
+				if (!floorPlane.Raycast(ray, out var hitDistance))
 				{
 					// A ray that misses the floor, such as one above the horizon, counts as the
 					// far clip distance.
-					distShit = autoCamera.farClipPlane;
+					hitDistance = autoCamera.farClipPlane;
 				}
-				furthestFloor = Mathf.Max(distShit, furthestFloor);
+				furthestFloor = Mathf.Max(hitDistance, furthestFloor);
 			}
 			Set(furthestFloor + 4f); // + 4 na wszelki wypadek
 		}
