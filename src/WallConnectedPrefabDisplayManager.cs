@@ -60,19 +60,19 @@ namespace RalsaNo
             // Poles
             // Spawn if single connection or single turn
 
-            bool oppositeEnds = to.ConnectionsCount == 2 && !(to.IsOn(0) == to.IsOn(2));
-            // A pole is always placed at a dead end or a straight run through opposite sides, and
+            bool isCorner = to.ConnectionsCount == 2 && !(to.IsOn(0) == to.IsOn(2));
+            // A pole is always placed at a dead end or a corner, and
             // otherwise on about one tile in three.
             if (display.PolePrefabs.Length != 0)
             {
-               if (to.ConnectionsCount == 1 || oppositeEnds || Random.Range(0, 3) == 0)
+               if (to.ConnectionsCount == 1 || isCorner || Random.Range(0, 3) == 0)
                {
-                  bool singleConnection = !oppositeEnds && to.ConnectionsCount != 4;
-                  // Three connections turn the pole 90 degrees; a straight run turns it 135 only
+                  bool lean = !isCorner && to.ConnectionsCount != 4;
+                  // Three connections turn the pole 90 degrees; a corner turns it 135 only
                   // when the display asks for rotated corners; everything else keeps 0.
-                  float pivotRotation = to.ConnectionsCount == 3 ? 90 : ( oppositeEnds && display.PoleRotateCorners ) ? 135 : 0; 
-                  bool moveToCenter = to.ConnectionsCount == 1;
-                  AddPole(display, obj, pivotRotation, singleConnection, moveToCenter);
+                  float pivotRotation = to.ConnectionsCount == 3 ? 90 : ( isCorner && display.PoleRotateCorners ) ? 135 : 0; 
+                  bool moveToEdge = to.ConnectionsCount == 1;
+                  AddPole(display, obj, pivotRotation, lean, moveToEdge);
                }
             }
 
