@@ -109,9 +109,9 @@ namespace RalsaNo
 			Actions = new List<TutorialStepActions>();
 			if (configEntity.HasChild("actions"))
 			{
-				foreach (ConfigEntity item2 in configEntity.GetChild("actions").GetChildEntities())
+				foreach (ConfigEntity actionConfig in configEntity.GetChild("actions").GetChildEntities())
 				{
-					Actions.Add(Utils.InstantiateByClass<TutorialStepActions>(item2.GetValue<string>(InfraConfigConstants.PropertyClass), typeof(TutorialStepActions), new object[1] { item2 }));
+					Actions.Add(Utils.InstantiateByClass<TutorialStepActions>(actionConfig.GetValue<string>(InfraConfigConstants.PropertyClass), typeof(TutorialStepActions), new object[1] { actionConfig }));
 				}
 			}
 			// Dictionary key is the dialogue line id, value is the speaking character; the text

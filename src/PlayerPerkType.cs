@@ -57,11 +57,11 @@ namespace RalsaNo
 				PrimaryStatVal = primStat.Value;
 			}
 			var titleKey = configEntity.GetValueOrDefault("name", $"{TypeConfigKey}.{Key}");
-			var titleKey2 = $"{TypeConfigKey}.{strippedKey}";
+			var baseTitleKey = $"{TypeConfigKey}.{strippedKey}";
 			// Prefers a name for the exact key, then the base key's name with the level appended,
 			// then the raw key.
 			Name = titleKey.HasName() ? titleKey.GetName() :
-				(titleKey2.HasName() ? "perks.level-format".GetText(titleKey2.GetName(), level) : Key);
+				(baseTitleKey.HasName() ? "perks.level-format".GetText(baseTitleKey.GetName(), level) : Key);
 			Description = GetSkillDesc();
 		}
 
