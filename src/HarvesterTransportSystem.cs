@@ -171,9 +171,9 @@ namespace RalsaNo
             transporters.Add(obj);
         }
 
-        protected void RemoveTransporter(UnitComponentTransporter importer)
+        protected void RemoveTransporter(UnitComponentTransporter transporter)
         {
-            transporters.Remove(importer);
+            transporters.Remove(transporter);
         }
 
         protected void AddImporter(MapObjectComponentImporter importer)

@@ -125,8 +125,8 @@ namespace RalsaNo
 			}
 			foreach (var item in displays)
 			{
-				GameObject script = item.Value.gameObject;
-				script.SetAlpha(1f, script.SetCanvasInteractive(true, null));
+				GameObject slabObj = item.Value.gameObject;
+				slabObj.SetAlpha(1f, slabObj.SetCanvasInteractive(true, null));
 			}
 			isFaded = false;
 		}

@@ -98,11 +98,11 @@ namespace RalsaNo
 
         protected Mesh GetRangeDisplayMesh(RangeDisplayMetadata metadata)
         {
-            var negligibleDeltaOfPctFilled = 0.4f;
+            var sliceEdgeLength = 0.4f;
             // Sets the slice count so each outer edge is about 0.4 units long; for example a range
             // of 5 gives round(31.4/0.4) = 79 slices. A very small range rounds to 0 slices and
             // divides by zero.
-            var pieCount = Mathf.RoundToInt(2f * Mathf.PI * metadata.range / negligibleDeltaOfPctFilled);
+            var pieCount = Mathf.RoundToInt(2f * Mathf.PI * metadata.range / sliceEdgeLength);
             var angleDegrees = 360f / pieCount;
 
             // Each slice has its own two rim vertices plus the shared center vertex, so the rims

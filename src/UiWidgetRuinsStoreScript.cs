@@ -60,9 +60,9 @@ namespace RalsaNo
         private void ScrapRuins()
         {
             while (storeComponent.DecreaseCharge()) { };
-            var inventoryDestination = storeComponent.LootSet.GenerateLoot(null);
+            var loot = storeComponent.LootSet.GenerateLoot(null);
             // The loot is placed at the player's position, not at the ruin.
-            PlayerCharacter.Instance.PlayerUnit.MapInstance.LootPickupSystem.AddLoot(inventoryDestination, PlayerCharacter.Instance.PlayerUnit.CenterPosition);
+            PlayerCharacter.Instance.PlayerUnit.MapInstance.LootPickupSystem.AddLoot(loot, PlayerCharacter.Instance.PlayerUnit.CenterPosition);
             AudioManager.PlayClipAtCamera("scrap-ruins");
             SystemsManager.Instance.PanelManager.ClosePanel();
         }
