@@ -24,10 +24,10 @@ namespace RalsaNo
             objectSpawns = new List<Pair<MapObjectType, GridPosition>>();
             // Each child entry gives an object type key and a grid position relative to the centre
             // quad.
-            foreach (var pair in config.GetChild("objects", false).GetChildEntities())
+            foreach (var objectConfig in config.GetChild("objects", false).GetChildEntities())
             {
-                var type = this.TypesManager.GetByKey<MapObjectType>(pair.GetValue<string>("object"));
-                var pos = ConfigUtils.ParseConfigValue<GridPosition>(pair, "position");
+                var type = this.TypesManager.GetByKey<MapObjectType>(objectConfig.GetValue<string>("object"));
+                var pos = ConfigUtils.ParseConfigValue<GridPosition>(objectConfig, "position");
                 this.objectSpawns.Add(new Pair<MapObjectType, GridPosition>(type, pos));
             }
         }

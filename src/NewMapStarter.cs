@@ -93,18 +93,18 @@ namespace RalsaNo
 
             // Tiles kept free for city expansion, plus the configured minimum of free expansions,
             // are handed to the generator.
-            var newBuildings = new HashSet<GridPosition>(map.CityAreaManager.GetExpansionTilesToKeepFree());
+            var tilesToKeepFree = new HashSet<GridPosition>(map.CityAreaManager.GetExpansionTilesToKeepFree());
 
             var minFreeExpansions = GameConfig.Config.GetValue<int>("city.min-free-expansions");
             if (minFreeExpansions > 0)
             {
                 foreach (var item in map.CityManager.CityQuadManager.GetExpansionTilesToKeepFree(minFreeExpansions))
                 {
-                    newBuildings.Add(item);
+                    tilesToKeepFree.Add(item);
                 }
             }
 
-            mapGen.SetData("~~city-positions~~", newBuildings);
+            mapGen.SetData("~~city-positions~~", tilesToKeepFree);
             map.SetGenParams(genParams, seed);
             mapGen.GenerateMap(0);
             map.ResetExpeditionOptions(genParams);

@@ -23,22 +23,22 @@ namespace RalsaNo
 		// debug/display only
 		public float TimeRemaining => state.timeRemaining;
 		
-		public RaidTimeManager(State state, RangeValue cyclesBetweenEvents, float extraTimeBeforeFirst, string name)
+		public RaidTimeManager(State state, RangeValue cyclesBetweenEvents, float extraCyclesBeforeFirst, string name)
 		{
 			this.state = state;
 			this.name = name;
 
 			_cyclesBetweenEvents = cyclesBetweenEvents;
-			this.extraCyclesBeforeFirst = extraTimeBeforeFirst;
+			this.extraCyclesBeforeFirst = extraCyclesBeforeFirst;
 		}
 
-		public RaidTimeManager(State state, Func<RangeValue> getCyclesBetweenEvents, float extraTimeBeforeFirst, string name)
+		public RaidTimeManager(State state, Func<RangeValue> getCyclesBetweenEvents, float extraCyclesBeforeFirst, string name)
 		{
 			this.state = state;
 			this.name = name;
 
 			_getCyclesBetweenEvents = getCyclesBetweenEvents;
-			this.extraCyclesBeforeFirst = extraTimeBeforeFirst;
+			this.extraCyclesBeforeFirst = extraCyclesBeforeFirst;
 		}
 
 		public void SetNextTimeIfNeeded()

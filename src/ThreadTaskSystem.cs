@@ -25,11 +25,11 @@ namespace RalsaNo
         static int runningThreads = 0;
         volatile bool stopping;
 
-        public ThreadTaskSystem(int threadCount, int maxTime, string threadName, Func<TaskItem, DataType, ResultType> taskAction)
+        public ThreadTaskSystem(int threadCount, int maxTime, string threadGroupName, Func<TaskItem, DataType, ResultType> taskAction)
         {
             this.threadCount = threadCount;
             this.maxTime = maxTime;
-            this.threadGroupName = threadName;
+            this.threadGroupName = threadGroupName;
             this.taskAction = taskAction;
             InitThreads();
         }
