@@ -75,7 +75,7 @@ namespace RalsaNo
 		{
 			var cost = new Inventory();
 			cost.AddItem(item, amount);
-			RemoveCosts((IReadOnlyInventory)cost);
+			RemoveCosts(cost);
 		}
 
 		protected void AddStorage(IStorageComponent component)

@@ -237,7 +237,7 @@ namespace RalsaNo
 						"Prefabs/Markers", "MapObjStrategicViewInfoPrefab"),
 					strategicModeParent);
 
-				display.GetComponent<StrategicModeSlabScript>().Initialize(obj, activeLayer);
+				display.Initialize(obj, activeLayer);
 			}
 
 			if (entityScript is MapObjectScript && display.DoesHaveDisplay)

@@ -92,7 +92,7 @@ namespace RalsaNo
 
 			graph.SetDynamicSize();
 			graph.Initialize(graphBuilder.Nodes, SelectSubject);
-			((MonoBehaviour) CoroutineRunner.Instance).StartCoroutine(StartOptimization());
+			CoroutineRunner.Instance.StartCoroutine(StartOptimization());
 		}
 
 

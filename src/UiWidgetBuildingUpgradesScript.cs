@@ -73,9 +73,7 @@ namespace RalsaNo
             var buttonDatasToShow = new List<HudButtonData>();
             foreach (var pair in buttonDatas.Where(x => ShouldShowUpgrade(x.Key)))
             {
-                var upgrade = pair.Key;
-                var hudData = pair.Value;
-                buttonDatasToShow.Add(hudData);
+                buttonDatasToShow.Add(pair.Value);
             }
 
             // If we don't have button scripts yet or the amount of buttons changed, create them.
@@ -219,7 +217,7 @@ namespace RalsaNo
                 return;
             
             // Create inventory to return resources with.
-            var refundInventory = (Inventory) upgrade.GetModifiedCosts(obj).MakeCopy();
+            var refundInventory = upgrade.GetModifiedCosts(obj).MakeCopy();
 
             // If not full refund, decrease all inventory item amounts.
             if (refundAmount < 1)
