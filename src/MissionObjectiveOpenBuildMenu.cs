@@ -22,8 +22,7 @@ namespace RalsaNo
 		{
 			if (this.building == null)
 			{
-				bool? flag = HudConstructionMenusScript.Instance?.IsOpen;
-				return flag != null && flag.GetValueOrDefault();
+				return HudConstructionMenusScript.Instance?.IsOpen == true;
 			}
 			return SystemsManager.Instance?.BuildManager?.CurrentActiveConstruction == this.building;
 		}

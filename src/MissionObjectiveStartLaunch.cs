@@ -21,9 +21,7 @@ namespace RalsaNo
 			{
 				return false;
 			}
-			float? takeoffProgress = instance.MapManager?.CityMap?.TakeoffManager?.TakeoffProgress;
-			float num = 0f;
-			return takeoffProgress.GetValueOrDefault() > num & takeoffProgress != null;
+			return instance.MapManager?.CityMap?.TakeoffManager?.TakeoffProgress > 0f;
 		}
 	}
 }
