@@ -127,7 +127,6 @@ namespace RalsaNo {
                 shortcutTextOnly = true,
                 highlightId = "main_" + id
             };
-            data.onClick = action;
             buttonDatas[id] = data;
             return data;
         }

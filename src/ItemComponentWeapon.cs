@@ -59,7 +59,6 @@ namespace RalsaNo
 			WeaponPrefabName = componentConfig.GetValueOrDefault<string>("weapon-prefab", "~Default~");
 			BurstCount = componentConfig.GetValueOrDefault<int>("burst-count", 1);
 			BurstAngle = componentConfig.GetValueOrDefault<float>("burst-angle", 0);
-			BurstAngle = componentConfig.GetValueOrDefault<float>("burst-angle", 0);
 
 			DescriptionText = GetDesctiprionText();
 			dmgModifier = TypesManager.GetByKeyWithNull<StatModifierType>("dmg");
