@@ -93,7 +93,7 @@ namespace RalsaNo
 		{
 			if(PlayerCharacter.Instance == null)
 				return null;
-			int slot = ItemType.EquipSlot == "wpn-ranged" ? 1 : 0;
+			int slot = ItemType.EquipSlot == PlayerEquipment.WeaponsCategoryRanged ? PlayerEquipment.RangedWeaponBehaviourIndex : PlayerEquipment.MeleeWeaponBehaviourIndex;
 			return PlayerCharacter.Instance.PlayerEquipment.ActiveWeapons[slot];
 		}
 

@@ -43,8 +43,8 @@ namespace RalsaNo
             // their defaults.
             if (PlayerCharacter.Instance != null)
             {
-                SetWeapon(0, PlayerCharacter.Instance.PlayerEquipment.ActiveWeapons[0]);
-                SetWeapon(1, PlayerCharacter.Instance.PlayerEquipment.ActiveWeapons[1]);
+                SetWeapon(0, PlayerCharacter.Instance.PlayerEquipment.ActiveWeapons[PlayerEquipment.MeleeWeaponBehaviourIndex]);
+                SetWeapon(1, PlayerCharacter.Instance.PlayerEquipment.ActiveWeapons[PlayerEquipment.RangedWeaponBehaviourIndex]);
             }
         }
 
