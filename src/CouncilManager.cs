@@ -314,7 +314,7 @@ namespace RalsaNo {
 				TextUtils.GetText("windows.council-window.title"), 
 				TextUtils.GetText("windows.council-window.select-leader"),
 				"elections-notification",
-				5);
+				SplashMessageSystem.PriorityDefaultNotification);
 		}
 
 		float GetNextElectionsTime() {

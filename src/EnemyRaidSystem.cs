@@ -94,7 +94,7 @@ public class EnemyRaidSystem {
       SplashMessageSystem.Instance.ShowWarningSplash(
           TextUtils.GetText("hud.warnings.risk-increase.title"),
           TextUtils.GetText("hud.warnings.risk-increase.text", level),
-          "risk-increased", 10);
+          "risk-increased", SplashMessageSystem.PriorityDefaultWarning);
     }
 
     if (this.raidMusicActive) {
@@ -149,7 +149,7 @@ public class EnemyRaidSystem {
       SplashMessageSystem.Instance.ShowWarningSplash(
           TextUtils.GetText("hud.warnings.raid-incoming.title"),
           TextUtils.GetText("hud.warnings.raid-incoming.text"),
-          "raid-incoming", 10);
+          "raid-incoming", SplashMessageSystem.PriorityDefaultWarning);
     }
     var raidState = this.raidSpawner.SpawnEnemyRaid(threatLevel, extraValueMul, spawnPoint);
     this.AddActiveRaid(raidState);
@@ -249,7 +249,7 @@ public class EnemyRaidSystem {
     SplashMessageSystem.Instance.ShowWarningSplash(
         TextUtils.GetText("hud.warnings.raid-preparing.title"),
         TextUtils.GetText("hud.warnings.raid-preparing.text"),
-        "raid-preparing", 10);
+        "raid-preparing", SplashMessageSystem.PriorityDefaultWarning);
   }
 
   protected void RemoveVisibleRaid(PlannedRaid plannedRaid) {

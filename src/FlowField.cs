@@ -41,7 +41,7 @@ namespace RalsaNo {
                 return float.NaN;
             }
             // Distances are stored as integers scaled by 100. A stored 250 reads as 2.5 tiles.
-            return distances[x, y] / 100.0f;
+            return distances[x, y] / (float)DijkstraPathCalculator.StraightCost;
         }
 
         /// <summary>

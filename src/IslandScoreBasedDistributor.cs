@@ -38,7 +38,7 @@ namespace RalsaNo
             this.adjacentQuadSameResourcePenalty = config.GetValue<float>("adjacent-quad-same-resource-penalty");
             this.centerDistancePenalty = config.GetValue<float>("center-distance-penalty");
 
-            var distFromCenter = islandsMap.GetDistances(1);
+            var distFromCenter = islandsMap.GetDistances(NumericConstants.MapGenHomeIslandNumber);
 
             for (int i = 0; i < 4; i++)
             {
@@ -47,7 +47,7 @@ namespace RalsaNo
 
             // Island 1 is the distance origin and keeps a base score of zero; it is never assigned
             // to a quadrant set.
-            islandScores[1] = 0f;
+            islandScores[NumericConstants.MapGenHomeIslandNumber] = 0f;
             islandToQuadrant = new int[islandsMap.HighestIslandId + 1];
             for (int i = 2; i <= islandsMap.HighestIslandId; i++)
             {

@@ -47,7 +47,7 @@ namespace RalsaNo
 
         protected override void Register()
         {
-            inputManager.RegisterMouseClick(0, BuildObject);
+            inputManager.RegisterMouseClick(InputManager.LeftMouseButton, BuildObject);
             // The rotate-right key toggles the raid flag here, since this mode has no rotation.
             inputManager.RegisterKeyPressed(KeyId.RotateRight, ToggleAttack);
             base.Register();
@@ -55,7 +55,7 @@ namespace RalsaNo
 
         protected override void Unregister()
         {
-            inputManager.UnregisterMouseClick(0, BuildObject);
+            inputManager.UnregisterMouseClick(InputManager.LeftMouseButton, BuildObject);
             inputManager.UnregisterKeyPressed(KeyId.RotateRight, ToggleAttack);
             base.Unregister();
         }
