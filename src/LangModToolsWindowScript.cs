@@ -142,17 +142,17 @@ namespace RalsaNo
 			LcMappingEnglishAndSingle[] array = fileHelperEngine.ReadFile(fileName + ".txt");
 			Dictionary<string, string> dictionary = new Dictionary<string, string>();
 			// The first parsed record is dropped as the header row.
-			bool flag = true;
+			bool isHeaderRow = true;
 			foreach (LcMappingEnglishAndSingle lcMappingEnglishAndSingle in array)
 			{
-				if (!flag)
+				if (!isHeaderRow)
 				{
 					// A repeated key keeps the last value read.
 					dictionary[lcMappingEnglishAndSingle.key] = lcMappingEnglishAndSingle.lc;
 				}
 				else
 				{
-					flag = false;
+					isHeaderRow = false;
 				}
 			}
 			string text = fileName + "-" + langCode + ".json";
@@ -162,10 +162,10 @@ namespace RalsaNo
 
 		private void ExportLocalizationFiles(string langCode)
 		{
-			string text = "\t";
+			string separator = "\t";
 			// The output file suffix: none for a new translation, otherwise "-code", e.g.
 			// Texts-es.csv.
-			string str = (langCode == null) ? "" : ("-" + langCode);
+			string langSuffix = (langCode == null) ? "" : ("-" + langCode);
 			string[] array = this.txtFileNames;
 			for (int i = 0; i < array.Length; i++)
 			{
@@ -182,49 +182,49 @@ namespace RalsaNo
 					// column is written empty.
 					list.Add(null);
 				}
-				ConfigEntity[] array2 = new ConfigEntity[list.Count];
+				ConfigEntity[] langConfigs = new ConfigEntity[list.Count];
 				int num = 0;
 				foreach (ConfigEntity configEntity in list)
 				{
 					if (configEntity == null)
 					{
-						array2[num] = null;
+						langConfigs[num] = null;
 					}
 					else
 					{
 						// English is read from the base file name, other languages from
 						// "name-code", e.g. TutorialTexts-es.
 						ConfigEntity configFromFile = GameConfig.GetConfigFromFile((configEntity.Key == "en") ? array[i] : (array[i] + "-" + configEntity.Key));
-						array2[num] = configFromFile;
+						langConfigs[num] = configFromFile;
 						num++;
 					}
 				}
 				// Rows follow the English keys only; keys found only in the translation are not
 				// exported.
-				IEnumerator<KeyValuePair<string, object>> enumerator = array2[0].GetEnumeratorRecursive();
+				IEnumerator<KeyValuePair<string, object>> enumerator = langConfigs[0].GetEnumeratorRecursive();
 				MyStringBuilder myStringBuilder = new MyStringBuilder();
-				myStringBuilder.AddTextNextLine("Key" + text + "English" + text + ((list[1] == null) ? "Translated" : list[1].GetValue<string>("name")));
+				myStringBuilder.AddTextNextLine("Key" + separator + "English" + separator + ((list[1] == null) ? "Translated" : list[1].GetValue<string>("name")));
 				while (enumerator.MoveNext())
 				{
 					KeyValuePair<string, object> keyValuePair = enumerator.Current;
 					string key = keyValuePair.Key;
 					// Carriage returns are stripped from the English cell but not from the
 					// translated cell.
-					string str2 = keyValuePair.Value.ToString().StringToCSVCell().Replace("\r", "");
-					myStringBuilder.AddTextNextLine(key + text + str2);
+					string englishValue = keyValuePair.Value.ToString().StringToCSVCell().Replace("\r", "");
+					myStringBuilder.AddTextNextLine(key + separator + englishValue);
 					int k = 1;
-					while (k < array2.Length)
+					while (k < langConfigs.Length)
 					{
-						myStringBuilder.AddText(text);
-						if (array2[k] != null)
+						myStringBuilder.AddText(separator);
+						if (langConfigs[k] != null)
 						{
-							myStringBuilder.AddText(array2[k].GetValueOrDefault(keyValuePair.Key, "").StringToCSVCell());
+							myStringBuilder.AddText(langConfigs[k].GetValueOrDefault(keyValuePair.Key, "").StringToCSVCell());
 						}
 						k++;
 					}
 				}
 				Debug.Log("Writing file content: " + myStringBuilder.ToString());
-				File.WriteAllText(array[i] + str + ".csv", myStringBuilder.ToString(), Encoding.Unicode);
+				File.WriteAllText(array[i] + langSuffix + ".csv", myStringBuilder.ToString(), Encoding.Unicode);
 				Debug.Log("Localization Files Created");
 			}
 			PanelManagerScript.OpenMessageWindow("Files created", "CSV files exported. You can find them in your game installation folder.", null);

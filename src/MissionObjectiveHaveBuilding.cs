@@ -82,9 +82,9 @@ namespace RalsaNo
 
 		private bool IsBuildingMatch(MapObject obj)
 		{
-			bool flag = this.buildingType != null && obj.Type == this.buildingType;
-			bool flag2 = !string.IsNullOrEmpty(this.tag) && obj.Type.HasTag(this.tag);
-			return flag || flag2;
+			bool matchesType = this.buildingType != null && obj.Type == this.buildingType;
+			bool matchesTag = !string.IsNullOrEmpty(this.tag) && obj.Type.HasTag(this.tag);
+			return matchesType || matchesTag;
 		}
 
 		private bool IsBuildingAndUpgradeMatch(MapObject obj)

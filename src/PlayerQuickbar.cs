@@ -76,9 +76,9 @@ namespace RalsaNo
             if (consumable != null)
             {
                 // Player can't interact, do a check to see that he has this item in his inventory
-                int num = pc.Inventory.RemoveItem(consumable.ItemType, 1);
+                int removed = pc.Inventory.RemoveItem(consumable.ItemType, 1);
                 // Not enough items
-                if (num == 0)
+                if (removed == 0)
                 {
                     GameUtils.ShowErrorMessageWithSound(null, "error");
                     return;

@@ -39,17 +39,17 @@ namespace RalsaNo
 				return;
 			}
 			title.text = this.obj.Name;
-			bool flag = ResearchManager.Instance.IsResearchUnlocked(this.obj);
+			bool isUnlocked = ResearchManager.Instance.IsResearchUnlocked(this.obj);
 			// The SetActive calls are guarded so per-frame refreshes only touch the hierarchy when
 			// the state really changes.
-			if (lockedObj.activeSelf != !flag)
+			if (lockedObj.activeSelf != !isUnlocked)
 			{
-				lockedObj.SetActive(!flag);
+				lockedObj.SetActive(!isUnlocked);
 			}
-			bool flag2 = ResearchManager.Instance.CurrentResearch == this.obj;
-			if (flag2 != wasActiveResearch)
+			bool isCurrentResearch = ResearchManager.Instance.CurrentResearch == this.obj;
+			if (isCurrentResearch != wasActiveResearch)
 			{
-				SetActiveResearch(flag2);
+				SetActiveResearch(isCurrentResearch);
 			}
 			// Progress is a fraction of the adjusted cost: 30 points done of a 120 cost gives
 			// 0.25, which is shown as "25%".
@@ -59,16 +59,16 @@ namespace RalsaNo
 			{
 				costsCount.text = ResearchManager.Instance.GetAdjustedResearchCosts(this.obj).ToString();
 			}
-			int num;
-			int num2;
-			SystemsManager.Instance.ResearchManager.GetResearchProgressExact(this.obj, out num, out num2);
+			int progressValue;
+			int adjustedCosts;
+			SystemsManager.Instance.ResearchManager.GetResearchProgressExact(this.obj, out progressValue, out adjustedCosts);
 			// The format string uses only the name, so the counts and balance passed here do not
 			// appear.
 			title.text = string.Format("{0}", new object[]
 			{
 				this.obj.Name,
-				num,
-				num2,
+				progressValue,
+				adjustedCosts,
 				SystemsManager.Instance.EconomyBalanceSystem.GetBalance(researchItem)
 			});
 			complete = SystemsManager.Instance.ResearchManager.IsResearchComplete(this.obj);
@@ -98,7 +98,7 @@ namespace RalsaNo
 		protected void RefreshBackground()
 		{
 			selectedBackgroundImage.color = Color.white;
-			bool flag = true;
+			bool showProgress = true;
 			if (selected)
 			{
 				selectedBackgroundImage.sprite = selectedBackgroundSprite;
@@ -117,16 +117,16 @@ namespace RalsaNo
 				else if (!ResearchManager.Instance.ArePrereqsMet(obj))
 				{
 					selectedBackgroundImage.color = unavailableColor;
-					flag = false;
+					showProgress = false;
 				}
 				else
 				{
 					selectedBackgroundImage.sprite = regularBackgroundSprite;
 				}
 			}
-			if (progress.gameObject.activeSelf != flag)
+			if (progress.gameObject.activeSelf != showProgress)
 			{
-				progress.gameObject.SetActive(flag);
+				progress.gameObject.SetActive(showProgress);
 			}
 		}
 
