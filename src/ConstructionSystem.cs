@@ -169,10 +169,10 @@ namespace RalsaNo {
             const string exploiterAch = "exploiter";
             // Each flag is true only when its reward is still outstanding and the map difficulty
             // meets the requirement; if neither is, the resource scan is skipped.
-            bool hideAchSetDone = !SystemsManager.Instance.AchievementsManager.IsGainedAchievementThisSession(exploiterAch) && !(map.GenParams.mapDifficulty < SystemsManager.Instance.AchievementsManager.GetAchievmentReqInt(exploiterAch));
+            bool needsExploiterAchievement = !SystemsManager.Instance.AchievementsManager.IsGainedAchievementThisSession(exploiterAch) && !(map.GenParams.mapDifficulty < SystemsManager.Instance.AchievementsManager.GetAchievmentReqInt(exploiterAch));
             var gatherersTribe = TypesManager.GetByKeyWithNull<TribeType>("gatherers");
-            bool unlockTribeDone = !gatherersTribe.IsUnlocked && !(map.GenParams.mapDifficulty < 2);
-            if (!hideAchSetDone && !unlockTribeDone) {
+            bool shouldUnlockGatherers = !gatherersTribe.IsUnlocked && !(map.GenParams.mapDifficulty < 2);
+            if (!needsExploiterAchievement && !shouldUnlockGatherers) {
                 return;
             }
 
@@ -187,11 +187,11 @@ namespace RalsaNo {
                 }
             }
 
-            if (unlockTribeDone) {
+            if (shouldUnlockGatherers) {
                 gatherersTribe.UnlockTribe();
             }
 
-            if (hideAchSetDone) {
+            if (needsExploiterAchievement) {
                 SystemsManager.Instance.AchievementsManager.SetAchievement(exploiterAch);
             }
         }

@@ -147,7 +147,7 @@ namespace RalsaNo
 		private IEnumerator TextAppearCoroutine(TextMeshProUGUI txt, float noskipTime)
 		{
 
-			int numWordsFinished = 0;
+			int visibleCharCount = 0;
 			float speedMod = 0;
 			txt.maxVisibleCharacters = 0;
 			txt.gameObject.SetActive(true);
@@ -166,8 +166,8 @@ namespace RalsaNo
 				speedMod += Time.unscaledDeltaTime * textSpeed;
 				while (speedMod > 1)
 				{
-					txt.maxVisibleCharacters = ++numWordsFinished;
-					int hash = txt.text[numWordsFinished - 1];
+					txt.maxVisibleCharacters = ++visibleCharCount;
+					int hash = txt.text[visibleCharCount - 1];
 
 					if (voiceCountdown <= 0)
 					{
@@ -181,7 +181,7 @@ namespace RalsaNo
 
 
 
-					if (numWordsFinished >= txt.textInfo.characterCount)
+					if (visibleCharCount >= txt.textInfo.characterCount)
 					{
 						yield break;
 					}
@@ -193,7 +193,7 @@ namespace RalsaNo
 					speedMod -= 1.0f;
 					foreach (var kvp in pauseCharacters)
 					{
-						if (kvp.Key.Contains(txt.text[numWordsFinished - 1]))
+						if (kvp.Key.Contains(txt.text[visibleCharCount - 1]))
 						{
 							speedMod -= kvp.Value * textSpeed;
 						}

@@ -190,11 +190,11 @@ namespace RalsaNo
         /// The bool is the hover state, not availability: true creates highlights for every tile in
         /// the quad, false destroys those that exist.
         /// </summary>
-        private void ButtonHovered(GridPosition quad, bool enabled)
+        private void ButtonHovered(GridPosition quad, bool hoverOn)
         {
             foreach (var tile in map.QuadManager.GetTilesInQuad(quad.x, quad.y))
             {
-                if (enabled)
+                if (hoverOn)
                 {
                     CreateHighlight(tile, quad);
                 } 

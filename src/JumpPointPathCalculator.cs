@@ -77,8 +77,8 @@ namespace RalsaNo
 	        {
 		        // Every passable tile within distance of a target counts as reaching it; a later
 		        // target overwrites a shared tile.
-		        var threeTile = MapUtils.GetNeighbors(target, distance, includeSelf:true);
-		        foreach (GridPosStruct matching in threeTile)
+		        var tilesInRange = MapUtils.GetNeighbors(target, distance, includeSelf:true);
+		        foreach (GridPosStruct matching in tilesInRange)
 		        {
 			        if (IsPassable(matching.x, matching.y))
 				        matchingForTarget[matching] = target;

@@ -71,17 +71,17 @@ namespace RalsaNo
             // duct tape: demand can sometimes be in state where continueconsumption has been reached, but hasn't been truncated. simulating beforehand fixes this
             if (firstSimulation)
             {
-                foreach (var kv in allProductions)
+                foreach (var prod in allProductions)
                 {
-                    kv.RefreshDemandInventory();
+                    prod.RefreshDemandInventory();
                 }
                 firstSimulation = false;
             }
             updatedBalance = false;
             HasResearch = false;
-            foreach (var kv in allProductions)
+            foreach (var prod in allProductions)
             {
-                SimulateProduction(kv, deltaTime, unscaledTime);
+                SimulateProduction(prod, deltaTime, unscaledTime);
             }
             warningComponents.Simulate(deltaTime, unscaledTime);
             depletedComponents.Simulate(deltaTime, unscaledTime);

@@ -105,13 +105,13 @@ namespace RalsaNo
             // The dropdown opens only when more than one recipe is unlocked. It is shown at all
             // only when the building defines more than one recipe.
             Func<bool> multiplePossibleFunc = () => prod.ProductionTypes.Where(x => x.IsUnlocked).Count() > 1;
-            var cannotChange = prod.ProductionTypes.Count > 1;
+            var hasMultipleRecipes = prod.ProductionTypes.Count > 1;
             // The hover text is used when several recipes exist but fewer than two of them are
             // unlocked.
-            var hoverText = !multiplePossibleFunc() && cannotChange ? TextUtils.GetText("widgets.production.change-hover") : null;
+            var hoverText = !multiplePossibleFunc() && hasMultipleRecipes ? TextUtils.GetText("widgets.production.change-hover") : null;
             productionDropdown.Initialize(prod.CurrentProduction.Name, hoverText, OpenProductionSelectionWindow);
-            productionDropdown.SetDropdownActive(multiplePossibleFunc(), !cannotChange);
-            productionDropdown.gameObject.SetActive(cannotChange);
+            productionDropdown.SetDropdownActive(multiplePossibleFunc(), !hasMultipleRecipes);
+            productionDropdown.gameObject.SetActive(hasMultipleRecipes);
             if (productionDropdown.IsDropdownActive)
                 GameUtils.ActivateTutorial("multiple-productions");
 

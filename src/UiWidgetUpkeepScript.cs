@@ -84,11 +84,11 @@ namespace RalsaNo
             foreach (var c in prd.CostValues.UnitsPerCycle.values)
             {
                 var actions = GetItemSendActions(c.Key, upkeep.TrySendItem);
-                var curAmt = upkeep.InputInventory;
+                var inputInventory = upkeep.InputInventory;
 
                 // Costs are passed negated so they show as consumption. For example, 3 units per
                 // cycle shows as -3.
-                ProductionLineScript.AddLine(upkeepList, c.Key, -c.Value, prd.CostValues.unitProgress, curAmt, actions);
+                ProductionLineScript.AddLine(upkeepList, c.Key, -c.Value, prd.CostValues.unitProgress, inputInventory, actions);
             }
             // Assigned costs are shown as separate lines after the per-cycle costs, with no send
             // actions.

@@ -14,7 +14,7 @@ namespace RalsaNo
         protected MapInstance map;
         protected Dictionary<GridPosition, MapObjectComponentWall> connectedComponents;
         protected Dictionary<GridPosition, ConnectionDirections> connections;
-        protected DelayedAddRegister<MapObjectComponentWall> roadsAdder;
+        protected DelayedAddRegister<MapObjectComponentWall> wallsAdder;
 
         public event Action<GridPosition, ConnectionDirections> onConnectionChanged;
         public event Action<GridPosition> onConnectionRemoved;
@@ -26,8 +26,8 @@ namespace RalsaNo
             this.map = map;
             // Adds and removes are queued and run from Simulate, not at the moment the object
             // registers.
-            roadsAdder = new DelayedAddRegister<MapObjectComponentWall>(AddConnectedComponent, RemoveConnectedComponent);
-            map.ObjectsManager.RegisterComponentHandler<MapObjectComponentWall>(roadsAdder.ObjectAdded, roadsAdder.ObjectRemoved);
+            wallsAdder = new DelayedAddRegister<MapObjectComponentWall>(AddConnectedComponent, RemoveConnectedComponent);
+            map.ObjectsManager.RegisterComponentHandler<MapObjectComponentWall>(wallsAdder.ObjectAdded, wallsAdder.ObjectRemoved);
         }
         
         public void AddConnectedComponent(MapObjectComponentWall comp)
@@ -42,7 +42,7 @@ namespace RalsaNo
 
         public void Simulate(float deltaTime)
         {
-            roadsAdder.CallHandlers();
+            wallsAdder.CallHandlers();
         }
 
         public IEnumerable<GridPosition> GetAllConnectedPositions()
