@@ -373,21 +373,21 @@ namespace RalsaNo
 			}
 
 			// Remove unneeded icons
-			var removeTerritoryScrapIcon = warningsHolder.GetWarningKeys(obj);
-			if (removeTerritoryScrapIcon != null)
+			var warningKeys = warningsHolder.GetWarningKeys(obj);
+			if (warningKeys != null)
 			{
 				// Keys are gathered into a list first and removed afterwards, so the collection
 				// from GetWarningKeys is not changed while it is being enumerated.
-				var simList = new List<ItemType>();
-				foreach (var scrapKey in removeTerritoryScrapIcon)
+				var keysToRemove = new List<ItemType>();
+				foreach (var itemType in warningKeys)
 				{
 					// A warning stays only while its item is still missing. Once the item count is
 					// zero the warning is dropped.
-					if (missingCosts.GetItemCount(scrapKey) == 0)
-						simList.Add(scrapKey);
+					if (missingCosts.GetItemCount(itemType) == 0)
+						keysToRemove.Add(itemType);
 				}
-				foreach (var scrapKey in simList)
-					warningsHolder.RemoveWarning(obj, scrapKey);
+				foreach (var itemType in keysToRemove)
+					warningsHolder.RemoveWarning(obj, itemType);
 			}
 		}
 
@@ -547,8 +547,8 @@ namespace RalsaNo
 			}
 
 			// Give loots separately by prefab attached components
-			var loots2 = killedEntity.GetComponentsOfType<ILootGiver>();
-			foreach (var loot in loots2)
+			var entityLootGivers = killedEntity.GetComponentsOfType<ILootGiver>();
+			foreach (var loot in entityLootGivers)
 			{
 				if (loot.DropChance > 0 && loot.DoesDropLoot(dropChanceMul))
 					loot.GiveLoot(killedEntity);

@@ -112,31 +112,31 @@ namespace RalsaNo
             }
 
             var container = new MyContainer<IIconTextSlabData>();
-            var summingEffectBoys = new Dictionary<string, IconNumberSlabData>();
+            var summedNumberEffects = new Dictionary<string, IconNumberSlabData>();
             foreach (var dict in construction.ConstructedObject.componentsConfigs.Values)
             {
-                foreach (var boy in dict.Values.OfType<IHasEffectIcons>())
+                foreach (var effectSource in dict.Values.OfType<IHasEffectIcons>())
                 {
-                    if (boy.EffectIcons == null)
+                    if (effectSource.EffectIcons == null)
                     {
                         continue;
                     }
 
-                    foreach (var effect in boy.EffectIcons)
+                    foreach (var effect in effectSource.EffectIcons)
                     {
                         // Summable number effects with the same key are merged into one entry; the
                         // first instance found is kept and the later counts are added into it.
                         if (effect is IconNumberSlabData numberSlab && numberSlab.ShouldSum)
                         {
-                            if (!summingEffectBoys.ContainsKey(numberSlab.Key))
+                            if (!summedNumberEffects.ContainsKey(numberSlab.Key))
                             {
-                                summingEffectBoys[numberSlab.Key] = numberSlab;
+                                summedNumberEffects[numberSlab.Key] = numberSlab;
                                 continue;
                             }
 
                             // AddCount changes the first slab found, which belongs to the
                             // construction's config.
-                            summingEffectBoys[numberSlab.Key].AddCount(numberSlab.Count);
+                            summedNumberEffects[numberSlab.Key].AddCount(numberSlab.Count);
                             continue;
                         }
 
@@ -145,7 +145,7 @@ namespace RalsaNo
                 }
             }
 
-            foreach (var numberSlab in summingEffectBoys.Values)
+            foreach (var numberSlab in summedNumberEffects.Values)
             {
                 container.Add(numberSlab);
             }

@@ -142,17 +142,17 @@ namespace RalsaNo
         {
             RalsaNo.State.ItemInstanceState items =
                 new RalsaNo.State.ItemInstanceState(item.Id, amount);
-            LootPickupInstance.State loot = new LootPickupInstance.State
+            LootPickupInstance.State lootState = new LootPickupInstance.State
             {
                 pos = lootPos,
                 items = items,
             };
 
-            LootPickupInstance loot2 = new LootPickupInstance(loot, Time.unscaledTime + pickupTimeout);
+            LootPickupInstance lootInstance = new LootPickupInstance(lootState, Time.unscaledTime + pickupTimeout);
             // The loot is saved right away, but it is only added to the grid once the appear
             // animation finishes, so it cannot be picked up while still flying.
-            state.pickups.Add(loot);
-            MapScript.DisplayedMapInstance.LootDisplayManager.ShowNewLoot(source, loot2, LootAppearComplete);
+            state.pickups.Add(lootState);
+            MapScript.DisplayedMapInstance.LootDisplayManager.ShowNewLoot(source, lootInstance, LootAppearComplete);
         }
 
         private void LootPickupComplete(LootPickupInstance loot)

@@ -91,18 +91,18 @@ namespace RalsaNo
 
 			foreach(Transform transform in objects)
 			{
-				bool allParalel = true;
+				bool insideAllPlanes = true;
 				foreach(Plane plane in planes)
 				{
 					if(!plane.GetSide(transform.position))
 					{
 						transform.gameObject.SetActive(false);
-						allParalel = false;
+						insideAllPlanes = false;
 						break;
 					}
 				}
 
-				if (allParalel)
+				if (insideAllPlanes)
 					transform.gameObject.SetActive(true);
 			}
 		}
