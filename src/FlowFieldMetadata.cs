@@ -63,7 +63,7 @@ namespace RalsaNo {
         }
 
         protected int GetHashCode(List<GridPosition> targets) {
-            var hashCode = (int)17;
+            var hashCode = 17;
             foreach (var t in targets) {
                 hashCode = (hashCode * 19391) + t.GetHashCode();
             }

@@ -417,7 +417,7 @@ namespace RalsaNo
                 return new WorldPosition(0, 0);
             }
 
-            var floorHeight = (float?)SystemsManager.Instance?.MapManager?.DisplayedMap?.FloorHeightManager?.GetHeight(originalMousePosition.ToGridPosition()) ?? 0f;
+            var floorHeight = SystemsManager.Instance?.MapManager?.DisplayedMap?.FloorHeightManager?.GetHeight(originalMousePosition.ToGridPosition()) ?? 0f;
             if (floorHeight > 0f)
             {
                 return GetMapMousePosition(floorHeight + offset);

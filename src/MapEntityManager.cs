@@ -112,7 +112,7 @@ namespace RalsaNo
             GameEntity obj = GetObjectById(reference.objectId);
             if (obj == null)
                 return null;
-            return ((GameEntity)obj).GetComponentById<T>(reference.componentId);
+            return obj.GetComponentById<T>(reference.componentId);
         }
 
         public void RegisterComponentHandler<T>(Action<T> addFunc, Action<T> removeFunc = null)

@@ -38,7 +38,7 @@ namespace RalsaNo
                 foreach (Transform childT in grid)
                 {
                     var child = childT.gameObject;
-                    var rt = child.GetComponent<RectTransform>() as RectTransform;
+                    var rt = child.GetComponent<RectTransform>();
                     // In dynamic mode every cell stays active, because the layout group needs all
                     // of them to lay out the grid.
                     bool visible = setStatic == false || IsRectTransformOverlapping(viewportRect, rt);

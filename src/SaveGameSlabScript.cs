@@ -49,7 +49,7 @@ namespace RalsaNo
 			this.title.text = (this.obj.ironman ? string.Format("{0} - {1}", GameUtils.GetTextWithColor(TextUtils.GetText("general.ironman", new object[0]), "#E27D7F"), this.obj.name) : this.obj.name);
 			// Play time is shown in whole cycles, rounded down: 250 seconds with a 100 second
 			// cycle shows 2.
-			int num = Mathf.FloorToInt(this.obj.playTime / (float)GameConfig.CycleTimeInSeconds);
+			int num = Mathf.FloorToInt(this.obj.playTime / GameConfig.CycleTimeInSeconds);
 			this.info.text = TextUtils.GetText("windows.saveload.save-info-format", new object[]
 			{
 				this.obj.desc,
