@@ -25,7 +25,7 @@ namespace RalsaNo
     {
         public int GetHeuristic(GridPosStruct source, GridPosStruct dest)
         {
-            return MapUtils.GetDistanceMultiplied(source, dest, 141);
+            return MapUtils.GetDistanceMultiplied(source, dest, DijkstraPathCalculator.DiagonalCost);
         }
     }
 
@@ -207,7 +207,7 @@ namespace RalsaNo
                 var jumpPoint = GetJumpPoint(neighbor, dx, dy);
                 if (jumpPoint != GridPosStruct.Null && !closedNodes[jumpPoint.x, jumpPoint.y])
                 {
-                    int g = gCosts[node.x, node.y] + MapUtils.GetDistanceMultiplied(node, jumpPoint, 141);
+                    int g = gCosts[node.x, node.y] + MapUtils.GetDistanceMultiplied(node, jumpPoint, DijkstraPathCalculator.DiagonalCost);
                     // The heap priority is f = g + min heuristic over all target-adjacent tiles.
                     int h = CalculateNodeH(jumpPoint, targets) + g;
 

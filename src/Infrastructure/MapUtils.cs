@@ -56,7 +56,7 @@ namespace Infrastructure
 		{
 			dx = Math.Abs(dx);
 			dy = Math.Abs(dy);
-			return Math.Min(dx, dy) * diagonalCost + Math.Abs(dx - dy) * 100;
+			return Math.Min(dx, dy) * diagonalCost + Math.Abs(dx - dy) * DijkstraPathCalculator.StraightCost;
 		}
 
 		public static int GetDistanceMultiplied(GridPosition a, GridPosition b, int diagonalCost) => GetDistanceMultiplied(b.x - a.x, b.y - a.y, diagonalCost);
@@ -72,7 +72,7 @@ namespace Infrastructure
 			{
 				for (int dy = -reach; dy <= reach; dy++)
 				{
-					if ((dx != 0 || dy != 0 || includeSelf) && GetDistanceMultiplied(dx, dy, 141) <= distance)
+					if ((dx != 0 || dy != 0 || includeSelf) && GetDistanceMultiplied(dx, dy, DijkstraPathCalculator.DiagonalCost) <= distance)
 					{
 						result.Add(new GridPosStruct(center.x + dx, center.y + dy));
 					}
@@ -91,7 +91,7 @@ namespace Infrastructure
 				for (int y = calc.botLeft.y - reach; y <= calc.topRight.y + reach; y++)
 				{
 					var pos = new GridPosition(x, y);
-					int d = GetDistanceMultiplied(calc.GetClosestPosition(pos), pos, 141);
+					int d = GetDistanceMultiplied(calc.GetClosestPosition(pos), pos, DijkstraPathCalculator.DiagonalCost);
 					if (d > 0 && d <= distance)
 					{
 						result.Add(pos);
