@@ -59,7 +59,7 @@ namespace RalsaNo
             }
 
             PubsubManager.Instance.cityMapSet += CityMapSet;
-            InputManager.Instance.RegisterMouseClick(0, MouseClicked);
+            InputManager.Instance.RegisterMouseClick(InputManager.LeftMouseButton, MouseClicked);
         }
 
         public void Simulate(float deltaTime, float unscaledTime)

@@ -39,7 +39,7 @@ namespace RalsaNo
 
         protected override void Register()
         {
-            inputManager.RegisterMouseClick(0, MouseClicked);
+            inputManager.RegisterMouseClick(InputManager.LeftMouseButton, MouseClicked);
             inputManager.RegisterKeyPressed(KeyId.CancelCommands, CancelCommandPressed);
 
             base.Register();
@@ -47,7 +47,7 @@ namespace RalsaNo
 
         protected override void Unregister()
         {
-            inputManager.UnregisterMouseClick(0, MouseClicked);
+            inputManager.UnregisterMouseClick(InputManager.LeftMouseButton, MouseClicked);
             inputManager.UnregisterKeyPressed(KeyId.CancelCommands, CancelCommandPressed);
 
             base.Unregister();
