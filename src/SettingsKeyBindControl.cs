@@ -43,7 +43,7 @@ namespace RalsaNo
             foreach (KeyCode k in System.Enum.GetValues(typeof(KeyCode)))
             {
                 // These key codes are always skipped and are never offered as bindings.
-                if ((int)k is >= 323 and <= 325)
+                if (k is >= KeyCode.Mouse0 and <= KeyCode.Mouse2)
                 {
                     continue;
                 }
