@@ -128,7 +128,7 @@ namespace RalsaNo
       {
         // Sides 0 and 3 wrap around the index order, so the first-set-side rule would give 0
         // instead of 270.
-        if (connections[0] && connections[3])
+        if (connections[MapSearcher.Up] && connections[MapSearcher.Left])
         {
           return new Vector3(0, 270, 0);
         }
