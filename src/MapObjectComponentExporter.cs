@@ -49,7 +49,7 @@ namespace RalsaNo
     public void RemoveItems(Inventory items)
     {
       storageInventory.RemoveInventory(items);
-      requiredItems.SetItemsStored(storageInventory.Items.Select(x => x.Amount).Sum());
+      requiredItems.SetItemsStored(storageInventory.CountAllItems());
     }
 
     public bool IsPossibleItem(ItemType item)

@@ -79,8 +79,7 @@ namespace RalsaNo
 		public void RemoveItems(Inventory items)
 		{
 			storageInventory.RemoveInventory(items);
-			var storageAmount = storageInventory.Items.Select(x => x.Amount).Sum();
-			requiredItems.SetItemsStored(storageAmount);
+			requiredItems.SetItemsStored(storageInventory.CountAllItems());
 		}
 
 		public bool IsPossibleItem (ItemType item)
