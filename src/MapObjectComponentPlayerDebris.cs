@@ -108,13 +108,16 @@ namespace RalsaNo
             if (debrisType != null && construction != null)
             {
                 MapObjectComponentPlayerDebrisState debrisState = null;
-                // Transport slots and upgrades are captured now, while the destroyed object is
-                // still registered with its managers.
+                // Transport slots, upgrades and the production recipe are captured now, while the
+                // destroyed object is still registered with its managers.
                 var inputOutputs = mapobj.MapInstance.TransportSystem.InputOutputManager
                     .GetObjSlots(mapobj)
                     .Select(x => x.GetState()).ToList();
                 var upgrades = mapobj.MapInstance.UpgradesManager.GetOwnedUpgrades(mapobj).Select(x => x.Id).ToList();
                 debrisState = new MapObjectComponentPlayerDebrisState(construction, upgrades, inputOutputs);
+                var production = mapobj.GetComponentOfType<MapObjectComponentProduction>();
+                if (production?.CurrentProduction != null)
+                    debrisState.productionRecipeId = production.CurrentProduction.Id;
                 List<GameComponentState> gameComponentStates = new List<GameComponentState>();
                 if (debrisState != null) gameComponentStates.Add(debrisState);
                 var state = debrisType.CreateObjectState(mapobj.CenterPosition, mapobj.Rotation, gameComponentStates);

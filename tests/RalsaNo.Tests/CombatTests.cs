@@ -38,6 +38,9 @@ namespace RalsaNo.Tests
 			var debris = map.MapObjects.Single(o => o.Type.Key == "player-debris-2x2");
 			Assert.Equal(shack.CenterPosition, debris.CenterPosition);
 			Assert.Equal("shack", debris.GetComponentOfType<MapObjectComponentPlayerDebris>().Construction.Key);
+			// The shack's recipe is kept for the rebuild.
+			var debrisState = debris._GetState().components.OfType<RalsaNo.State.MapObjectComponentPlayerDebrisState>().Single();
+			Assert.Equal(TypesManager.Instance.GetByKey<ProductionType>("worker").Id, debrisState.productionRecipeId);
 		}
 
 		[Fact]
