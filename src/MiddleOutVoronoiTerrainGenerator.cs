@@ -23,8 +23,7 @@ namespace RalsaNo
         public MiddleOutVoronoiTerrainGenerator(GridPosition size, ConfigEntity genConfig, TypesManager typesManager) : base(size, genConfig, typesManager)
         {
             this.edgeTerrain = typesManager.GetByKey<TerrainType>(genConfig.GetValue<string>(ConfigConstants.MapGenEdgeTerrain));
-            // Reads the same config key as edgeTerrain, so both fields hold the same terrain type.
-            this.remainderTerrain = typesManager.GetByKey<TerrainType>(genConfig.GetValue<string>(ConfigConstants.MapGenEdgeTerrain));
+            this.remainderTerrain = typesManager.GetByKey<TerrainType>(genConfig.GetValue<string>(ConfigConstants.MapGenRemainderTerrain));
             this.minEdgeDistance = genConfig.GetValue<int>(ConfigConstants.MapGenMinEdgeDistance);
             this.genOrder = new List<KeyValuePair<TerrainType, int>>();
             // Order matters: earlier entries are placed first and so sit closer to the centre.
