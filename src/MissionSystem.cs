@@ -383,17 +383,16 @@ namespace RalsaNo
                 action.PerformAfter();
             }
 
-            // Next missions are activated while this mission is still marked active and not yet
-            // complete. A next mission that lists this one as a prerequisite is therefore rejected
-            // here unless it is forced.
+            // This mission is marked complete before its next missions are activated, so a next
+            // mission that lists it as a prerequisite starts.
+            state.activeMissions.Remove(finishedMission.Id);
+            activeMissions.Remove(finishedMission);
+            state.completeMissions.Add(finishedMission.Id);
+
             foreach (MissionType missionType in finishedMission.NextMissions)
             {
                 ActivateMission(missionType);
             }
-
-            state.activeMissions.Remove(finishedMission.Id);
-            activeMissions.Remove(finishedMission);
-            state.completeMissions.Add(finishedMission.Id);
 
             if (!skip && finishedMission.Rewards != null && finishedMission.Rewards.TypesCount > 0)
             {

@@ -59,6 +59,21 @@ namespace RalsaNo.Tests
 		}
 
 		[Fact]
+		public void ANextMissionThatRequiresTheFinishedOneStarts()
+		{
+			using var environment = new GameTestEnvironment();
+			NewGame.Start(environment, 1234);
+			var missions = SystemsManager.Instance.MissionSystem;
+			var first = missions.ActiveMissions.Single(m => m.IsStartingMission);
+			TypesManager.Instance.GetByKey<MissionType>("tutorial-end").PrereqMissions.Add(first);
+
+			missions.FinalizeMission(first);
+			NewGame.RunFrames(1);
+
+			Assert.True(missions.IsMissionComplete("tutorial-end"));
+		}
+
+		[Fact]
 		public void AMissionsProgressIsKeptThroughASaveAndLoad()
 		{
 			using var environment = new GameTestEnvironment();
