@@ -8,9 +8,9 @@ namespace RalsaNo
         public void Initialize(WarningsSystem warningsSystem)
         {
             this.warningsSystem = warningsSystem;
+            warningsList.slabInitialized = SlabInitialized;
             warningsList.Initialize(warningsSystem.ActiveWarnings);
             warningsList.ResetDisplay();
-            warningsList.slabInitialized = SlabInitialized;
         }
 
         /// <summary>
