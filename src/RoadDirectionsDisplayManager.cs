@@ -23,6 +23,13 @@ namespace RalsaNo
 
         private void OnDestroy()
         {
+            if (map == null)
+                return;
+            map.ObjectsManager.RemoveComponentHandler<MapObjectComponentTransport>(roadAdder.ObjectAdded, roadAdder.ObjectRemoved);
+            foreach (var road in map.ObjectsManager.GetAllComponentsOfType<MapObjectComponentTransport>())
+            {
+                road.onDestinationsChanged -= DestinationsChanged;
+            }
         }
 
         public static RoadDirectionsDisplayManager Create(Transform parent, MapInstance map, PrefabDisplayManager prefabDisplayer)

@@ -1,4 +1,5 @@
 using System.Linq;
+using Infrastructure;
 using RalsaNo;
 using UnityEngine;
 using UnityEngine.UI;
@@ -60,6 +61,30 @@ namespace RalsaNo.Tests
 			WorldSetup.Click(Object.FindObjectsOfType<YesNoWindowScript>().SelectMany(w => w.GetComponentsInChildren<Button>()).First(b => b.name == "yesButton"));
 			Assert.Equal(1, mapManager.MapNumber);
 			Assert.Equal(destination.mapDifficulty, mapManager.WorldDifficulty);
+		}
+
+		[Fact]
+		public void ARailThatTravelsWithTheCityIsDrawnByTheNewMapViewAlone()
+		{
+			using var environment = new GameTestEnvironment();
+			var map = NewGame.Start(environment, 1234);
+			var center = map.MapObjects.First(o => o.Type.Key == "commandcenter").CenterPosition.ToGridPosition();
+			PlayerCharacter.Instance.Inventory.AddItem("funds", 100);
+			bool firstX = true;
+			var path = RoadBuilder.GetRailPositionsToBuild(new GridPosition(center.x + 2, center.y - 3), new GridPosition(center.x + 4, center.y - 3), ref firstX);
+			Assert.True(new RoadBuilder(map, SystemsManager.Instance.BuildManager).BuildRails(path, TypesManager.Instance.GetByKey<ConstructionType>("roadtile")) > 0);
+			NewGame.RunFrames(1);
+			var mapManager = SystemsManager.Instance.MapManager;
+			DestinationSelectWindowScript.LoadNewMap(DestinationSelectWindowScript.GetRandomDestOptions(out _).First(o => o.mapDifficulty <= mapManager.WorldDifficulty), true);
+			NewGame.RunFrames(3);
+
+			var rail = map.ObjectsManager.GetAllComponentsOfType<MapObjectComponentTransport>().First();
+			rail.SetDestination(new GridPosition(rail.NodePosition.x, rail.NodePosition.y + 1));
+
+			// The new map view draws the change; the old one, destroyed with the old map, makes no markers.
+			var markers = Object.FindObjectsOfType<Transform>().Where(t => t.name.StartsWith("RoadDirection ")).ToArray();
+			Assert.NotEmpty(markers);
+			Assert.All(markers, t => Assert.True(t.parent));
 		}
 	}
 }
