@@ -124,18 +124,17 @@ namespace RalsaNo
 
                     foreach (var effect in effectSource.EffectIcons)
                     {
-                        // Summable number effects with the same key are merged into one entry; the
-                        // first instance found is kept and the later counts are added into it.
+                        // Summable number effects with the same key are merged into one entry: a
+                        // copy of the first instance found, so the later counts are not added into
+                        // the construction's config.
                         if (effect is IconNumberSlabData numberSlab && numberSlab.ShouldSum)
                         {
                             if (!summedNumberEffects.ContainsKey(numberSlab.Key))
                             {
-                                summedNumberEffects[numberSlab.Key] = numberSlab;
+                                summedNumberEffects[numberSlab.Key] = new IconNumberSlabData(numberSlab.Icon, numberSlab.Key, numberSlab.Count, numberSlab.Hover) { HideZero = numberSlab.HideZero };
                                 continue;
                             }
 
-                            // AddCount changes the first slab found, which belongs to the
-                            // construction's config.
                             summedNumberEffects[numberSlab.Key].AddCount(numberSlab.Count);
                             continue;
                         }
