@@ -282,6 +282,7 @@ namespace Testing {
             // blocking so the first field has a reachable goal.
             blocked[size.x / 2, size.y / 2] = false;
             walls[size.x / 2, size.y / 2] = 0;
+            blockedAndWalls[size.x / 2, size.y / 2] = false;
         }
 
         private void SetupWeights() {
